@@ -1,0 +1,7 @@
+namespace ICSharpCode.SharpZipLib.Core
+{
+	/// <summary>
+	/// Directory event handler delegate.
+	/// </summary>
+	internal delegate void ProcessDirectoryHandler(object sender, DirectoryEventArgs e);
+}

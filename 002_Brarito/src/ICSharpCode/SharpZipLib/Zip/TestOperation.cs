@@ -1,0 +1,39 @@
+namespace ICSharpCode.SharpZipLib.Zip
+{
+	/// <summary>
+	/// Test operations are passed to <see cref="ZipTestResultHandler">results handlers</see> 
+	/// so they know how a zip test is progressing
+	/// </summary>
+	internal enum TestOperation
+	{
+		/// <summary>
+		/// Setting up testing.
+		/// </summary>
+		Initialising,
+
+		/// <summary>
+		/// Testing an individual entries header
+		/// </summary>
+		EntryHeader,
+
+		/// <summary>
+		/// Testing an individual entries data
+		/// </summary>
+		EntryData,
+
+		/// <summary>
+		/// Testing an individual entry has completed.
+		/// </summary>
+		EntryComplete,
+
+		/// <summary>
+		/// Running miscellaneous tests
+		/// </summary>
+		MiscellaneousTests,
+
+		/// <summary>
+		/// Testing is complete
+		/// </summary>
+		Complete,
+	}
+}

@@ -1,0 +1,7 @@
+namespace ICSharpCode.SharpZipLib.Zip
+{
+	/// <summary>
+	/// Delegate invoked during <see cref="ZipFile.Test">testing</see> if supplied.
+	/// </summary>
+	internal delegate void ZipTestResultHandler(TestStatus status, string message);
+}

@@ -1,0 +1,41 @@
+using System.Runtime.CompilerServices;
+using Brarito.Core;
+using Brarito.KioskEngine.ComponentModel;
+using Brarito.KioskServices.Proxy;
+using Brarito.KioskServices.Proxy.ComponentModel;
+using Brarito.Lua;
+
+namespace Brarito.KioskServices.Kernel
+{
+    internal static class AuthenticationServicesFunctions
+    {
+        /// <summary>
+        /// Does nothing and never calls back when either service cannot be resolved.
+        /// </summary>
+        [KernelFunction(Name = "kernel.authsvcs_authenticateuser")]
+        internal static void AuthenticateUser(
+          string storeNumber,
+          string userName,
+          string password,
+          bool useLdapAuthentication,
+          LuaFunction authenticationCallback)
+        {
+            IAuthenticationServices service1 = ServiceLocator.Instance.GetService<IAuthenticationServices>();
+            if (service1 == null)
+                return;
+            ICallbackService service2 = ServiceLocator.Instance.GetService<ICallbackService>();
+            if (service2 == null)
+                return;
+            // The callback is queued rather than invoked, so the script runs later on whatever
+            // thread drains the callback queue, receiving the result as a single table.
+            service1.Authenticate(storeNumber, userName, password, useLdapAuthentication, r => service2.EnqueueCallback((ICallbackEntry)new ResultCallbackEntry()
+            {
+                Function = authenticationCallback,
+                Parameters = new LuaTable[1]
+                {
+                    r.AsTable()
+                }
+            }));
+        }
+    }
+}
