@@ -13,11 +13,11 @@ namespace Brarito.Compression
                 var reader = new BinaryReader(@in);
                 using (var s = new MemoryStream())
                 {
-                    var binaryOs = new BZip2OutputStream(s);
-                    // No Close or Finish follows, so whatever BZip2OutputStream still buffers is
-                    // not written before the copy.
+                    var binaryOs = new BZip2OutputStream(s) { IsStreamOwner = false };
+                    // Close finishes the BZip2 stream, writing whatever is still buffered, and
+                    // leaves s open for the copy.
                     binaryOs.Write(reader.ReadBytes((int)@in.Length), 0, (int)@in.Length);
-                    binaryOs.Flush();
+                    binaryOs.Close();
                     var buffer = new byte[s.Length];
                     // Copies only s.Length bytes of the buffer, not its spare capacity.
                     Array.Copy(s.GetBuffer(), 0L, buffer, 0L, s.Length);
@@ -56,10 +56,10 @@ namespace Brarito.Compression
         public override void Compress(Stream source, Stream target)
         {
             var reader = new BinaryReader(source);
-            var gzipOs = new BZip2OutputStream(target);
+            var gzipOs = new BZip2OutputStream(target) { IsStreamOwner = false };
             // The entire source is read into memory first; its length must fit in an int.
             gzipOs.Write(reader.ReadBytes((int)source.Length), 0, (int)source.Length);
-            gzipOs.Flush();
+            gzipOs.Close();
         }
 
         public override void Decompress(Stream source, Stream target)

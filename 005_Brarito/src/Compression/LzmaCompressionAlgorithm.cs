@@ -62,7 +62,7 @@ namespace Brarito.Compression
                 true
             };
             // Setup encoder
-            var encoder = new Encoder();
+            var encoder = new SevenZip.Compression.LZMA.Encoder();
             encoder.SetCoderProperties(properties, values);
             encoder.WriteCoderProperties(target);
             // The length goes after the five property bytes as eight bytes, least significant
@@ -86,7 +86,7 @@ namespace Brarito.Compression
             {
                 throw new Exception(Message);
             }
-            var decoder = new Decoder();
+            var decoder = new SevenZip.Compression.LZMA.Decoder();
             decoder.SetDecoderProperties(properties);
             long fs = 0;
             for (var i = 0; i < 8; i++)

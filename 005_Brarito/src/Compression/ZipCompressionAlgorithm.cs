@@ -47,6 +47,7 @@ namespace Brarito.Compression
             {
                 var b = new byte[4096];
                 var adapter = new ZipInputStream(ms);
+                adapter.GetNextEntry();
                 while (true)
                 {
                     // Read returns 0 at the end of the first entry, which ends the loop.
@@ -89,6 +90,7 @@ namespace Brarito.Compression
         {
             var b = new byte[4096];
             var adapter = new ZipInputStream(source);
+            adapter.GetNextEntry();
             while (true)
             {
                 var size = adapter.Read(b, 0, 4096);

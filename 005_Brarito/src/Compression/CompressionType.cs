@@ -1,0 +1,11 @@
+namespace Brarito.Compression
+{
+    internal enum CompressionType
+    {
+        None,
+        GZip,
+        LZMA,
+        BZip2,
+        Zip
+    }
+}
