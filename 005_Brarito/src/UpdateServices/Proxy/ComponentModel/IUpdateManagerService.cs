@@ -1,0 +1,9 @@
+using Brarito.KioskEngine.ComponentModel;
+
+namespace Brarito.UpdateServices.Proxy.ComponentModel
+{
+  public interface IUpdateManagerService
+  {
+    ErrorList ForceSubscriptionPublish();
+  }
+}
