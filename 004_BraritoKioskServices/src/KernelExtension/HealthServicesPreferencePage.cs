@@ -64,6 +64,7 @@ namespace Brarito.KioskServices.KernelExtension
 			m_communicationsStatusTextBox.Text = HealthServicesProxy.Instance.IsOnline ? "Online" : "Offline";
 			m_simulateCommunicationsFailureCheckBox.Checked = HealthServicesProxy.Instance.SimulateCommunicationsFailure;
 			m_isLoaded = true;
+			m_timer.Start();
 		}
 
 		private void OnPing(object sender, EventArgs e)

@@ -90,9 +90,9 @@ namespace Brarito.KioskServices.Proxy
                     }
 
                     // OptIn methods
-                    if (requestMessage.ContainsKey("OptInItems") && requestMessage["OptInItems"] != null)
+                    if (requestMessage.ContainsKey("Items") && requestMessage["Items"] != null)
                     {
-                        var optList = requestMessage["OptInItems"] as ArrayList;
+                        var optList = requestMessage["Items"] as ArrayList;
                         foreach (var item in optList)
                         {
                             Dictionary<string, object> optItem = item as Dictionary<string, object>;

@@ -220,7 +220,7 @@ namespace Brarito.KioskServices.Proxy
                     catch (Exception ex)
                     {
                         LogHelper.Instance.Log("An unhandled exception was raised in MarketingOptinServicesProxy.PerformLiveCall.", ex);
-                        result.Properties["IsOnline"] = false;
+                        result.Properties["is_online"] = false;
                     }
                     finally
                     {

@@ -386,7 +386,7 @@ namespace Brarito.KioskServices.Proxy
         /// The opt-in is only queued locally at priority 200; a successful callback means the
         /// message was enqueued, not that the remote service accepted it.
         /// </summary>
-        public void KioskOptIn(string storeNumber, List<IOptInItem> optInItems, bool sendCardHash, RemoteServiceCallback callback)
+        public void KioskOptIn(string storeNumber, IList<IOptInItem> optInItems, bool sendCardHash, RemoteServiceCallback callback)
         {
             ThreadPool.QueueUserWorkItem(o =>
             {
