@@ -85,6 +85,7 @@ namespace Brarito.HAL.MSHALTester
             this.m_clearOutputButton.TabIndex = 5;
             this.m_clearOutputButton.Text = "Clear Output";
             this.m_clearOutputButton.UseVisualStyleBackColor = true;
+            this.m_clearOutputButton.Click += new System.EventHandler(this.m_clearOutputButton_Click);
             // 
             // configurationPanel1
             // 

@@ -234,6 +234,11 @@ namespace Brarito.HAL.MSHALTester
             }
         }
 
+        private void m_clearOutputButton_Click(object sender, EventArgs e)
+        {
+            m_outputBox.Items.Clear();
+        }
+
         private void m_exitButton_Click(object sender, EventArgs e)
         {
             DialogResult = DialogResult.OK;

@@ -106,7 +106,6 @@ namespace KioskEngine
 
             Lifecycle("PreLoad", h => h.PreLoad());
             Lifecycle("Load", h => h.Load());
-            RegisterSystemConfiguration();
             Lifecycle("Reset", h => h.Reset());
             Lifecycle("Activate", h => h.Activate());
             Console.WriteLine("ready; type help for the commands");
@@ -134,12 +133,20 @@ namespace KioskEngine
             }
         }
 
-        /// <summary>Registers the engine's system configuration (system.ini, key "system") once a configuration service is there.</summary>
+        private static bool m_systemConfigurationAdded;
+
+        /// <summary>
+        /// Registers the engine's system configuration (system.ini, key "system") as soon as an
+        /// extension's Load has registered a configuration service, so the extensions loaded after
+        /// it can read it.
+        /// </summary>
         private static void RegisterSystemConfiguration()
         {
             var configuration = Get<IConfigurationService>();
-            if (configuration != null)
-                Print("system configuration", configuration.Add("system", Path.Combine(DataFolder, "system.ini"), "general"));
+            if (configuration == null || m_systemConfigurationAdded)
+                return;
+            m_systemConfigurationAdded = true;
+            Print("system configuration", configuration.Add("system", Path.Combine(DataFolder, "system.ini"), "general"));
         }
 
         private static void Lifecycle(string step, Func<IKernelExtensionHost, ErrorList> call)
@@ -156,6 +163,7 @@ namespace KioskEngine
                     errors = new ErrorList { Error.NewError("ENG001", step + " threw", e) };
                 }
                 Print(extension.Name + " " + step, errors);
+                RegisterSystemConfiguration();
             }
         }
 

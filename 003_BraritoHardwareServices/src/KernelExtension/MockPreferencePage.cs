@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 
 using Brarito.KioskEngine.ComponentModel;
@@ -170,12 +171,21 @@ namespace Brarito.HardwareServices.KernelExtension
 
         private void OnExport(object sender, EventArgs e)
         {
-
+            var dialog = new SaveFileDialog { Filter = "Mock scripts (*.json)|*.json|All files (*.*)|*.*", DefaultExt = "json" };
+            if (dialog.ShowDialog() == DialogResult.OK)
+            {
+                File.WriteAllText(dialog.FileName, m_scripts.ToJson());
+            }
         }
 
         private void OnImport(object sender, EventArgs e)
         {
-
+            var dialog = new OpenFileDialog { Filter = "Mock scripts (*.json)|*.json|All files (*.*)|*.*" };
+            if (dialog.ShowDialog() == DialogResult.OK)
+            {
+                m_scripts.AddRange(File.ReadAllText(dialog.FileName).ToObject<List<Script>>());
+                RefreshList();
+            }
         }
 
         private void OnRefresh(object sender, EventArgs e)
@@ -204,7 +214,13 @@ namespace Brarito.HardwareServices.KernelExtension
             form.ScenarioName = script.Scenario;
             form.RunTime = script.RunTime;
             form.Code = script.Code;
-            form.ShowDialog();
+            if (form.ShowDialog() == DialogResult.OK)
+            {
+                script.Name = form.ScriptName;
+                script.Scenario = form.ScenarioName;
+                script.RunTime = form.RunTime;
+                script.Code = form.Code;
+            }
             RefreshList();
         }
 

@@ -76,7 +76,7 @@ namespace Brarito.TicketServices.Proxy
             }
         }
 
-        public ITicketDataTable GetData(string tableName, string filter1, long[] filterValues1, string filter2, Func<object, object, bool> filterExpression)
+        public ITicketDataTable GetData(string tableName, string filter1 = null, long[] filterValues1 = null, string filter2 = null, Func<object, object, bool> filterExpression = null)
         {
             var startTime = DateTime.Now;
 

@@ -498,10 +498,10 @@ namespace Brarito.TicketServices.Proxy
                                 HashedCardId = cardPrepService.GenerateCardHashId(),
 
                                 // The card holder's last name
-                                LastName = shoppingSession.ShoppingCart.FirstName,
+                                LastName = shoppingSession.ShoppingCart.LastName,
 
                                 // The card holder's first name
-                                FirstName = shoppingSession.ShoppingCart.LastName,
+                                FirstName = shoppingSession.ShoppingCart.FirstName,
 
                                 // Billing zip code
                                 PostalCode = shoppingSession.ShoppingCart.PostalCode,
@@ -848,8 +848,8 @@ namespace Brarito.TicketServices.Proxy
                         {
                             LogHelper.Instance.Log("Simulating call to ITicketServices.UpdateTicketLock");
 
-                            // If comm failure
-                            if (CommFailureUpdateTicketLock == true)
+                            // If server busy
+                            if (ServerBusyUpdateTicketLock == true)
                             {
                                 result.Success = false;
                                 RemoteServiceProviderInstruction instruction = new RemoteServiceProviderInstruction()
@@ -860,8 +860,8 @@ namespace Brarito.TicketServices.Proxy
                                 result.InnerInstructions.Add(instruction);
                                 result.Properties["response"] = "Server Busy";
                             }
-                            // If server busy
-                            else if (ServerBusyUpdateTicketLock == true)
+                            // If comm failure
+                            else if (CommFailureUpdateTicketLock == true)
                             {
                                 result.Success = false;
                                 RemoteServiceProviderInstruction instruction = new RemoteServiceProviderInstruction()
@@ -959,8 +959,8 @@ namespace Brarito.TicketServices.Proxy
                         {
                             LogHelper.Instance.Log("Simulating call to ITicketServices.ReleaseTicketLock");
 
-                            // If comm failure
-                            if (CommFailureReleaseTicketLock == true)
+                            // If server busy
+                            if (ServerBusyReleaseTicketLock == true)
                             {
                                 result.Success = false;
                                 RemoteServiceProviderInstruction instruction = new RemoteServiceProviderInstruction()
@@ -971,8 +971,8 @@ namespace Brarito.TicketServices.Proxy
                                 result.InnerInstructions.Add(instruction);
                                 result.Properties["response"] = "Server Busy";
                             }
-                            // If server busy
-                            else if (ServerBusyReleaseTicketLock == true)
+                            // If comm failure
+                            else if (CommFailureReleaseTicketLock == true)
                             {
                                 result.Success = false;
                                 RemoteServiceProviderInstruction instruction = new RemoteServiceProviderInstruction()
