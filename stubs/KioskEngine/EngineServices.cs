@@ -57,7 +57,7 @@ namespace KioskEngine
                     return defaultValue;
                 try
                 {
-                    return Json.ConvertToType<T>(value);
+                    return Json.Deserialize<T>(Json.Serialize(value));
                 }
                 catch (Exception)
                 {

@@ -78,11 +78,26 @@ namespace KioskEngine
         {
             var arguments = args.ToList();
             var at = arguments.IndexOf("--data");
-            DataFolder = Path.GetFullPath(at >= 0 ? arguments[at + 1] : "engine-data");
+            var dataFolder = at >= 0 ? arguments[at + 1] : "engine-data";
             if (at >= 0)
                 arguments.RemoveRange(at, 2);
+            var root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Engine).Assembly.Location), "../../../.."));
+            Start(dataFolder, arguments.Count > 0 ? arguments : DefaultExtensions.Select(p => Path.Combine(root, p)).ToList());
+            Console.WriteLine("ready; type help for the commands");
+            RunCommands(Console.In);
+            return 0;
+        }
+
+        /// <summary>
+        /// Registers the engine services over the data folder, loads the extension assemblies and
+        /// runs PreLoad, Load, Reset and Activate.
+        /// </summary>
+        internal static void Start(string dataFolder, IEnumerable<string> extensionPaths)
+        {
+            DataFolder = Path.GetFullPath(dataFolder);
             Directory.CreateDirectory(DataFolder);
-            var home = Path.GetDirectoryName(typeof(Engine).Assembly.Location);
+            // CodeBase, not Location: a test host runs the engine from a shadow copy.
+            var home = Path.GetDirectoryName(new Uri(typeof(Engine).Assembly.CodeBase).LocalPath);
             foreach (var file in new[] { "settings.json", "system.ini" })
                 if (!File.Exists(Path.Combine(DataFolder, file)))
                     File.Copy(Path.Combine(home, file), Path.Combine(DataFolder, file));
@@ -98,19 +113,15 @@ namespace KioskEngine
                 foreach (var serviceType in attribute.Types)
                     ServiceLocator.Instance.AddService(serviceType, service);
             }
+            m_systemConfigurationAdded = false;
 
-            var root = Path.GetFullPath(Path.Combine(home, "../../../.."));
-            var paths = arguments.Count > 0 ? arguments : DefaultExtensions.Select(p => Path.Combine(root, p)).ToList();
-            foreach (var path in paths)
+            foreach (var path in extensionPaths)
                 LoadAssembly(path);
 
             Lifecycle("PreLoad", h => h.PreLoad());
             Lifecycle("Load", h => h.Load());
             Lifecycle("Reset", h => h.Reset());
             Lifecycle("Activate", h => h.Activate());
-            Console.WriteLine("ready; type help for the commands");
-            RunCommands(Console.In);
-            return 0;
         }
 
         private static void LoadAssembly(string path)
@@ -244,14 +255,10 @@ namespace KioskEngine
         /// <summary>Calls the method with the JSON arguments given for its parameters in order (out parameters are skipped) and prints what it returns.</summary>
         private static void Invoke(MethodInfo method, object target, string argumentText)
         {
-            var values = ParseArguments(argumentText);
-            var parameters = method.GetParameters();
-            var arguments = new object[parameters.Length];
-            var next = 0;
-            for (var i = 0; i < parameters.Length; i++)
-                arguments[i] = parameters[i].IsOut ? null : Convert(next < values.Count ? values[next++] : null, parameters[i].ParameterType, parameters[i].Name);
-            var result = method.Invoke(target, arguments);
+            var arguments = ParseArguments(argumentText).ToArray();
+            var result = Invoke(method, target, ref arguments);
             Console.WriteLine(method.ReturnType == typeof(void) ? "returned" : "returned " + Format(result));
+            var parameters = method.GetParameters();
             for (var i = 0; i < parameters.Length; i++)
                 if (parameters[i].ParameterType.IsByRef)
                     Console.WriteLine("  {0} = {1}", parameters[i].Name, Format(arguments[i]));
@@ -284,6 +291,24 @@ namespace KioskEngine
             Invoke(generic == null ? method : method.MakeGenericMethod(generic), service, argumentText);
         }
 
+        /// <summary>Calls the method with the values given for its parameters in order (out parameters are skipped); arguments come back as the call left them.</summary>
+        private static object Invoke(MethodInfo method, object target, ref object[] arguments)
+        {
+            var parameters = method.GetParameters();
+            var values = arguments;
+            arguments = new object[parameters.Length];
+            var next = 0;
+            for (var i = 0; i < parameters.Length; i++)
+                arguments[i] = parameters[i].IsOut ? null : Convert(next < values.Length ? values[next++] : null, parameters[i].ParameterType, parameters[i].Name);
+            return method.Invoke(target, arguments);
+        }
+
+        /// <summary>Calls a registered kernel function as a script does and returns what it returns.</summary>
+        internal static object CallFunction(string name, params object[] arguments)
+        {
+            return Invoke(((KernelFunctionRegistry)Get<IKernelFunctionRegistryService>()).Functions[name], null, ref arguments);
+        }
+
         /// <summary>Reads the arguments as the items of one JSON array; a bare word stands for a function.</summary>
         private static List<object> ParseArguments(string text)
         {
@@ -298,6 +323,8 @@ namespace KioskEngine
         {
             if (type.IsByRef)
                 type = type.GetElementType();
+            if (type.IsInstanceOfType(value))
+                return value;
             if (type == typeof(LuaFunction))
                 return value == null ? null : new LuaFunction(args => { Console.WriteLine("{0} called with {1}", value, Format(args)); return new object[0]; });
             if (typeof(Delegate).IsAssignableFrom(type))

@@ -1,11 +1,13 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
-using Brarito.Core;
 using Brarito.IPC.Framework;
 using Brarito.KioskEngine.ComponentModel;
+using Brarito.UpdateManager.Client;
 using Brarito.UpdateServices.KernelExtension;
 using Brarito.UpdateServices.Proxy.ComponentModel;
+using KioskEngine;
 using Xunit;
 
 namespace Backend.Tests.UpdateServices
@@ -17,15 +19,20 @@ namespace Backend.Tests.UpdateServices
 
     public class UpdateServicesHostTests
     {
-        [Fact]
-        public void LoadRegistersServicesAndActivateListensForTheEngineCommand()
+        /// <summary>The engine stand-in over a new data folder, with 005's extension loaded and activated.</summary>
+        private static IKernelExtensionHost StartEngine()
         {
-            var host = new UpdateServicesHost();
-            Assert.Empty(host.Load());
-            Assert.NotNull(ServiceLocator.Instance.GetService<IConfigurationService>());
-            Assert.Empty(host.Activate());
+            Engine.Start(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), new[] { typeof(UpdateServicesHost).Assembly.Location });
+            return ((KernelExtensionService)Engine.Get<IKernelExtensionService>()).Loaded.Single().Host;
+        }
+
+        [Fact]
+        public void ActivateStartsTheConfigurationClientAndTheEngineListenerAndDeactivateStopsThem()
+        {
+            var host = StartEngine();
             try
             {
+                Assert.True(ConfigurationClient.Instance.IsStarted);
                 string reply = null;
                 for (var i = 0; i < 50 && reply == null; i++)
                 {
@@ -48,14 +55,17 @@ namespace Backend.Tests.UpdateServices
             {
                 Assert.Empty(host.Deactivate());
             }
-            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 7005));
+            Assert.False(ConfigurationClient.Instance.IsStarted);
         }
 
         [Fact]
-        public void ConfigurationServiceReadsRegisteredFilesAndReportsErrors()
+        public void ConfigurationServiceReadsTheSystemAndRegisteredFilesAndReportsErrors()
         {
-            new UpdateServicesHost().Load();
-            var service = ServiceLocator.Instance.GetService<IConfigurationService>();
+            StartEngine();
+            var service = Engine.Get<IConfigurationService>();
+            bool sellTickets;
+            Assert.True(service.TryGetValue("system", "SellTickets", out sellTickets));
+            Assert.True(sellTickets);
             var file = Path.GetTempFileName();
             File.WriteAllLines(file, new[] { "[general]", "Url=http://127.0.0.1:1/x", "[other]", "Count=3", "On=true" });
             Assert.Empty(service.Add("cfg", file, "general"));
@@ -77,8 +87,8 @@ namespace Backend.Tests.UpdateServices
         [Fact]
         public void ForceSubscriptionPublishReachesTheUpdateManagerOrReportsWhyNot()
         {
-            new UpdateServicesHost().Load();
-            var service = ServiceLocator.Instance.GetService<IUpdateManagerService>();
+            StartEngine();
+            var service = Engine.Get<IUpdateManagerService>();
             Assert.Equal("UMS001", Assert.Single(service.ForceSubscriptionPublish()).Code);
             var received = new List<string>();
             using (var manager = new IPCServiceHost(IPCProtocol.Parse("rcp://localhost:7004"), typeof(ForceDvdDataPublishCommand)))
