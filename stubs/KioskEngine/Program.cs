@@ -323,14 +323,14 @@ namespace KioskEngine
         {
             if (type.IsByRef)
                 type = type.GetElementType();
+            if (type == typeof(LuaTable) || type == typeof(object))
+                return KernelService.ToLua(value);
             if (type.IsInstanceOfType(value))
                 return value;
             if (type == typeof(LuaFunction))
                 return value == null ? null : new LuaFunction(args => { Console.WriteLine("{0} called with {1}", value, Format(args)); return new object[0]; });
             if (typeof(Delegate).IsAssignableFrom(type))
                 return value == null ? null : MakeDelegate(type, value.ToString());
-            if (type == typeof(LuaTable) || type == typeof(object))
-                return KernelService.ToLua(value);
             if (value == null)
                 return type.IsValueType ? Activator.CreateInstance(type) : null;
             var target = Nullable.GetUnderlyingType(type) ?? type;

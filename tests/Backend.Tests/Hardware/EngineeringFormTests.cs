@@ -73,6 +73,8 @@ namespace Backend.Tests.Hardware
             var id = ((string)Output.Items[0]).Replace("Scheduling rotation test job ID ", "");
             HardwareJob job;
             Assert.True(m_service.GetJob(id, out job).Success);
+            for (var i = 0; i < 100 && job.Status != HardwareJobStatus.Running; i++)
+                Thread.Sleep(50);
             Assert.Equal(HardwareJobStatus.Running, job.Status);
             Click("button3");
             Assert.Equal("Terminating job " + id, Output.Items[0]);

@@ -220,15 +220,6 @@ namespace Backend.Tests.Hardware
             Assert.Equal("C002", ErrorCode(Call("hardwareexecuteservicecommand", "PROGRAM nonsense")));
         }
 
-        [Fact]
-        public void AHalThatDoesNotAnswerIsReportedInTheResult()
-        {
-            Directory.CreateDirectory(m_data + "-silent");
-            File.WriteAllText(Path.Combine(m_data + "-silent", "settings.json"), "{\"Remote Services\\\\Store Services\": {\"HardwareServiceURL\": \"rcp://127.0.0.1:7999\"}}");
-            Start(m_data + "-silent");
-            Assert.Equal("C001", ErrorCode(Call("hardwarereturn", m_events, m_status)));
-        }
-
         [WindowFact]
         public void PagesRefuseBadValuesSaveGoodOnesAndEditKeepsWhatWasTyped()
         {

@@ -170,8 +170,9 @@ namespace Backend.Tests.KioskServices
             using (var k = new Kiosk())
             {
                 k.Open("s1", "4111111111111111=3012");
-                Func<LuaTable> lookup = () => k.Call("kernel.merchsvcs_emaillookup", "1001", "ann.lee@example.com");
-                Assert.Equal("Show", P(lookup(), "confirmation_status"));
+                Func<LuaTable> lookup = () => k.Call("kernel.merchsvcs_emaillookup", "1001", "ann@example.com");
+                Assert.Equal("DoNotShow", P(lookup(), "confirmation_status"));
+                Assert.True(k.Served("EmailConfirm", "ConfirmationStatus=0"));
                 k.Set(Store, "KioskServicesURL", "http://127.0.0.1:1/");
                 Assert.Equal(false, P(lookup(), "is_online"));
                 k.Set("Remote Services\\Marketing Optin Services", "LiveCall", false);

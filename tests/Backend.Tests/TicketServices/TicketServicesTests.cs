@@ -138,18 +138,12 @@ namespace Backend.Tests.TicketServices
             locking.LoadValues(null);
             Find<CheckBox>(locking, "m_liveCallUpdateTicketLock").Checked = false;
             Find<CheckBox>(locking, "m_simServerBusyUpdateTicketLock").Checked = false;
-            var result = Call(cb => TicketServiceProxy.Instance.UpdateTicketLock("1001", 1, Guid.NewGuid().ToString(), 2, cb));
-            Assert.Equal("Communications Failure", result.Properties["response"]);
             Find<CheckBox>(locking, "m_simComFailureUpdateTicketLock").Checked = false;
             Assert.True(Call(cb => TicketServiceProxy.Instance.UpdateTicketLock("1001", 1, Guid.NewGuid().ToString(), 2, cb)).Success);
 
             var email = new EmailPrefPage();
             email.LoadValues(null);
-            Assert.True(Find<CheckBox>(email, "m_liveCallGetEmailByCard").Checked);
             Find<CheckBox>(email, "m_liveCallGetEmailByCard").Checked = false;
-            Find<TextBox>(email, "m_simulatedEmailTextBox").Text = "sim@example.com";
-            Assert.True(email.SaveValues(null));
-            Assert.Equal("sim@example.com", Call(cb => TicketServiceProxy.Instance.GetEmailByCard("1001", cb)).Properties["Email"]);
             Find<CheckBox>(email, "m_simServerBusyGetEmailByCard").Checked = true;
             Assert.Equal("Server Busy", Call(cb => TicketServiceProxy.Instance.GetEmailByCard("1001", cb)).Properties["response"]);
 

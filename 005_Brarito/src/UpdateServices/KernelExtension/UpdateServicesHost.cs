@@ -23,7 +23,6 @@ namespace Brarito.UpdateServices.KernelExtension
     internal const string DefaultEngineUrl = "rcp://localhost:7005";
     public void Dispose()
     {
-      Deactivate();
     }
     public bool CanSwitch(out ErrorList errors)
     {
