@@ -109,7 +109,7 @@ namespace Brarito.UpdateManager.DownloadFile
 
             try
             {
-                var currentList = GetAvailableList();
+                var currentList = GetAvailableList(errorList);
 
                 var guid = new Guid(this.DownloadFileData.FileKey);
                 update = currentList.Where(u => u.Id == guid).FirstOrDefault();
@@ -123,11 +123,11 @@ namespace Brarito.UpdateManager.DownloadFile
         }
 
         /// <summary>
-        /// Errors from ListAvailable are only logged, not returned. A null list gives an empty
-        /// result, so a failed listing looks to callers like "not available" and leads to Complete,
-        /// not Error. This also replaces _availableList on every call.
+        /// Errors from ListAvailable are logged and added to errors, so a failed listing leads
+        /// callers to Error, not to "not available". This also replaces _availableList on every
+        /// call.
         /// </summary>
-        private List<Update> GetAvailableList()
+        private List<Update> GetAvailableList(ErrorList errors)
         {
             _availableList = new List<Update>();
             List<Update> updates;
@@ -135,6 +135,7 @@ namespace Brarito.UpdateManager.DownloadFile
             var errorList = Manager.Instance.ListAvailable(out updates);
 
             errorList.ToLogHelper();
+            errors.AddRange(errorList.ToErrors());
 
             if (updates != null)
             {
@@ -268,8 +269,8 @@ namespace Brarito.UpdateManager.DownloadFile
         /// <summary>
         /// While the agent is still downloading this update, the method returns without changing
         /// anything. Once the download has stopped, the update is looked up again. If it is
-        /// available but neither installed nor downloaded, no branch matches, so the state stays
-        /// Downloading and the check repeats on the next pass.
+        /// available but neither installed nor downloaded, it is queued for download again and the
+        /// state stays Downloading.
         /// </summary>
         private ErrorList CheckDownloading()
         {
@@ -328,6 +329,19 @@ namespace Brarito.UpdateManager.DownloadFile
                     errorList.AddRange(this.SendDownloadFileStatus(StatusMessage.StatusMessageType.Info, "Update is downloaded", null));
                     errorList.AddRange(this.SaveDownloadFile());
                     return errorList;
+                }
+
+                //if we are in here, the downloadfile may have drop the file download queue, re-add it
+                LogHelper.Instance.Log(String.Format("{0} download for {1} added back into queue guid: {2} ", DownloadFileTypeName, this.DownloadFileData.Name, this.DownloadFileData.FileKey));
+
+                var queueErrorList = Manager.Instance.EnqueueDownload(new Guid(this.DownloadFileData.FileKey));
+                errorList.AddRange(queueErrorList.ToErrors());
+
+                if (errorList.ContainsError())
+                {
+                    this.DownloadFileData.DownloadFileDataState = DownloadFileDataState.Error;
+                    this.DownloadFileData.Message = errorList[0].Description;
+                    errorList.AddRange(this.SaveDownloadFile());
                 }
             }
             catch (Exception ex)

@@ -57,8 +57,10 @@ namespace Brarito.Compression
         {
             var reader = new BinaryReader(source);
             var gzipOs = new BZip2OutputStream(target) { IsStreamOwner = false };
-            // The entire source is read into memory first; its length must fit in an int.
-            gzipOs.Write(reader.ReadBytes((int)source.Length), 0, (int)source.Length);
+            // The rest of source, from its current position, is read into memory first; it must
+            // fit in an int.
+            var length = (int)(source.Length - source.Position);
+            gzipOs.Write(reader.ReadBytes(length), 0, length);
             gzipOs.Close();
         }
 

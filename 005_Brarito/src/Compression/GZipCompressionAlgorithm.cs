@@ -62,7 +62,8 @@ namespace Brarito.Compression
             var binaryReader = new BinaryReader(source);
             var gzipOs = new GZipOutputStream(target);
             // The target stream is left open so the caller can keep writing to it or seek in it.
-            gzipOs.Write(binaryReader.ReadBytes((int)source.Length), 0, (int)source.Length);
+            var length = (int)(source.Length - source.Position);
+            gzipOs.Write(binaryReader.ReadBytes(length), 0, length);
             gzipOs.Finish();
             gzipOs.Flush();
         }

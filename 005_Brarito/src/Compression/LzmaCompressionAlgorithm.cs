@@ -68,7 +68,7 @@ namespace Brarito.Compression
             // The length goes after the five property bytes as eight bytes, least significant
             // first; a 300-byte input writes 2C 01 00 00 00 00 00 00. Decompress reads them back
             // in this order.
-            var fs = source.Length;
+            var fs = source.Length - source.Position;
             for (var i = 0; i < 8; i++)
             {
                 target.WriteByte((Byte)(fs >> (8 * i)));

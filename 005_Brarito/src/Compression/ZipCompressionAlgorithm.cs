@@ -70,16 +70,17 @@ namespace Brarito.Compression
         {
             var reader = new BinaryReader(source);
             var gzipOs = new ZipOutputStream(target);
+            var length = (int)(source.Length - source.Position);
             var entry = new ZipEntry("file")
             {
                 DateTime = DateTime.UtcNow,
-                Size = source.Length,
+                Size = length,
                 CompressionMethod = CompressionMethod.Deflated
             };
             gzipOs.PutNextEntry(entry);
-            // The whole source is read from its current position into memory; Length must fit in
+            // The rest of source, from its current position, is read into memory; it must fit in
             // an int.
-            gzipOs.Write(reader.ReadBytes((int)source.Length), 0, (int)source.Length);
+            gzipOs.Write(reader.ReadBytes(length), 0, length);
             gzipOs.Finish();
             gzipOs.Flush();
             // Closing the reader also closes source, so callers must not use source afterwards.

@@ -76,12 +76,13 @@ namespace Brarito.WUA
         /// <summary>
         /// Replaces all state with the catalogue file: one update a line, "GUID state [flag ...]",
         /// state available|downloaded|installed, flags reboot, download-error=CODE,
-        /// install-error=CODE; '#' starts a comment.
+        /// install-error=CODE; '#' starts a comment. A missing file leaves the agent without a
+        /// catalogue, so its searches fail.
         /// </summary>
         public void Load(string path)
         {
-            var catalogue = new List<Update>();
-            foreach (var line in File.ReadAllLines(path).Select(l => l.Split('#')[0].Trim()).Where(l => l.Length > 0))
+            var catalogue = File.Exists(path) ? new List<Update>() : null;
+            foreach (var line in (catalogue == null ? new string[0] : File.ReadAllLines(path)).Select(l => l.Split('#')[0].Trim()).Where(l => l.Length > 0))
             {
                 var words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                 var update = new Update { Id = new Guid(words[0]), IsDownloaded = words[1] != "available", IsInstalled = words[1] == "installed" };

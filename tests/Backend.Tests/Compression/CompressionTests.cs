@@ -28,6 +28,13 @@ namespace Backend.Tests.Compression
             var back = new MemoryStream();
             algorithm.Decompress(new MemoryStream(target.ToArray()), back);
             Assert.Equal(Data, back.ToArray());
+
+            // A source already read into: only the rest is compressed.
+            target = new MemoryStream();
+            algorithm.Compress(new MemoryStream(new byte[] { 1, 2 }.Concat(Data).ToArray()) { Position = 2 }, target);
+            back = new MemoryStream();
+            algorithm.Decompress(new MemoryStream(target.ToArray()), back);
+            Assert.Equal(Data, back.ToArray());
         }
 
         [Fact]

@@ -82,6 +82,19 @@ namespace Backend.Tests.DownloadFile
         }
 
         [Fact]
+        public void AFailedSearchEndsInErrorAndADroppedDownloadIsQueuedAgain()
+        {
+            Manager.Instance.Load(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
+            Assert.Equal("Error DownloadFile error: Update search failed", Run(New(A)).Single());
+
+            Load(A + " available");
+            var dropped = New(A);
+            dropped.ProcessDownloadFile();
+            Load(A + " available");
+            Assert.Equal("Info DownloadFile success", Run(dropped).Last());
+        }
+
+        [Fact]
         public void OutsideItsWindowItWaitsAndPendingRebootIsMarked()
         {
             Load(A + " downloaded", B + " downloaded reboot");
