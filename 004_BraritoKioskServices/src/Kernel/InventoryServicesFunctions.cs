@@ -222,6 +222,9 @@ namespace Brarito.KioskServices.Kernel {
       var service = ServiceLocator.Instance.GetService<IInventoryServices>();
       if ( service == null || items == null )
         return;
+      // The outer table is disposed when this method ends, even when an item throws, so scripts
+      // must not reuse it after the call.
+      using var outerTable = items;
       foreach ( object key in items.Keys )
       {
         var table = items[key] as LuaTable;
@@ -231,6 +234,8 @@ namespace Brarito.KioskServices.Kernel {
         }
         else
         {
+          // Each item table is disposed when it is done, whether it is accepted, skipped or throws.
+          using var itemTable = table;
           var deckObj = table["deck"];
           // deck and slot stay null when absent; Convert throws on values it cannot turn into
           // numbers.
@@ -251,13 +256,9 @@ namespace Brarito.KioskServices.Kernel {
           {
             // An absent or unknown status defaults to In.
             inventoryItems.Add( service.CreateInventoryItem( barcode, deck, slot, Enum<InventoryItemStatus>.ParseIgnoringCase( Convert.ToString( table[ "status" ] ), InventoryItemStatus.In ) ) );
-            // Only accepted item tables are disposed; skipped ones are left as they are.
-            table.Dispose();
           }
         }
       }
-      // The outer table is disposed here, so scripts must not reuse it after the call.
-      items.Dispose();
     }
     #endregion
   }

@@ -51,14 +51,15 @@ namespace Brarito.KioskServices.KernelExtension
             m_usersListView.Items.Clear();
             foreach (var user in AuthenticationServicesProxy.Instance.Users)
             {
-                // Each entry is stored as "name|response". Removing empty parts means an entry
-                // with an empty name or response has fewer than two parts and is skipped.
-                var kvp = user.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+                // Each entry is stored as "name|response". The response never holds '|', so the
+                // last '|' ends the name, which may hold '|' itself. An entry with an empty name
+                // or response is skipped.
+                var separator = user.LastIndexOf('|');
                 // should always hold a user and response type
-                if (kvp.Length >= 2)
+                if (separator > 0 && separator < user.Length - 1)
                 {
-                    var item = new ListViewItem(kvp[0]);
-                    item.SubItems.Add(kvp[1]);
+                    var item = new ListViewItem(user.Substring(0, separator));
+                    item.SubItems.Add(user.Substring(separator + 1));
                     m_usersListView.Items.Add(item);
                 }
             }
@@ -136,7 +137,7 @@ namespace Brarito.KioskServices.KernelExtension
             var users = new List<string>();
             foreach (ListViewItem item in m_usersListView.Items)
             {
-                // This must keep the "name|response" shape that LoadValues splits on '|'.
+                // This must keep the "name|response" shape that LoadValues splits at the last '|'.
                 users.Add(string.Format("{0}|{1}", item.SubItems[0].Text, item.SubItems[1].Text));
             }
             AuthenticationServicesProxy.Instance.Users = users.ToArray();

@@ -78,15 +78,16 @@ namespace Brarito.KioskServices.KernelExtension
             foreach (string item in PromotionServicesProxy.Instance.PromoCodes)
             {
                 // RemoveEmptyEntries drops empty fields, so an entry with fewer than four
-                // non-empty fields is skipped and any fields past the fourth are ignored. For
-                // example, "A||X|Y" yields three tokens and is not listed.
+                // non-empty fields is skipped. For example, "A||X|Y" yields three tokens and is
+                // not listed. The last three fields never hold '|', so any fields before them
+                // belong to a code that holds '|'.
                 string[] tokens = item.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
                 if (tokens.Length >= 4)
                 {
-                    ListViewItem lvItem = new ListViewItem(tokens[0]);
-                    lvItem.SubItems.Add(tokens[1]);
-                    lvItem.SubItems.Add(tokens[2]);
-                    lvItem.SubItems.Add(tokens[3]);
+                    ListViewItem lvItem = new ListViewItem(string.Join("|", tokens, 0, tokens.Length - 3));
+                    lvItem.SubItems.Add(tokens[tokens.Length - 3]);
+                    lvItem.SubItems.Add(tokens[tokens.Length - 2]);
+                    lvItem.SubItems.Add(tokens[tokens.Length - 1]);
 
                     m_promoCodeListView.Items.Add(lvItem);
                 }

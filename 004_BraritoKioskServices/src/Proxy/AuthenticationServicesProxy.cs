@@ -207,7 +207,8 @@ namespace Brarito.KioskServices.Proxy
           {
             Interlocked.Increment(ref this.m_working);
             int num = new Random().Next(1, 5);
-            new AutoResetEvent(false).WaitOne(num * 1000);
+            using AutoResetEvent autoResetEvent = new AutoResetEvent(false);
+            autoResetEvent.WaitOne(num * 1000);
             remoteServiceResult.Properties["store_number"] = (object) storeNumber;
             if (this.SimulateServerBusyError)
             {
@@ -284,10 +285,10 @@ namespace Brarito.KioskServices.Proxy
         return;
       foreach (string str in this.Users)
       {
-        string[] strArray = str.Split(new char[1]{ '|' }, StringSplitOptions.RemoveEmptyEntries);
-        if (strArray.Length >= 2 && string.Compare(strArray[0], userName, true) == 0)
+        int length = str.LastIndexOf('|');
+        if (length > 0 && length < str.Length - 1 && string.Compare(str.Substring(0, length), userName, true) == 0)
         {
-          response = Enum<AuthenticationResponse>.ParseIgnoringCase(strArray[1], AuthenticationResponse.Valid);
+          response = Enum<AuthenticationResponse>.ParseIgnoringCase(str.Substring(length + 1), AuthenticationResponse.Valid);
           break;
         }
       }

@@ -14,9 +14,9 @@ namespace Brarito.KioskServices.Proxy
     internal class DigitalServicesProxy : IDigitalServices
     {
         /// <summary>
-        /// Count of background calls in progress, changed only through Interlocked. Each worker
-        /// increments it inside its try and decrements it in the innermost finally, so the count
-        /// returns to zero even when the callback enqueue throws.
+        /// Count of background calls in progress, changed only through Interlocked. Each call
+        /// increments it before queueing its worker, which decrements it in the innermost
+        /// finally, so the count returns to zero even when the callback enqueue throws.
         /// </summary>
         private int m_working;
 
@@ -205,7 +205,7 @@ namespace Brarito.KioskServices.Proxy
 
         /// <summary>
         /// True only when no GetCustomer, CreateRBIFreeTrial or GetCustomerCredits worker is
-        /// running, because each of them holds m_working above zero until its callback has been
+        /// queued or running, because each of them holds m_working above zero until its callback has been
         /// queued.
         /// </summary>
         public bool CanSwitch()
@@ -240,6 +240,7 @@ namespace Brarito.KioskServices.Proxy
         /// </summary>
         public void GetCustomer(string sessionId, string cardId, RemoteServiceCallback completeCallback)
         {
+            Interlocked.Increment(ref m_working);
             ThreadPool.QueueUserWorkItem(delegate
             {
                 using var executionTimer = new ExecutionTimer();
@@ -251,7 +252,6 @@ namespace Brarito.KioskServices.Proxy
                 IShoppingSession session = service.GetSession(sessionId);
                 try
                 {
-                    Interlocked.Increment(ref m_working);
                     if (LiveCall)
                     {
                         LogHelper.Instance.Log("Live call to remote IDigitalServices.GetCustomer, URL: {0}", KioskServicesProxy.Instance.Url);
@@ -303,7 +303,7 @@ namespace Brarito.KioskServices.Proxy
                         // blocks on an event that is never set, which acts as a simulated network
                         // delay.
                         int num = random.Next(1, 3);
-                        AutoResetEvent autoResetEvent = new AutoResetEvent(initialState: false);
+                        using AutoResetEvent autoResetEvent = new AutoResetEvent(initialState: false);
                         autoResetEvent.WaitOne(num * 1000);
                         // Server busy is checked before communications failure, so if both
                         // settings are on, the busy result wins.
@@ -373,6 +373,7 @@ namespace Brarito.KioskServices.Proxy
         /// </summary>
         public void CreateRBIFreeTrial(string sessionId, string emailAddress, string status, RemoteServiceCallback completeCallback)
         {
+            Interlocked.Increment(ref m_working);
             ThreadPool.QueueUserWorkItem(delegate
             {
                 using var executionTimer = new ExecutionTimer();
@@ -381,7 +382,6 @@ namespace Brarito.KioskServices.Proxy
                 IShoppingSession session = service.GetSession(sessionId);
                 try
                 {
-                    Interlocked.Increment(ref m_working);
                     if (LiveCall)
                     {
                         LogHelper.Instance.Log("Live call to remote IDigitalServices.CreateRBIFreeTrial, URL: {0}", KioskServicesProxy.Instance.Url);
@@ -434,7 +434,7 @@ namespace Brarito.KioskServices.Proxy
                         LogHelper.Instance.Log("Simulating call to IDigitalServices.CreateRBIFreeTrial.");
                         Random random = new Random();
                         int num = random.Next(1, 3);
-                        AutoResetEvent autoResetEvent = new AutoResetEvent(initialState: false);
+                        using AutoResetEvent autoResetEvent = new AutoResetEvent(initialState: false);
                         autoResetEvent.WaitOne(num * 1000);
                         if (SimulateServerBusyError)
                         {
@@ -507,6 +507,7 @@ namespace Brarito.KioskServices.Proxy
                 LogHelper.Instance.Log("The specified shopping session does not exist: {0}", sessionId);
                 return;
             }
+            Interlocked.Increment(ref m_working);
             ThreadPool.QueueUserWorkItem(delegate
             {
                 RemoteServiceResult result = new RemoteServiceResult();
@@ -516,7 +517,6 @@ namespace Brarito.KioskServices.Proxy
                 result.Properties["stand_alone"] = StoreServicesProxy.Instance.IsStandAlone;
                 try
                 {
-                    Interlocked.Increment(ref m_working);
                     LogHelper.Instance.Log("Enqeue call to remote IDigitalServices.GetCustomerCredits");
                     ITrackDataService service2 = ServiceLocator.Instance.GetService<ITrackDataService>();
                     var message = new
@@ -658,6 +658,7 @@ namespace Brarito.KioskServices.Proxy
                 {
                     LogHelper.Instance.Log("An unhandled exception was raised in DigitalServicesProxy.GetCustomerCredits.", ex);
                     result.Properties["response"] = DigitalServicesResponse.Error.ToString();
+                    result.Success = false;
                     result.Properties["is_online"] = false;
                 }
                 finally
@@ -691,6 +692,7 @@ namespace Brarito.KioskServices.Proxy
         {
             IShoppingSessionService service = ServiceLocator.Instance.GetService<IShoppingSessionService>();
             IShoppingSession session = service.GetSession(sessionId);
+            Interlocked.Increment(ref m_working);
             ThreadPool.QueueUserWorkItem(delegate
             {
                 LogHelper.Instance.Log("Simulating call to IDigitalServices.GetCustomerCredits.");
@@ -700,11 +702,10 @@ namespace Brarito.KioskServices.Proxy
                 {
                     try
                     {
-                        Interlocked.Increment(ref m_working);
                         Random random = new Random();
                         // Waits 1 to 4 seconds, since the upper bound of Next is exclusive.
                         int num = random.Next(1, 5);
-                        AutoResetEvent autoResetEvent = new AutoResetEvent(initialState: false);
+                        using AutoResetEvent autoResetEvent = new AutoResetEvent(initialState: false);
                         autoResetEvent.WaitOne(num * 1000);
                         if (SimulateServerBusyError)
                         {
@@ -769,6 +770,7 @@ namespace Brarito.KioskServices.Proxy
                     {
                         LogHelper.Instance.Log("An unhandled exception was raised in DigitalServicesProxy.GetCustomerCredits.", ex);
                         result.Properties["response"] = DigitalServicesResponse.Error.ToString();
+                        result.Success = false;
                         result.Properties["is_online"] = false;
                     }
                     finally

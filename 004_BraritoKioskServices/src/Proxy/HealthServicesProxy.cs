@@ -188,11 +188,11 @@ namespace Brarito.KioskServices.Proxy
                         // recipients value is empty, so nothing is sent unless it is set.
                         if (Recipients != null && Recipients != string.Empty)
                         {
-                            var mailMessage = new MailMessage("kiosk-alerts@mailer.example", 
+                            using var mailMessage = new MailMessage("kiosk-alerts@mailer.example", 
                                 Recipients, 
                                 string.Format("Test Alert: {0}, Kiosk ID: {1}, Date Time: {2}", alertType, storeNumber, dateTime), 
                                 message);
-                            var smtpClient = new SmtpClient(SmtpServer);
+                            using var smtpClient = new SmtpClient(SmtpServer);
                             smtpClient.Send(mailMessage);
                         } else LogHelper.Instance.Log("> recipient list for simulated SendAlert was empty, email was not sent.");
                     }
@@ -266,11 +266,11 @@ namespace Brarito.KioskServices.Proxy
                         LogHelper.Instance.Log("Simulating enqueue to IHealthServices.SendAuditEvent");
                         // Unlike SendAlert, this path does not check for empty recipients. A
                         // failed send is caught and logged below.
-                        var mailMessage = new MailMessage("kiosk-alerts@mailer.example", 
+                        using var mailMessage = new MailMessage("kiosk-alerts@mailer.example", 
                             Recipients, 
                             string.Format("Test Audit Event: {0}, Kiosk ID: {1}, Date Time: {2}, User Name: {3}, Source: {4}", eventType, storeNumber, logDate, userName, source), 
                             message);
-                        var smtpClient = new SmtpClient(SmtpServer);
+                        using var smtpClient = new SmtpClient(SmtpServer);
                         smtpClient.Send(mailMessage);
                     }
                 } catch (Exception ex)

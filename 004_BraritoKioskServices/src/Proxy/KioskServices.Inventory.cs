@@ -10,8 +10,8 @@ namespace Brarito.KioskServices.Proxy
     internal class InventoryServicesProxy : ComponentModel.IInventoryServices
     {
         /// <summary>
-        /// Count of pool-thread work items that have entered their try but not yet reached the
-        /// final decrement.
+        /// Count of pool-thread work items that have been queued but not yet reached the final
+        /// decrement.
         /// </summary>
         private int m_working = 0;
 
@@ -47,6 +47,10 @@ namespace Brarito.KioskServices.Proxy
         /// </summary>
         public void Return(string storeNumber, ComponentModel.ReturnType returnType, string barcode, int deck, int slot, string returnTime, ComponentModel.RemoteServiceCallback callback)
         {
+          // The in-flight count goes up before the work is queued. Every path of the worker then
+          // reaches the matching decrement in the inner finally, so CanSwitch sees zero only
+          // after the callback is queued.
+          Interlocked.Increment(ref m_working);
           System.Threading.ThreadPool.QueueUserWorkItem((o) =>
           {
               Brarito.KioskEngine.ComponentModel.ErrorList errors = null;
@@ -55,10 +59,6 @@ namespace Brarito.KioskServices.Proxy
             
                   try
                   {
-                        // The in-flight count goes up before any work that can throw. Every path
-                        // then reaches the matching decrement in the inner finally, so CanSwitch
-                        // sees zero only after the callback is queued.
-                        int remaining = Interlocked.Increment(ref m_working); 
                     LogHelper.Instance.Log("Enqueue call to remote IInventoryServices.Return, URL: {0}", KioskServicesProxy.Instance.Url);
                       // The unique id for this message
                       Guid id = Guid.NewGuid();
@@ -144,6 +144,7 @@ namespace Brarito.KioskServices.Proxy
           /// </summary>
           public void BackwardsDiscReturn(string storeNumber, ComponentModel.ReturnType returnType, string barcode, int deck, int slot, string returnTime, ComponentModel.RemoteServiceCallback callback)
           {
+              Interlocked.Increment(ref m_working);
               System.Threading.ThreadPool.QueueUserWorkItem((o) =>
               {
                   Brarito.KioskEngine.ComponentModel.ErrorList errors = null;                  
@@ -152,7 +153,6 @@ namespace Brarito.KioskServices.Proxy
 
                       try
                       {
-                          int remaining = Interlocked.Increment(ref m_working);
                           LogHelper.Instance.Log("Enqueue call to remote IInventoryServices.BackwardsDiscReturn, URL: {0}", KioskServicesProxy.Instance.Url);
 
                           // Guaranteed Queue
@@ -223,6 +223,7 @@ namespace Brarito.KioskServices.Proxy
         /// </summary>
         public void Snapshot(string storeNumber, ReadOnlyCollection<ComponentModel.IInventoryItem> items, ComponentModel.RemoteServiceCallback callback)
         {
+          Interlocked.Increment(ref m_working);
           System.Threading.ThreadPool.QueueUserWorkItem((o) =>
           {
             ErrorList errors = null;
@@ -230,7 +231,6 @@ namespace Brarito.KioskServices.Proxy
             int qid = 0;            
             try
             {
-                int remaining = Interlocked.Increment(ref m_working);
                 LogHelper.Instance.Log("Enqueue call to remote IInventoryServices.SoftSync, URL: {0}", KioskServicesProxy.Instance.Url);
 
                 // Guaranteed Queue
@@ -305,6 +305,7 @@ namespace Brarito.KioskServices.Proxy
         /// </summary>
         public void SnapshotImmediate(string storeNumber, ReadOnlyCollection<ComponentModel.IInventoryItem> items, ComponentModel.RemoteServiceCallback callback)
         {
+          Interlocked.Increment(ref m_working);
           System.Threading.ThreadPool.QueueUserWorkItem((o) =>
           {
               using (ExecutionTimer timer = new ExecutionTimer())
@@ -316,7 +317,6 @@ namespace Brarito.KioskServices.Proxy
                   RemoteServiceResult remoteResult = new RemoteServiceResult();
                   try
                   {
-                      int remaining = Interlocked.Increment(ref m_working);
                       LogHelper.Instance.Log("Live call to remote IInventoryServices.SnapshotImmediate, URL: {0}", KioskServicesProxy.Instance.Url);
 
                       IMacroService macro = ServiceLocator.Instance.GetService<IMacroService>();
@@ -377,6 +377,7 @@ namespace Brarito.KioskServices.Proxy
         /// </summary>
         public void GetRentalCount(string storeNumber, ComponentModel.RemoteServiceCallback completeCallback)
         {
+          Interlocked.Increment(ref m_working);
           ThreadPool.QueueUserWorkItem((o) =>
           {
             using (ExecutionTimer timer = new ExecutionTimer())
@@ -391,7 +392,6 @@ namespace Brarito.KioskServices.Proxy
 
               try
               {
-                int remaining = Interlocked.Increment(ref m_working);
                 // With LiveCall off, no request is sent and the result reports success with a
                 // count of 0.
                 if (this.LiveCall)
@@ -474,12 +474,12 @@ namespace Brarito.KioskServices.Proxy
         /// </summary>
         public void MarkAsUnplayable(string storeNumber, string barcode, string email, string returnTime, ComponentModel.RemoteServiceCallback completeCallback)
         {
+          Interlocked.Increment(ref m_working);
           System.Threading.ThreadPool.QueueUserWorkItem((o) =>
           {
             RemoteServiceResult remoteResult = new RemoteServiceResult();
             try
             {
-                int remaining = Interlocked.Increment(ref m_working);
                 LogHelper.Instance.Log("Enqueue call to remote IInventoryServices.UnplayableReturn, URL: {0}", KioskServicesProxy.Instance.Url);
 
                 IDictionary<string, object> result = KioskServicesProxy.Instance.ExecuteMessage(new
@@ -528,12 +528,12 @@ namespace Brarito.KioskServices.Proxy
         /// </summary>
         public void UpdateFraudStatus(string storeNumber, string barcode, string isFraud, string readTime, ComponentModel.RemoteServiceCallback completeCallback)
         {
+          Interlocked.Increment(ref m_working);
           System.Threading.ThreadPool.QueueUserWorkItem((o) =>
           {
             RemoteServiceResult remoteResult = new RemoteServiceResult();
             try
             {
-                int remaining = Interlocked.Increment(ref m_working);
                 LogHelper.Instance.Log("Enqueue call to remote IInventoryServices.UpdateFraudStatus, URL: {0}", KioskServicesProxy.Instance.Url);
 
                 // Parse time
@@ -593,12 +593,12 @@ namespace Brarito.KioskServices.Proxy
         /// </summary>
         public void FmaDiscAction(string storeNumber, string username, string jobName, string jobTimeStamp, List<Dictionary<string, string>> actionList, ComponentModel.RemoteServiceCallback completeCallback)
         {
+          Interlocked.Increment(ref m_working);
           System.Threading.ThreadPool.QueueUserWorkItem((o) =>
           {
             RemoteServiceResult remoteResult = new RemoteServiceResult();
             try
             {
-                int remaining = Interlocked.Increment(ref m_working);
                 LogHelper.Instance.Log("Enqueue call to remote IInventoryServices.FmaDiscAction, URL: {0}", KioskServicesProxy.Instance.Url);
 
                 // Parse time

@@ -137,7 +137,7 @@ namespace Brarito.KioskServices.Proxy
 
                             // Return a date representing now...
                             Dictionary<string, object> innerValues = new Dictionary<string, object>();
-                            DateTime dt = DateTime.Now;
+                            DateTime dt = DateTime.UtcNow;
                             innerValues.Add("theDate", dt.Ticks);
                             innerValues.Add("dateTimeKind", "Utc");
                             innerValues.Add("dateString", dt.ToString("yyyy-MM-ddTHH:mm:ss"));

@@ -317,7 +317,7 @@ namespace Brarito.KioskServices.Proxy
                                     result.Properties["confirmation_status"] = ConfirmationStatus.DoNotShow.ToString();
 
                                     // Add a little delay - to simulate call-ahead
-                                    var pause = new AutoResetEvent(false);
+                                    using var pause = new AutoResetEvent(false);
                                     pause.WaitOne(1000);
                                 }
                             }
@@ -327,7 +327,7 @@ namespace Brarito.KioskServices.Proxy
                                 // Wait for a random period of time (between 1-2 seconds) to act as if we're calling out over the net.
                                 var random = new Random();
                                 int waitInterval = random.Next(1, 3);
-                                var waitHandle = new AutoResetEvent(false);
+                                using var waitHandle = new AutoResetEvent(false);
                                 waitHandle.WaitOne(waitInterval * 1000);
                                 result.Properties["store_number"] = session.StoreNumber;
                                 result.Properties["first_name"] = session.ShoppingCart.FirstName;
@@ -588,7 +588,7 @@ namespace Brarito.KioskServices.Proxy
                                     result.Properties["confirmation_status"] = ConfirmationStatus.DoNotShow.ToString();
 
                                     // Add a little delay - to simulate call-ahead
-                                    var pause = new AutoResetEvent(false);
+                                    using var pause = new AutoResetEvent(false);
                                     pause.WaitOne(1000);
                                 }
                             }
@@ -598,7 +598,7 @@ namespace Brarito.KioskServices.Proxy
                                 // Wait for a random period of time (between 1-2 seconds) to act as if we're calling out over the net.
                                 var random = new Random();
                                 int waitInterval = random.Next(1, 3);
-                                var waitHandle = new AutoResetEvent(false);
+                                using var waitHandle = new AutoResetEvent(false);
                                 waitHandle.WaitOne(waitInterval * 1000);
                                 result.Properties["store_number"] = session.StoreNumber;
                                 result.Properties["first_name"] = session.ShoppingCart.FirstName;
@@ -860,7 +860,7 @@ namespace Brarito.KioskServices.Proxy
                                     result.Properties["confirmation_status"] = ConfirmationStatus.DoNotShow.ToString();
 
                                     // Add a little delay - to simulate call-ahead
-                                    var pause = new AutoResetEvent(false);
+                                    using var pause = new AutoResetEvent(false);
                                     pause.WaitOne(1000);
                                 }
                             }
@@ -870,7 +870,7 @@ namespace Brarito.KioskServices.Proxy
                                 // Wait for a random period of time (between 1-2 seconds) to act as if we're calling out over the net.
                                 var random = new Random();
                                 int waitInterval = random.Next(1, 3);
-                                var waitHandle = new AutoResetEvent(false);
+                                using var waitHandle = new AutoResetEvent(false);
                                 waitHandle.WaitOne(waitInterval * 1000);
                                 result.Properties["store_number"] = session.StoreNumber;
                                 result.Properties["first_name"] = session.ShoppingCart.FirstName;
@@ -1051,7 +1051,7 @@ namespace Brarito.KioskServices.Proxy
                                     result.Properties["is_online"] = false;
 
                                     // Add a little delay - to simulate call-ahead
-                                    var pause = new AutoResetEvent(false);
+                                    using var pause = new AutoResetEvent(false);
                                     pause.WaitOne(1000);
                                 }
                             }
@@ -1061,7 +1061,7 @@ namespace Brarito.KioskServices.Proxy
                                 // Wait for a random period of time (between 1-2 seconds) to act as if we're calling out over the net.
                                 var random = new Random();
                                 int waitInterval = random.Next(1, 3);
-                                var waitHandle = new AutoResetEvent(false);
+                                using var waitHandle = new AutoResetEvent(false);
                                 waitHandle.WaitOne(waitInterval * 1000);
                                 result.Properties["store_number"] = session.StoreNumber;
                                 if (SimulateServerBusyError)

@@ -206,7 +206,8 @@ namespace Brarito.KioskServices.Proxy
                             int num = new Random().Next(1, 5);
                             // Blocks this pool thread for the delay; the event is never set, so
                             // WaitOne just times out.
-                            new AutoResetEvent(false).WaitOne(num * 1000);
+                            using AutoResetEvent autoResetEvent = new AutoResetEvent(false);
+                            autoResetEvent.WaitOne(num * 1000);
                             // Busy takes priority over communications failure when both settings
                             // are on.
                             if (SimulateServerBusyError)
@@ -309,13 +310,15 @@ namespace Brarito.KioskServices.Proxy
                     {
                         '|'
                     }, StringSplitOptions.RemoveEmptyEntries);
-                    if (strArray.Length >= 4 && string.Compare(strArray[0], promotionCode, true) == 0)
+                    // The last three parts never hold '|', so any parts before them form a code
+                    // that holds '|'.
+                    if (strArray.Length >= 4 && string.Compare(string.Join("|", strArray, 0, strArray.Length - 3), promotionCode, true) == 0)
                     {
                         // An unparsable amount leaves amount at 0; bad intent or response text
                         // falls back to FixedValue or Valid.
-                        Decimal.TryParse(strArray[1], out amount);
-                        intent = Brarito.Core.Enum<PromotionIntentCode>.ParseIgnoringCase(strArray[2], PromotionIntentCode.FixedValue);
-                        response = Brarito.Core.Enum<PromotionValidationResponse>.ParseIgnoringCase(strArray[3], PromotionValidationResponse.Valid);
+                        Decimal.TryParse(strArray[strArray.Length - 3], out amount);
+                        intent = Brarito.Core.Enum<PromotionIntentCode>.ParseIgnoringCase(strArray[strArray.Length - 2], PromotionIntentCode.FixedValue);
+                        response = Brarito.Core.Enum<PromotionValidationResponse>.ParseIgnoringCase(strArray[strArray.Length - 1], PromotionValidationResponse.Valid);
                         return true;
                     }
                 }
