@@ -199,6 +199,7 @@ namespace Brarito.KioskServices.Proxy
                 } catch (Exception ex)
                 {
                     LogHelper.Instance.Log("An unhandled exception was raised in HealthServicesProxy.SendAlert.", ex);
+                    errors = new ErrorList { Error.NewError("", ex.Message, ex) };
                 }
                 finally
                 {
@@ -207,8 +208,7 @@ namespace Brarito.KioskServices.Proxy
                         var callbackService = ServiceLocator.Instance.GetService<ICallbackService>();
                         if (callback != null && callbackService != null)
                         {
-                            // Success stays true when the call threw before errors was assigned.
-                            // The exception is logged but not shown in the result.
+                            // An exception thrown by the call is reported through errors.
                             var result = new RemoteServiceResult { Success = true }; 
                             if (errors != null)
                             {
@@ -264,18 +264,22 @@ namespace Brarito.KioskServices.Proxy
                     else
                     {
                         LogHelper.Instance.Log("Simulating enqueue to IHealthServices.SendAuditEvent");
-                        // Unlike SendAlert, this path does not check for empty recipients. A
-                        // failed send is caught and logged below.
-                        using var mailMessage = new MailMessage("kiosk-alerts@mailer.example", 
-                            Recipients, 
-                            string.Format("Test Audit Event: {0}, Kiosk ID: {1}, Date Time: {2}, User Name: {3}, Source: {4}", eventType, storeNumber, logDate, userName, source), 
-                            message);
-                        using var smtpClient = new SmtpClient(SmtpServer);
-                        smtpClient.Send(mailMessage);
+                        // As in SendAlert, e-mail is only sent when recipients are configured. A
+                        // failed send is caught below and reported through the callback.
+                        if (Recipients != null && Recipients != string.Empty)
+                        {
+                            using var mailMessage = new MailMessage("kiosk-alerts@mailer.example", 
+                                Recipients, 
+                                string.Format("Test Audit Event: {0}, Kiosk ID: {1}, Date Time: {2}, User Name: {3}, Source: {4}", eventType, storeNumber, logDate, userName, source), 
+                                message);
+                            using var smtpClient = new SmtpClient(SmtpServer);
+                            smtpClient.Send(mailMessage);
+                        } else LogHelper.Instance.Log("> recipient list for simulated SendAuditEvent was empty, email was not sent.");
                     }
                 } catch (Exception ex)
                 {
                     LogHelper.Instance.Log("An unhandled exception was raised in HealthServicesProxy.SendAuditEvent.", ex);
+                    errors = new ErrorList { Error.NewError("", ex.Message, ex) };
                 } finally
                 {
                     try
@@ -306,9 +310,12 @@ namespace Brarito.KioskServices.Proxy
 
         public void StopPingTimer()
         {
-            if (m_pingTimer == null) return;
-            m_pingTimer.Dispose();
-            m_pingTimer = null;
+            lock (m_syncLock)
+            {
+                if (m_pingTimer == null) return;
+                m_pingTimer.Dispose();
+                m_pingTimer = null;
+            }
         }
 
         public void StartPingTimer()
@@ -320,17 +327,19 @@ namespace Brarito.KioskServices.Proxy
 			    try
 			    {
 			        // The timer is paused while a ping is being scheduled, then re-armed with the
-			        // current PingPeriod. The null checks cover StopPingTimer running at the same
-			        // moment.
-			        if (m_pingTimer != null)
-			            m_pingTimer.Change(-1, -1);
+			        // current PingPeriod. The lock and null checks cover StopPingTimer running at
+			        // the same moment.
+			        lock (m_syncLock)
+			            if (m_pingTimer != null)
+			                m_pingTimer.Change(-1, -1);
 			        // Ping returns as soon as it queues its work, so the pause only covers
 			        // scheduling, not the remote call itself.
 			        Ping(settings.GetValue<string>("Store", "ID"));
 			    } finally
 			    {
-                    if (m_pingTimer != null)
-			            m_pingTimer.Change(PingPeriod, PingPeriod);
+                    lock (m_syncLock)
+                        if (m_pingTimer != null)
+			                m_pingTimer.Change(PingPeriod, PingPeriod);
 			    }
 			}, null, 0, PingPeriod);
         }

@@ -77,7 +77,7 @@ namespace Brarito.KioskServices.Proxy
                       }
 
                       // If this throws (for example, a non-numeric storeNumber in int.Parse),
-                      // errors stays null and the callback below still reports Success = true.
+                      // the catch puts the exception in errors and the callback reports failure.
                       errors = queue.Enqueue((byte)Brarito.KioskEngine.ComponentModel.TaskAction.Payload, "Return", new
                       {
                           MessageType = "Return",
@@ -96,6 +96,7 @@ namespace Brarito.KioskServices.Proxy
                 catch (Exception e)
                 {
                     LogHelper.Instance.Log("An unhandled exception was raised in InventoryServicesProxy.Return.", e);
+                    errors = new ErrorList { Error.NewError("", e.Message, e) };
                 }
                 }
                 finally
@@ -108,8 +109,8 @@ namespace Brarito.KioskServices.Proxy
                     // counter is still decremented.
                     if (null != callback && null != cbs)
                     {
-                        // The result starts as successful and becomes false only when the queue
-                        // reported an entry that ContainsError treats as an error.
+                        // The result starts as successful and becomes false only when errors
+                        // holds an entry that ContainsError treats as an error.
                         RemoteServiceResult result = new RemoteServiceResult() { Success = true };
 
                       if (null != errors)
@@ -159,8 +160,8 @@ namespace Brarito.KioskServices.Proxy
                           IMacroService macro = ServiceLocator.Instance.GetService<IMacroService>();
                           IQueueService queue = ServiceLocator.Instance.GetService<IQueueService>();
                           // If returnTime cannot be parsed, DateTime.Parse throws before Enqueue
-                          // runs, so nothing is queued. The catch only logs, errors stays null,
-                          // and the callback still reports Success = true.
+                          // runs, so nothing is queued. The catch puts the exception in errors,
+                          // and the callback reports failure.
                           errors = queue.Enqueue((byte)Brarito.KioskEngine.ComponentModel.TaskAction.Payload, "Return", new
                             {
                                 MessageType = "Return",
@@ -179,6 +180,7 @@ namespace Brarito.KioskServices.Proxy
                       catch (Exception e)
                       {
                           LogHelper.Instance.Log("An unhandled exception was raised in InventoryServicesProxy.BackwardsDiscReturn.", e);
+                          errors = new ErrorList { Error.NewError("", e.Message, e) };
                       }
                   }
                       finally
@@ -257,6 +259,7 @@ namespace Brarito.KioskServices.Proxy
             catch (Exception ex)
             {
               LogHelper.Instance.Log("An unhandled exception was raised in InventoryServicesProxy.SoftSync.", ex);
+              errors = new ErrorList { Error.NewError("", ex.Message, ex) };
             }
             finally
             {
@@ -274,8 +277,7 @@ namespace Brarito.KioskServices.Proxy
                       result.Errors.AddRange(errors);
                       result.Success = !result.Errors.ContainsError();
 
-                      // These properties are set only when the queue returned an error list. If
-                      // queueing threw first, the callback gets no queue id or message guid.
+                      // If queueing threw, errors holds the exception and the queue id stays 0.
                       result.Properties["softsync_queue_id"] = qid.ToString();
                       result.Properties["message_guid"] = messageId.ToString();
                   }

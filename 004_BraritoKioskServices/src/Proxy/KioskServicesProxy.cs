@@ -105,7 +105,7 @@ namespace Brarito.KioskServices.Proxy
                     }
 
                     // Section Processing CreditCard data
-                    if (requestMessage.ContainsKey("CreditCard"))
+                    if (requestMessage.ContainsKey("CreditCard") && requestMessage["CreditCard"] != null)
                     {
                         var creditCard = (Dictionary<string, object>)requestMessage["CreditCard"];
                         creditCard.Remove("CardId");
@@ -156,7 +156,7 @@ namespace Brarito.KioskServices.Proxy
                     var response = PerformRemoteMessage(jsonRequest);
                     requestMessage = response.ToObject<Dictionary<string, object>>() ?? new Dictionary<string, object>();
 
-                    if (requestMessage.ContainsKey("CustomerProfile"))
+                    if (requestMessage.ContainsKey("CustomerProfile") && requestMessage["CustomerProfile"] != null)
                     {
                         var customerProfile = (Dictionary<string, object>)requestMessage["CustomerProfile"];
                         if (customerProfile.ContainsKey("FirstName") && customerProfile["FirstName"] != null)

@@ -424,6 +424,7 @@ namespace Brarito.KioskServices.Proxy
                     catch (Exception ex)
                     {
                         Brarito.Core.LogHelper.Instance.Log("An unhandled exception was raised in PromotionServices.KioskOptIn.", ex);
+                        errorList = new ErrorList { Brarito.KioskEngine.ComponentModel.Error.NewError("", ex.Message, ex) };
                     }
                 }
                 finally
@@ -436,8 +437,8 @@ namespace Brarito.KioskServices.Proxy
                             RemoteServiceResult remoteServiceResult = new RemoteServiceResult();
                             remoteServiceResult.Success = true;
                             RemoteServiceResult result1 = remoteServiceResult;
-                            // Success becomes false only if the queue returned errors that
-                            // ContainsError treats as real errors.
+                            // Success becomes false if the opt-in threw or the queue returned
+                            // errors that ContainsError treats as real errors.
                             if (errorList != null)
                             {
                                 result1.Errors.AddRange((IEnumerable<Brarito.KioskEngine.ComponentModel.Error>)errorList);

@@ -135,6 +135,45 @@ namespace Backend.Tests.KioskServices
         }
 
         [Fact]
+        public void QueuedCallsThatThrowReportFailure()
+        {
+            using (var k = new Kiosk())
+            {
+                k.Set(Health, "LiveCall", true);
+                Assert.False((bool)k.Call("kernel.invsvcs_return2", "abc", "KioskReturn", "0123", 2, 5, "2026-01-01")["success"]);
+                Assert.False((bool)k.Call("kernel.healthsvcs_sendalert3", "abc", "Test", null, "boom")["success"]);
+                Assert.False((bool)k.Call("kernel.healthsvcs_sendauditevent2", "abc", "Login", "tech", "kiosk", "signed in")["success"]);
+                Assert.False((bool)k.Call("kernel.promosvcs_kioskoptin2", "abc", new LuaTable(), false)["success"]);
+                k.Set(Health, "LiveCall", false);
+                Assert.True((bool)k.Call("kernel.healthsvcs_sendauditevent2", "1001", "Login", "tech", "kiosk", "signed in")["success"]);
+            }
+        }
+
+        private enum Coded
+        {
+            [ResponseCode(Name = "*")] Other,
+            [ResponseCode(Name = "Declined")] Declined
+        }
+
+        [Fact]
+        public void ExactResponseCodesWinOverTheWildcard()
+        {
+            Assert.Equal(Coded.Declined, ResponseCodeAttribute.GetFieldsForResponseCode(typeof(Coded), "declined"));
+            Assert.Equal(Coded.Other, ResponseCodeAttribute.GetFieldsForResponseCode(typeof(Coded), "Expired"));
+        }
+
+        [Fact]
+        public void AMessageWithANullCardIsSent()
+        {
+            using (var k = new Kiosk())
+            {
+                var reply = KioskServicesProxy.Instance.ExecuteMessage(new { MessageType = "KioskAlert", StoreNumber = 1001, AlertType = "Null", CreditCard = (object)null });
+                Assert.Equal(true, reply["Success"]);
+                Assert.True(k.Served("KioskAlert", "Null/"));
+            }
+        }
+
+        [Fact]
         public void PromotionCodesAreValidatedFromThePageListAndLive()
         {
             using (var k = new Kiosk())

@@ -24,15 +24,20 @@ namespace Brarito.KioskServices.Proxy.ComponentModel
             FieldInfo[] members = actualType.GetFields();
             foreach (FieldInfo member in members)
             {
-                // Fields are tested in reflection order, and the first field with a matching code
-                // wins, including a field matched only by the "*" wildcard.
+                // Fields are tested in reflection order, and the first field naming the code
+                // exactly wins over any field matched only by the "*" wildcard.
                 ResponseCodeAttribute codeAttribute = GetResponseCodes(member, code);
-                if (codeAttribute != null)
+                if (codeAttribute != null && codeAttribute.Name != "*")
                 {
                     // Passes null as the target, so the value is read as a static field, as an
                     // enum member is.
                     return member.GetValue(null);
                 }
+            }
+            foreach (FieldInfo member in members)
+            {
+                if (GetResponseCodes(member, code) != null)
+                    return member.GetValue(null);
             }
             return null;
         }
