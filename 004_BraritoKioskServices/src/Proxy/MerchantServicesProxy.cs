@@ -120,6 +120,7 @@ namespace Brarito.KioskServices.Proxy
                         LogHelper.Instance.Log(
                             "An unhandled exception was raised in MerchantServicesProxy.Reconcile.",
                             ex);
+                        el = new ErrorList { Error.NewError("", ex.Message, ex) };
                     }
                     finally
                     {

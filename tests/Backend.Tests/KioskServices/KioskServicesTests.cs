@@ -144,6 +144,9 @@ namespace Backend.Tests.KioskServices
                 Assert.False((bool)k.Call("kernel.healthsvcs_sendalert3", "abc", "Test", null, "boom")["success"]);
                 Assert.False((bool)k.Call("kernel.healthsvcs_sendauditevent2", "abc", "Login", "tech", "kiosk", "signed in")["success"]);
                 Assert.False((bool)k.Call("kernel.promosvcs_kioskoptin2", "abc", new LuaTable(), false)["success"]);
+                k.Open("s1", "4111111111111111=3012");
+                ((ShoppingSession)Engine.Get<IShoppingSessionService>().GetSession("s1")).StoreNumber = "abc";
+                Assert.False((bool)k.Call("kernel.merchsvcs_reconcile", "s1")["success"]);
                 k.Set(Health, "LiveCall", false);
                 Assert.True((bool)k.Call("kernel.healthsvcs_sendauditevent2", "1001", "Login", "tech", "kiosk", "signed in")["success"]);
             }
