@@ -216,7 +216,7 @@ namespace VistaDB.DDA
 
 namespace VistaDB.Provider
 {
-    public class VistaDBConnection
+    public class VistaDBConnection : IDisposable
     {
         internal readonly SqliteConnection Connection;
 
@@ -225,6 +225,11 @@ namespace VistaDB.Provider
         {
             var builder = new DbConnectionStringBuilder { ConnectionString = connectionString };
             Connection = new SqliteConnection(Sqlite.ConnectionString((string)builder["Data Source"]));
+        }
+
+        public void Dispose()
+        {
+            Connection.Dispose();
         }
     }
 

@@ -1,5 +1,9 @@
+extern alias tickets;
+using System;
 using System.IO;
 using System.Threading;
+using ICSharpCode.SharpZipLib.Zip;
+using tickets::Brarito.TicketServices.Proxy;
 using Xunit;
 
 namespace Backend.Tests.TicketServices
@@ -77,6 +81,41 @@ namespace Backend.Tests.TicketServices
                 Assert.Contains("returned [137, 80, 78, 71,", engine.Run("call kernel.ticketsvcs_getimage \"e1.png\""));
                 Assert.Contains("returned nil", engine.Run("call kernel.ticketsvcs_getimage \"../tickets-profile.data\""));
             }
+        }
+
+        [Fact]
+        public void StagedImagesInFoldersAreCached()
+        {
+            using (var engine = new TicketEngine())
+            {
+                engine.Run("deactivate");
+                engine.StageCatalogue();
+                using (var zip = new ZipFile(Path.Combine(engine.DataFolder, "staged_tickets-images.zip")))
+                {
+                    zip.BeginUpdate();
+                    zip.AddDirectory("posters");
+                    zip.Add(Path.Combine(TicketEngine.Root, "002_Brarito/data/images/e1.png"), "posters/e1.png");
+                    zip.CommitUpdate();
+                }
+                engine.Run("activate");
+                engine.Run("sleep 3000");
+                Assert.True(File.Exists(Path.Combine(engine.DataFolder, "tickets-images", "posters", "e1.png")));
+            }
+        }
+
+        [Fact]
+        public void QueryRowsWithoutAKeyAreSkipped()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "ticket-catalogue-" + Guid.NewGuid().ToString("N"));
+            var tool = TicketEngine.Start(Path.Combine(TicketEngine.Root, "002_Brarito/tools/TicketCatalogue/bin/Debug/TicketCatalogue.exe"), folder);
+            Assert.True(tool.WaitForExit(60000));
+            using (var cache = new DatabaseCache(Path.Combine(folder, "tickets-profile.data")))
+            {
+                Assert.True(cache.Open());
+                var events = cache.GetSqlData("Events", "select [Key], event_id from Events where event_id < 3 union all select null, 3");
+                Assert.Equal(new[] { "1", "2" }, events.Data.Keys);
+            }
+            Directory.Delete(folder, true);
         }
 
         private static void Views(TicketEngine engine, string filterAndSort, string events)

@@ -105,13 +105,17 @@ namespace Backend.Tests.TicketServices
         }
 
         /// <summary>The engine services the pages and the proxy call, in memory; callbacks run at once.</summary>
-        private sealed class Services : IMachineSettingsStore, ICallbackService
+        private sealed class Services : IMachineSettingsStore, ICallbackService, IDataStoreService
         {
             private readonly System.Collections.Generic.Dictionary<string, object> m_values = new System.Collections.Generic.Dictionary<string, object>();
+            private readonly System.Collections.Generic.Dictionary<string, object> m_rows = new System.Collections.Generic.Dictionary<string, object>();
             public T GetValue<T>(string path, string key) { return GetValue(path, key, default(T)); }
             public T GetValue<T>(string path, string key, T defaultValue) { object value; return m_values.TryGetValue(path + "|" + key, out value) ? (T)value : defaultValue; }
             public void SetValue<T>(string path, string key, T value) { m_values[path + "|" + key] = value; }
             public void EnqueueCallback(ICallbackEntry entry) { entry.Invoke(); }
+            public void Set(string dataStore, string table, string key, string value) { m_rows[key] = value; }
+            public void Remove(string dataStore, string table, string key) { m_rows.Remove(key); }
+            public System.Collections.Generic.Dictionary<string, object> GetAll(string dataStore, string table) { return m_rows; }
         }
 
         private static IRemoteServiceResult Call(Action<RemoteServiceCallback> call)
@@ -159,6 +163,15 @@ namespace Backend.Tests.TicketServices
             Find<TextBox>(general, "m_timeoutTextBox").Text = "45000";
             Assert.True(general.SaveValues(null));
             Assert.Equal(45000, TicketServiceProxy.Instance.Timeout);
+        }
+
+        [Fact]
+        public void ExcludedProductionsBeyondTheInt32RangeAreReadBack()
+        {
+            var services = new Services();
+            services.Set("local", "ExcludedProductions", "3000000000", "{production_id=3000000000}");
+            ServiceLocator.Instance.AddService(typeof(IDataStoreService), services);
+            Assert.Equal(new long[] { 3000000000 }, ExcludedProductions.Instance.GetList());
         }
     }
 }

@@ -107,6 +107,7 @@ namespace Brarito.TicketServices.Proxy
                     table.Next();
                     var schema = _database.TableSchema(tableName);
                     var colCount = schema.ColumnCount;
+                    schema.Dispose();
                     // A table with one column or none gives an empty result, since the first
                     // column is never copied.
                     if (colCount > 1)
@@ -210,11 +211,10 @@ namespace Brarito.TicketServices.Proxy
 
                 var dataTable = new DataTable();
 
-                var vistaDBConnection = new VistaDBConnection("Open Mode=NonExclusiveReadWrite;Data Source=" + _path);
-
                 // The query runs on a second connection to the same file, which is why Open uses a
                 // nonexclusive mode. The caller's SQL is appended after the optimization
                 // statement.
+                using (var vistaDBConnection = new VistaDBConnection("Open Mode=NonExclusiveReadWrite;Data Source=" + _path))
                 using (var da = new VistaDBDataAdapter("SET OPTIMIZATION ON; " + sql, vistaDBConnection))
                 {
                     da.Fill(dataTable);
@@ -234,6 +234,9 @@ namespace Brarito.TicketServices.Proxy
                     foreach (DataRow row in dataTable.Rows)
                     {
                         string key = row[idx] as string;
+                        // As in GetData, a row whose key is null or not a string is skipped.
+                        if (key == null)
+                            continue;
 
                         var newRow = new object[colCount - 1];
                         for (var col = 1; col < colCount; col++)

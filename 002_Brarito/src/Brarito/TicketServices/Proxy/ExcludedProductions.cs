@@ -183,9 +183,9 @@ namespace Brarito.TicketServices.Proxy
             var list = new List<long>();
             if (dataStoreTable != null)
             {
-                // Each key goes through Convert.ToInt32, and a non-numeric key throws out of
-                // Refresh.
-                dataStoreTable.Keys.ForEach(key => list.Add(Convert.ToInt32(key)));
+                // Each key goes through Convert.ToInt64, as Add stores a long, and a non-numeric
+                // key throws out of Refresh.
+                dataStoreTable.Keys.ForEach(key => list.Add(Convert.ToInt64(key)));
             }
 
             // Instantiate the new list and release the old list.

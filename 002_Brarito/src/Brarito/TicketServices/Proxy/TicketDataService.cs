@@ -318,8 +318,13 @@ namespace Brarito.TicketServices.Proxy
                     LogHelper.Instance.Log("Tickets data service wait for initial data refresh");
 
                     _manualResetEvent.WaitOne(new TimeSpan(0, 5, 0));
-                    _manualResetEvent.Close();
-                    _manualResetEvent = null;
+                    // Closed under the lock that Refresh sets it under, so a refresh still
+                    // running past the wait never sets a closed handle.
+                    lock (_lock)
+                    {
+                        _manualResetEvent.Close();
+                        _manualResetEvent = null;
+                    }
 
                     LogHelper.Instance.Log("Tickets data service finished waiting for initial data refresh");
                 }
@@ -360,8 +365,9 @@ namespace Brarito.TicketServices.Proxy
 
                 // Set even when nothing loaded or RefreshData threw, so waiters are never held for
                 // the full five minutes.
-                if (_manualResetEvent != null)
-                    _manualResetEvent.Set();
+                lock (_lock)
+                    if (_manualResetEvent != null)
+                        _manualResetEvent.Set();
             }
         }
         void RefreshData()

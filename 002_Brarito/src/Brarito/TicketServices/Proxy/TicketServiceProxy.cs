@@ -143,7 +143,7 @@ namespace Brarito.TicketServices.Proxy
                                 BundleVersion = macroService["ProductVersion"],
                                 ChannelType = ChannelType.Kiosk,
                                 KioskId = int.Parse(storeNumber),
-                                MessageDateTimeUtc = DateTime.Now,
+                                MessageDateTimeUtc = DateTime.UtcNow,
                                 ProductionId = int.Parse(productionId),
                                 PriceCodes = _priceCodeQtyTable,
                                 UnlockTickets = _lockGuidsToRelease
@@ -152,6 +152,7 @@ namespace Brarito.TicketServices.Proxy
                             LogHelper.Instance.Log(getTicketsRequest.ToJson());
 
                             var getTicketsResponse = client.GetTickets(getTicketsRequest);
+                            client.Close();
 
                             result.Success = getTicketsResponse.Success;
 
@@ -632,7 +633,7 @@ namespace Brarito.TicketServices.Proxy
                                 BundleVersion = macroService["ProductVersion"],
                                 ChannelType = ChannelType.Kiosk,
                                 KioskId = int.Parse(storeNumber),
-                                MessageDateTimeUtc = DateTime.Now,
+                                MessageDateTimeUtc = DateTime.UtcNow,
                                 Order = order,
                                 UnlockTickets = _unlockTickets
                             };
@@ -690,6 +691,7 @@ namespace Brarito.TicketServices.Proxy
 
                             // Execute the web service call
                             var placeOrderResponse = client.PlaceOrder(placeOrderRequest);
+                            client.Close();
 
                             LogHelper.Instance.Log(placeOrderResponse.ToJson());
 
@@ -824,7 +826,7 @@ namespace Brarito.TicketServices.Proxy
                                 BundleVersion = macroService["ProductVersion"],
                                 ChannelType = ChannelType.Kiosk,
                                 KioskId = int.Parse(storeNumber),
-                                MessageDateTimeUtc = DateTime.Now,
+                                MessageDateTimeUtc = DateTime.UtcNow,
                                 TicketGroupId = ticketGroupId,
                                 LockGuid = new Guid(lockGuid),
                                 Quantity = quantity
@@ -833,6 +835,7 @@ namespace Brarito.TicketServices.Proxy
                             LogHelper.Instance.Log(updateTicketLockRequest.ToJson());
 
                             var updateTicketLockResponse = client.UpdateTicketLock(updateTicketLockRequest);
+                            client.Close();
 
                             result.Success = updateTicketLockResponse.Success;
 
@@ -939,7 +942,7 @@ namespace Brarito.TicketServices.Proxy
                                 BundleVersion = macroService["ProductVersion"],
                                 ChannelType = ChannelType.Kiosk,
                                 KioskId = int.Parse(storeNumber),
-                                MessageDateTimeUtc = DateTime.Now,
+                                MessageDateTimeUtc = DateTime.UtcNow,
                                 TicketGroupId = ticketGroupId,
                                 LockGuid = new Guid(lockGuid),
                                 Quantity = quantity
@@ -948,6 +951,7 @@ namespace Brarito.TicketServices.Proxy
                             LogHelper.Instance.Log(releaseTicketLockRequest.ToJson());
 
                             var releaseTicketLockResponse = client.ReleaseTicketLock(releaseTicketLockRequest);
+                            client.Close();
 
                             // Release reports only success or failure. No properties are added
                             // from the response.
@@ -1051,7 +1055,7 @@ namespace Brarito.TicketServices.Proxy
                                 BundleVersion = macroService["ProductVersion"],
                                 ChannelType = ChannelType.Kiosk,
                                 KioskId = int.Parse(storeNumber),
-                                MessageDateTimeUtc = DateTime.Now,
+                                MessageDateTimeUtc = DateTime.UtcNow,
                                 HashedCreditCardNumber = trackDataService.GenerateCardHashId()
                             };
 
@@ -1064,6 +1068,7 @@ namespace Brarito.TicketServices.Proxy
                             LogHelper.Instance.Log(tmpRequestAsJson);
 
                             var getEmailByCardResponse = client.GetEmailByCard(getEmailByCardRequest);
+                            client.Close();
 
                             result.Success = getEmailByCardResponse.Success;
 
@@ -1225,7 +1230,7 @@ namespace Brarito.TicketServices.Proxy
                                 BundleVersion = macroService["ProductVersion"],
                                 ChannelType = ChannelType.Kiosk,
                                 KioskId = int.Parse(storeNumber),
-                                MessageDateTimeUtc = DateTime.Now,
+                                MessageDateTimeUtc = DateTime.UtcNow,
                                 Subscriptions = _subscriptions,
                                 CustomerEmail = email
                             };
@@ -1246,6 +1251,7 @@ namespace Brarito.TicketServices.Proxy
                             LogHelper.Instance.Log(requestDict.ToJson());
 
                             var sendNotificationResponse = client.SendNotification(sendNotificationRequest);
+                            client.Close();
 
                             result.Success = sendNotificationResponse.Success;
 
@@ -2068,7 +2074,7 @@ namespace Brarito.TicketServices.Proxy
         private ControllerServiceClient GetControllerClient()
         {
             // "basicHttpEndpoint" selects the endpoint configuration by name, while the address
-            // comes from Url. A new client is built for every call.
+            // comes from Url. A new client is built for every call, which closes it once answered.
             ControllerServiceClient transientClient = new ControllerServiceClient("basicHttpEndpoint", Url);
             BasicHttpBinding binding = new BasicHttpBinding();
             // Transport security is chosen only when the URL contains the lowercase text "https:".

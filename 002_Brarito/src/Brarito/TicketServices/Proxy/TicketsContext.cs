@@ -113,7 +113,7 @@ namespace Brarito.TicketServices.Proxy
                 //Get Events for coming soon
                 var events2 = DB.GetSqlData("Events", string.Format("select distinct e.* from KioskProductions kp join productions p on kp.production_id = p.production_id join events e on p.secondary_event_id = e.event_id where kp.kiosk_id = {0}", kioskId));
                 // The secondary ("coming soon") event rows are appended to the primary event rows.
-                // An event found by both queries appears once from each.
+                // Add skips keys already held, so an event found by both queries appears once.
                 tables["Events"].Add(events2);
                 Events = GetEvents(tables["Events"]);
 
@@ -194,6 +194,8 @@ namespace Brarito.TicketServices.Proxy
             catch (Exception ex)
             {
                 LogHelper.Instance.Log("Unhandled exception occurred in TicketsContext.LoadData", ex);
+                if (_profileDatabaseCache != null)
+                    CloseData();
             }
         }
 

@@ -98,6 +98,10 @@ namespace Brarito.TicketServices.Proxy
                             continue;
                         }
 
+                        // Directory entries hold no data; a file's folder is created below.
+                        if (!entry.IsFile)
+                            continue;
+
                         // Existing files are kept and only new names are written, so cached images
                         // are never rewritten. version.txt is the exception and is always
                         // overwritten.
@@ -110,6 +114,7 @@ namespace Brarito.TicketServices.Proxy
                                     // The whole entry is read into memory. A size over
                                     // int.MaxValue would overflow the cast.
                                     byte[] buffer = binaryReader.ReadBytes((int)entry.Size);
+                                    Directory.CreateDirectory(Path.GetDirectoryName(newFile));
                                     using (var fileStream = new FileStream(newFile, FileMode.Create, FileAccess.Write))
                                     {
                                         fileStream.Write(buffer, 0, buffer.Length);
