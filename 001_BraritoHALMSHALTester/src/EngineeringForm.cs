@@ -81,6 +81,7 @@ namespace Brarito.HAL.MSHALTester
                 if (!j.GetResults(out programResults).Success)
                 {
                     WriteToOutput("Failed to get vend-disk job results.");
+                    return;
                 }
 
                 // Results are checked in order; the first ItemReceived stops the scan, so any
@@ -111,6 +112,11 @@ namespace Brarito.HAL.MSHALTester
                 // Now put the disk back
                 Service.TrashJob(j.ID);
                 result = Service.ScheduleJob("ms-vend-disk-in-picker", String.Empty, false, MakeSchedule(), out j);
+                if (!result.Success)
+                {
+                    WriteToOutput("Can't communicate with service.");
+                    return;
+                }
                 if (!Helper.WaitForJob(j, out sout))
                 {
                     return;
@@ -127,7 +133,14 @@ namespace Brarito.HAL.MSHALTester
         {
             using (Manager.MakeAspect(sender))
             {
-                lock (this)
+                // The wait thread holds the lock for the whole test; blocking here would stall the
+                // UI thread and deadlock its Invoke, so a click during a test is refused.
+                if (!Monitor.TryEnter(this))
+                {
+                    WriteToOutput("A rotation test is already running.");
+                    return;
+                }
+                try
                 {
                     // I want to play with the programs.
                     byte[] data = Resources.RotationTest;
@@ -180,6 +193,7 @@ namespace Brarito.HAL.MSHALTester
                     {
                         n = pad.Number;
                     }
+                    pad.Dispose();
 
                     // Now go fire these off for a while. 
                     HardwareCommandResult result2 = Service.ScheduleJob(PROGRAM_NAME, "Engineering rotation test", false,
@@ -199,6 +213,10 @@ namespace Brarito.HAL.MSHALTester
                     RotationJob.Push(new object[] {n});
                     WriteToOutput(String.Format("Scheduling rotation test job ID {0}", RotationJob.ID));
                     RotationJob.Pend();
+                }
+                finally
+                {
+                    Monitor.Exit(this);
                 }
 
                 (new Thread(WaitforRotation)).Start();
@@ -227,10 +245,12 @@ namespace Brarito.HAL.MSHALTester
 
         private void button3_Click(object sender, EventArgs e)
         {
-            if (RotationJob != null)
+            // Read once: the wait thread clears the field when the job ends.
+            HardwareJob job = RotationJob;
+            if (job != null)
             {
-                RotationJob.Terminate();
-                WriteToOutput(String.Format("Terminating job {0}", RotationJob.ID));
+                job.Terminate();
+                WriteToOutput(String.Format("Terminating job {0}", job.ID));
             }
         }
 

@@ -462,6 +462,7 @@ namespace Brarito.HardwareServices.Kernel {
                 eventHandler, statusChangeHandler, out jobId);
             startTime.Dispose();
             barcodesToBin.Dispose();
+            barcodesToRebalance.Dispose();
             barcodesToVmz.Dispose();
             LuaTable table = CreateResultTable(jobId, errors);
             return table;

@@ -122,6 +122,7 @@ namespace Brarito.HardwareServices.KernelExtension
                 m_scripts.Add(new Script { Name = form.ScriptName, Scenario = form.ScenarioName, RunTime = form.RunTime, Code = form.Code });
                 RefreshList();
             }
+            form.Dispose();
         }
 
         private void OnRemove(object sender, EventArgs e)
@@ -221,6 +222,7 @@ namespace Brarito.HardwareServices.KernelExtension
                 script.RunTime = form.RunTime;
                 script.Code = form.Code;
             }
+            form.Dispose();
             RefreshList();
         }
 

@@ -94,7 +94,9 @@ namespace Brarito.HardwareServices.Proxy
         {
             // Only jobs whose program name is "return", compared case-insensitively, block a
             // switch; other active jobs do not.
-            var jobs = m_activeJobs.Where(item => String.Compare(item.ProgramName, "return", true) == 0);
+            List<HAL.Client.HardwareJob> jobs;
+            lock (m_activeJobs)
+                jobs = m_activeJobs.Where(item => String.Compare(item.ProgramName, "return", true) == 0).ToList();
             // m_working counts ExecuteImmediate work items still running on the thread pool, so a
             // switch is also refused while any of those is in flight.
             bool can = !jobs.Any() && m_working == 0;
@@ -129,13 +131,19 @@ namespace Brarito.HardwareServices.Proxy
             // in the list; the exception is only logged.
             try
             {
-                foreach (HAL.Client.HardwareJob activeJob in m_activeJobs)
+                // The jobs are disconnected from a copy, outside the lock that the HAL event
+                // thread takes to remove an ended job.
+                List<HAL.Client.HardwareJob> jobs;
+                lock (m_activeJobs)
+                    jobs = m_activeJobs.ToList();
+                foreach (HAL.Client.HardwareJob activeJob in jobs)
                 {
                     LogHelper.Instance.Log("...Disconnect job '{0}'.", activeJob.ID);
                     activeJob.Disconnect();
                 }
                 LogHelper.Instance.Log("...Clear local job list.");
-                m_activeJobs.Clear();
+                lock (m_activeJobs)
+                    m_activeJobs.Clear();
             }
             catch (Exception e)
             {
@@ -361,9 +369,8 @@ namespace Brarito.HardwareServices.Proxy
             var resultErrors = new ErrorList();
             HAL.Client.HardwareJob job;
             HardwareCommandResult result;
-            // A preposition path is used when either value is supplied, but the parameters are
-            // pushed only when both are present.
-            if (!prepositionedDeck.HasValue && !prepositionedSlot.HasValue)
+            // The preposition path is used only when both values are supplied.
+            if (!prepositionedDeck.HasValue || !prepositionedSlot.HasValue)
             {
                 result = Service.Vend(barcodes,
                                                         new HAL.Client.HardwareJobSchedule()
@@ -735,9 +742,8 @@ namespace Brarito.HardwareServices.Proxy
         {
             jobId = null;
             var resultErrors = new ErrorList();
-            // Only an empty list is rejected; a single value passes this check and yields a pair
-            // count of zero.
-            if (locations.Count == 0)
+            // At least one deck and slot pair is required.
+            if (locations.Count < 2)
             {
                 resultErrors.Add(Error.NewError("H004", "SyncUnknowns requires at least two values in the locations list.", "Correct the values provided so that at least one deck and one slot value are provided."));
                 return resultErrors;
@@ -816,7 +822,8 @@ namespace Brarito.HardwareServices.Proxy
             HAL.Client.HardwareJob job;
             HardwareCommandResult result = Service.GetHardwareStatus(new HAL.Client.HardwareJobSchedule()
             {
-                Priority = HAL.Client.HardwareJobPriority.Lowest
+                Priority = HAL.Client.HardwareJobPriority.Lowest,
+                StartTime = startTime
             }, out job);
             if (!result.Success)
             {
@@ -1873,7 +1880,8 @@ namespace Brarito.HardwareServices.Proxy
             // The job is tracked before its handlers are attached so that Reset and CanSwitch see
             // it; a terminal status change removes it again, so a job that never reaches
             // Cancelled, Completed, Failed or Succeeded stays in this list until the next Reset.
-            m_activeJobs.Add(job);
+            lock (m_activeJobs)
+                m_activeJobs.Add(job);
             job.EventRaised += (j, timeStamp, message) =>
                                    {
                                        // Exceptions are caught and logged here because they would
@@ -1949,7 +1957,8 @@ namespace Brarito.HardwareServices.Proxy
                                                      {
                                                          LogHelper.Instance.Log("Disconnect from job '{0}', removing from active job list.", j.ID);
                                                          j.Disconnect();
-                                                         m_activeJobs.Remove(j);
+                                                         lock (m_activeJobs)
+                                                             m_activeJobs.Remove(j);
                                                          break;
                                                      }
                                              }

@@ -27,7 +27,7 @@ namespace Brarito.HardwareServices.Proxy
             {
                 var kernel = ServiceLocator.Instance.GetService<IKernelService>();
                 var msg = string.Format("HardwareStatusChangeCallback for job ID {0}", JobId);
-                if (!kernel.RaiseDebuggerOrError(ex, msg))
+                if (kernel == null || !kernel.RaiseDebuggerOrError(ex, msg))
                     LogHelper.Instance.Log("An unhandled exception was raised in HardwareStatusChangeCallback handler.", ex);
             }
         }

@@ -56,14 +56,13 @@ namespace Backend.Tests.Hardware
         }
 
         [WindowFact]
-        public void RotationTestInstallsAndRunsTheProgramAndStopTerminatesIt()
+        public void RotationTestInstallsAndRunsTheProgramRefusesASecondAndStopTerminatesIt()
         {
             var timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
                 var pad = Application.OpenForms.OfType<NumberPad>().FirstOrDefault();
                 if (pad == null) return;
-                timer.Stop();
                 foreach (var key in new[] { "key9", "key9", "key9", "keyOK" })
                     ((Button)pad.Controls[key]).PerformClick();
             };
@@ -76,12 +75,15 @@ namespace Backend.Tests.Hardware
             for (var i = 0; i < 100 && job.Status != HardwareJobStatus.Running; i++)
                 Thread.Sleep(50);
             Assert.Equal(HardwareJobStatus.Running, job.Status);
+            Click("button2");
+            Assert.Equal("A rotation test is already running.", Output.Items[0]);
             Click("button3");
             Assert.Equal("Terminating job " + id, Output.Items[0]);
             HardwareJob trashed;
             for (var i = 0; i < 100 && m_service.GetJob(id, out trashed).Success; i++)
                 Thread.Sleep(50);
             Assert.Equal(HardwareJobStatus.Cancelled, job.Status);
+            timer.Stop();
         }
 
         [WindowFact]

@@ -209,6 +209,24 @@ namespace Backend.Tests.Hardware
         }
 
         [Fact]
+        public void CanSwitchWhileJobsEndOnTheHalThread()
+        {
+            var spin = JobId(Call("hardwareschedulejob", "spin", "hold", false, "Highest", "", Table(500), m_events, m_status, true));
+            var ids = new List<string>();
+            for (var i = 0; i < 300; i++)
+            {
+                string id;
+                Assert.Empty(Service.GetMachineInfo(m_events, m_status, out id));
+                ids.Add(id);
+            }
+            Assert.True((bool)Call("hardwareterminatejob", spin)["success"]);
+            for (var n = 0; n < 400 && Status(ids.Last()) != "Succeeded"; n++)
+                for (var i = 0; i < 100; i++)
+                    Assert.True(HardwareService.Instance.CanSwitch());
+            Assert.Equal("Succeeded", Status(ids.Last()));
+        }
+
+        [Fact]
         public void InitImmediateCommandsAndStatusAnswerFromTheMachine()
         {
             Results(Call("hardwareinint", m_events, m_status));
