@@ -205,8 +205,8 @@ namespace Brarito.KioskServices.Proxy
 
         /// <summary>
         /// True only when no GetCustomer, CreateRBIFreeTrial or GetCustomerCredits worker is
-        /// queued or running, because each of them holds m_working above zero until its callback has been
-        /// queued.
+        /// queued or running, because each of them holds m_working above zero until its callback
+        /// has been queued.
         /// </summary>
         public bool CanSwitch()
         {
