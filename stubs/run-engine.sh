@@ -12,6 +12,6 @@ mono "$root/stubs/TicketServer/bin/Debug/TicketServer.exe" > ticket-server.log 2
 tickets=$!
 trap 'kill $kiosk $tickets 2>/dev/null' EXIT
 [ -f "$root/stubs/KioskEngine/bin/data/tickets-profile.data" ] ||
-  mono "$root/002_Brarito/tools/TicketCatalogue/bin/Debug/TicketCatalogue.exe" --kiosk 1001 "$root/stubs/KioskEngine/bin/data" > /dev/null
+  mono "$root/Brarito.TicketServices/tools/TicketCatalogue/bin/Debug/TicketCatalogue.exe" --kiosk 1001 "$root/stubs/KioskEngine/bin/data" > /dev/null
 sleep 2
 xvfb-run -a mono "$root/stubs/KioskEngine/bin/Debug/KioskEngine.exe" "$@"

@@ -54,7 +54,7 @@ namespace KioskEngine
             "005_Brarito/bin/Debug/Brarito.dll",
             "003_BraritoHardwareServices/bin/Debug/Brarito.HardwareServices.dll",
             "004_BraritoKioskServices/bin/Debug/Brarito.KioskServices.dll",
-            "002_Brarito/bin/Debug/Brarito.TicketServices.dll"
+            "Brarito.TicketServices/bin/Debug/Brarito.TicketServices.dll"
         };
 
         public static string DataFolder { get; private set; }

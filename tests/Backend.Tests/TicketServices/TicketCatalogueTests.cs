@@ -94,7 +94,7 @@ namespace Backend.Tests.TicketServices
                 {
                     zip.BeginUpdate();
                     zip.AddDirectory("posters");
-                    zip.Add(Path.Combine(TicketEngine.Root, "002_Brarito/data/images/e1.png"), "posters/e1.png");
+                    zip.Add(Path.Combine(TicketEngine.Root, "Brarito.TicketServices/data/images/e1.png"), "posters/e1.png");
                     zip.CommitUpdate();
                 }
                 engine.Run("activate");
@@ -107,7 +107,7 @@ namespace Backend.Tests.TicketServices
         public void QueryRowsWithoutAKeyAreSkipped()
         {
             var folder = Path.Combine(Path.GetTempPath(), "ticket-catalogue-" + Guid.NewGuid().ToString("N"));
-            var tool = TicketEngine.Start(Path.Combine(TicketEngine.Root, "002_Brarito/tools/TicketCatalogue/bin/Debug/TicketCatalogue.exe"), folder);
+            var tool = TicketEngine.Start(Path.Combine(TicketEngine.Root, "Brarito.TicketServices/tools/TicketCatalogue/bin/Debug/TicketCatalogue.exe"), folder);
             Assert.True(tool.WaitForExit(60000));
             using (var cache = new DatabaseCache(Path.Combine(folder, "tickets-profile.data")))
             {

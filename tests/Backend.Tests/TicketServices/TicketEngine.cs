@@ -40,7 +40,7 @@ namespace Backend.Tests.TicketServices
             File.WriteAllText(Path.Combine(data, "settings.json"), settings);
             File.WriteAllText(Path.Combine(data, "system.ini"), "[general]\nTicketServicesURL=" + ServerUrl + "\nSellTickets=true\n");
             m_engine = Start(Path.Combine(bin, "KioskEngine.exe"), "--data", data,
-                Path.Combine(Root, "005_Brarito/bin/Debug/Brarito.dll"), Path.Combine(Root, "002_Brarito/bin/Debug/Brarito.TicketServices.dll"));
+                Path.Combine(Root, "005_Brarito/bin/Debug/Brarito.dll"), Path.Combine(Root, "Brarito.TicketServices/bin/Debug/Brarito.TicketServices.dll"));
             m_engine.OutputDataReceived += (s, e) => { if (e.Data != null) m_lines.Add(e.Data); };
             m_engine.BeginOutputReadLine();
             Startup = Read("^ready");
@@ -59,7 +59,7 @@ namespace Backend.Tests.TicketServices
 
         public void StageCatalogue()
         {
-            var tool = Start(Path.Combine(Root, "002_Brarito/tools/TicketCatalogue/bin/Debug/TicketCatalogue.exe"), "--staged", "--kiosk", "1001", DataFolder);
+            var tool = Start(Path.Combine(Root, "Brarito.TicketServices/tools/TicketCatalogue/bin/Debug/TicketCatalogue.exe"), "--staged", "--kiosk", "1001", DataFolder);
             Assert.True(tool.WaitForExit(60000));
             Assert.Equal(0, tool.ExitCode);
         }
