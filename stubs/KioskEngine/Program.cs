@@ -52,7 +52,7 @@ namespace KioskEngine
         private static readonly string[] DefaultExtensions =
         {
             "005_Brarito/bin/Debug/Brarito.dll",
-            "003_BraritoHardwareServices/bin/Debug/Brarito.HardwareServices.dll",
+            "Brarito.HardwareServices/bin/Debug/Brarito.HardwareServices.dll",
             "004_BraritoKioskServices/bin/Debug/Brarito.KioskServices.dll",
             "Brarito.TicketServices/bin/Debug/Brarito.TicketServices.dll"
         };
