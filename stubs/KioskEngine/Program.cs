@@ -53,7 +53,7 @@ namespace KioskEngine
         {
             "005_Brarito/bin/Debug/Brarito.dll",
             "Brarito.HardwareServices/bin/Debug/Brarito.HardwareServices.dll",
-            "004_BraritoKioskServices/bin/Debug/Brarito.KioskServices.dll",
+            "Brarito.KioskServices/bin/Debug/Brarito.KioskServices.dll",
             "Brarito.TicketServices/bin/Debug/Brarito.TicketServices.dll"
         };
 
