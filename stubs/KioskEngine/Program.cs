@@ -51,7 +51,7 @@ namespace KioskEngine
         private static readonly JavaScriptSerializer Json = new JavaScriptSerializer();
         private static readonly string[] DefaultExtensions =
         {
-            "005_Brarito/bin/Debug/Brarito.dll",
+            "Brarito/bin/Debug/Brarito.dll",
             "Brarito.HardwareServices/bin/Debug/Brarito.HardwareServices.dll",
             "Brarito.KioskServices/bin/Debug/Brarito.KioskServices.dll",
             "Brarito.TicketServices/bin/Debug/Brarito.TicketServices.dll"

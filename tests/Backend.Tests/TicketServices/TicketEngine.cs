@@ -40,7 +40,7 @@ namespace Backend.Tests.TicketServices
             File.WriteAllText(Path.Combine(data, "settings.json"), settings);
             File.WriteAllText(Path.Combine(data, "system.ini"), "[general]\nTicketServicesURL=" + ServerUrl + "\nSellTickets=true\n");
             m_engine = Start(Path.Combine(bin, "KioskEngine.exe"), "--data", data,
-                Path.Combine(Root, "005_Brarito/bin/Debug/Brarito.dll"), Path.Combine(Root, "Brarito.TicketServices/bin/Debug/Brarito.TicketServices.dll"));
+                Path.Combine(Root, "Brarito/bin/Debug/Brarito.dll"), Path.Combine(Root, "Brarito.TicketServices/bin/Debug/Brarito.TicketServices.dll"));
             m_engine.OutputDataReceived += (s, e) => { if (e.Data != null) m_lines.Add(e.Data); };
             m_engine.BeginOutputReadLine();
             Startup = Read("^ready");
