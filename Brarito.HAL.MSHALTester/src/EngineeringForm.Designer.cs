@@ -17,36 +17,36 @@ namespace Brarito.HAL.MSHALTester
 
         private void InitializeComponent()
         {
-            this.button1 = new System.Windows.Forms.Button();
-            this.button2 = new System.Windows.Forms.Button();
+            this.m_takeReadVendButton = new System.Windows.Forms.Button();
+            this.m_rotationTestButton = new System.Windows.Forms.Button();
             this.m_outputBox = new System.Windows.Forms.ListBox();
-            this.button3 = new System.Windows.Forms.Button();
+            this.m_stopRotationButton = new System.Windows.Forms.Button();
             this.m_exitButton = new System.Windows.Forms.Button();
             this.m_clearOutputButton = new System.Windows.Forms.Button();
-            this.configurationPanel1 = new Brarito.HAL.Common.GUI.Functions.ConfigurationPanel();
-            this.Configuration = new System.Windows.Forms.GroupBox();
-            this.Configuration.SuspendLayout();
+            this.m_configurationPanel = new Brarito.HAL.Common.GUI.Functions.ConfigurationPanel();
+            this.m_configurationGroupBox = new System.Windows.Forms.GroupBox();
+            this.m_configurationGroupBox.SuspendLayout();
             this.SuspendLayout();
             // 
-            // button1
+            // m_takeReadVendButton
             // 
-            this.button1.Location = new System.Drawing.Point(12, 12);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(208, 100);
-            this.button1.TabIndex = 0;
-            this.button1.Text = "Take, Read and Vend Disk";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.m_takeReadVendButton.Location = new System.Drawing.Point(12, 12);
+            this.m_takeReadVendButton.Name = "m_takeReadVendButton";
+            this.m_takeReadVendButton.Size = new System.Drawing.Size(208, 100);
+            this.m_takeReadVendButton.TabIndex = 0;
+            this.m_takeReadVendButton.Text = "Take, Read and Vend Disk";
+            this.m_takeReadVendButton.UseVisualStyleBackColor = true;
+            this.m_takeReadVendButton.Click += new System.EventHandler(this.m_takeReadVendButton_Click);
             // 
-            // button2
+            // m_rotationTestButton
             // 
-            this.button2.Location = new System.Drawing.Point(12, 134);
-            this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(208, 87);
-            this.button2.TabIndex = 1;
-            this.button2.Text = "Rotation Test";
-            this.button2.UseVisualStyleBackColor = true;
-            this.button2.Click += new System.EventHandler(this.button2_Click);
+            this.m_rotationTestButton.Location = new System.Drawing.Point(12, 134);
+            this.m_rotationTestButton.Name = "m_rotationTestButton";
+            this.m_rotationTestButton.Size = new System.Drawing.Size(208, 87);
+            this.m_rotationTestButton.TabIndex = 1;
+            this.m_rotationTestButton.Text = "Rotation Test";
+            this.m_rotationTestButton.UseVisualStyleBackColor = true;
+            this.m_rotationTestButton.Click += new System.EventHandler(this.m_rotationTestButton_Click);
             // 
             // m_outputBox
             // 
@@ -56,15 +56,15 @@ namespace Brarito.HAL.MSHALTester
             this.m_outputBox.Size = new System.Drawing.Size(285, 264);
             this.m_outputBox.TabIndex = 2;
             // 
-            // button3
+            // m_stopRotationButton
             // 
-            this.button3.Location = new System.Drawing.Point(226, 168);
-            this.button3.Name = "button3";
-            this.button3.Size = new System.Drawing.Size(110, 53);
-            this.button3.TabIndex = 3;
-            this.button3.Text = "Stop Rotation Test";
-            this.button3.UseVisualStyleBackColor = true;
-            this.button3.Click += new System.EventHandler(this.button3_Click);
+            this.m_stopRotationButton.Location = new System.Drawing.Point(226, 168);
+            this.m_stopRotationButton.Name = "m_stopRotationButton";
+            this.m_stopRotationButton.Size = new System.Drawing.Size(110, 53);
+            this.m_stopRotationButton.TabIndex = 3;
+            this.m_stopRotationButton.Text = "Stop Rotation Test";
+            this.m_stopRotationButton.UseVisualStyleBackColor = true;
+            this.m_stopRotationButton.Click += new System.EventHandler(this.m_stopRotationButton_Click);
             // 
             // m_exitButton
             // 
@@ -87,50 +87,50 @@ namespace Brarito.HAL.MSHALTester
             this.m_clearOutputButton.UseVisualStyleBackColor = true;
             this.m_clearOutputButton.Click += new System.EventHandler(this.m_clearOutputButton_Click);
             // 
-            // configurationPanel1
+            // m_configurationPanel
             // 
-            this.configurationPanel1.Location = new System.Drawing.Point(6, 19);
-            this.configurationPanel1.Name = "configurationPanel1";
-            this.configurationPanel1.Size = new System.Drawing.Size(350, 484);
-            this.configurationPanel1.TabIndex = 6;
+            this.m_configurationPanel.Location = new System.Drawing.Point(6, 19);
+            this.m_configurationPanel.Name = "m_configurationPanel";
+            this.m_configurationPanel.Size = new System.Drawing.Size(350, 484);
+            this.m_configurationPanel.TabIndex = 6;
             // 
-            // Configuration
+            // m_configurationGroupBox
             // 
-            this.Configuration.Controls.Add(this.configurationPanel1);
-            this.Configuration.Location = new System.Drawing.Point(15, 249);
-            this.Configuration.Name = "Configuration";
-            this.Configuration.Size = new System.Drawing.Size(356, 465);
-            this.Configuration.TabIndex = 7;
-            this.Configuration.TabStop = false;
-            this.Configuration.Text = "groupBox1";
+            this.m_configurationGroupBox.Controls.Add(this.m_configurationPanel);
+            this.m_configurationGroupBox.Location = new System.Drawing.Point(15, 249);
+            this.m_configurationGroupBox.Name = "m_configurationGroupBox";
+            this.m_configurationGroupBox.Size = new System.Drawing.Size(356, 465);
+            this.m_configurationGroupBox.TabIndex = 7;
+            this.m_configurationGroupBox.TabStop = false;
+            this.m_configurationGroupBox.Text = "groupBox1";
             // 
             // EngineeringForm
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(728, 826);
-            this.Controls.Add(this.Configuration);
+            this.Controls.Add(this.m_configurationGroupBox);
             this.Controls.Add(this.m_clearOutputButton);
             this.Controls.Add(this.m_exitButton);
-            this.Controls.Add(this.button3);
+            this.Controls.Add(this.m_stopRotationButton);
             this.Controls.Add(this.m_outputBox);
-            this.Controls.Add(this.button2);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.m_rotationTestButton);
+            this.Controls.Add(this.m_takeReadVendButton);
             this.Name = "EngineeringForm";
             this.Text = "EngineeringForm";
-            this.Configuration.ResumeLayout(false);
+            this.m_configurationGroupBox.ResumeLayout(false);
             this.ResumeLayout(false);
         }
 
         #endregion
 
-        private System.Windows.Forms.Button button1;
-        private System.Windows.Forms.Button button2;
+        private System.Windows.Forms.Button m_takeReadVendButton;
+        private System.Windows.Forms.Button m_rotationTestButton;
         private System.Windows.Forms.ListBox m_outputBox;
-        private System.Windows.Forms.Button button3;
+        private System.Windows.Forms.Button m_stopRotationButton;
         private System.Windows.Forms.Button m_exitButton;
         private System.Windows.Forms.Button m_clearOutputButton;
-        private Common.GUI.Functions.ConfigurationPanel configurationPanel1;
-        private System.Windows.Forms.GroupBox Configuration;
+        private Common.GUI.Functions.ConfigurationPanel m_configurationPanel;
+        private System.Windows.Forms.GroupBox m_configurationGroupBox;
     }
 }

@@ -55,7 +55,7 @@ namespace Brarito.HAL.MSHALTester
         /// Takes a disc at the door, reads its barcode, then vends it back, waiting for each job
         /// before scheduling the next.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void m_takeReadVendButton_Click(object sender, EventArgs e)
         {
             using (Manager.MakeAspect(sender))
             {
@@ -70,8 +70,8 @@ namespace Brarito.HAL.MSHALTester
                 }
 
                 // Wait for the job to finish, otherwise we'll add something weird to the job queue.
-                HardwareJobStatus sout = HardwareJobStatus.Created;
-                if (!Helper.WaitForJob(j, out sout))
+                HardwareJobStatus status = HardwareJobStatus.Created;
+                if (!Helper.WaitForJob(j, out status))
                 {
                     return;
                 }
@@ -117,7 +117,7 @@ namespace Brarito.HAL.MSHALTester
                     WriteToOutput("Can't communicate with service.");
                     return;
                 }
-                if (!Helper.WaitForJob(j, out sout))
+                if (!Helper.WaitForJob(j, out status))
                 {
                     return;
                 }
@@ -129,7 +129,7 @@ namespace Brarito.HAL.MSHALTester
         /// Installs the rotation test program when no matching one is listed, then schedules it for
         /// the chosen number of cycles.
         /// </summary>
-        private void button2_Click(object sender, EventArgs e)
+        private void m_rotationTestButton_Click(object sender, EventArgs e)
         {
             using (Manager.MakeAspect(sender))
             {
@@ -145,24 +145,23 @@ namespace Brarito.HAL.MSHALTester
                     // I want to play with the programs.
                     byte[] data = Resources.RotationTest;
                     HardwareCommandResult cResult = Service.GetPrograms();
-                    bool shouldInsert = false;
+                    bool installed = false;
 
                     const string PROGRAM_NAME = "rotation-test";
 
                     // Did I already compile this?
                     foreach (string m in cResult.CommandMessages)
                     {
-                        // A listed program counts as a match when its message starts with the
-                        // name, so shouldInsert becomes true and the write and compile below are
-                        // skipped.
+                        // A listed program counts as installed when its message starts with the
+                        // name, and the write and compile below are skipped.
                         if (!m.StartsWith(PROGRAM_NAME)) continue;
-                        shouldInsert = true;
+                        installed = true;
                         break;
                     }
 
                     // If I haven't inserted the program yet, then do so.
                     string finalProgram = Path.Combine(RuntimeService.Instance.AssemblyDirectory, "rotation-test.hs");
-                    if (!shouldInsert)
+                    if (!installed)
                     {
                         // Write out
                         using (File.CreateText(finalProgram))
@@ -196,14 +195,14 @@ namespace Brarito.HAL.MSHALTester
                     pad.Dispose();
 
                     // Now go fire these off for a while. 
-                    HardwareCommandResult result2 = Service.ScheduleJob(PROGRAM_NAME, "Engineering rotation test", false,
+                    HardwareCommandResult scheduleResult = Service.ScheduleJob(PROGRAM_NAME, "Engineering rotation test", false,
                         new HardwareJobSchedule
                         {
                             Priority = HardwareJobPriority.Highest,
                             StartTime = DateTime.Now
                         }, out RotationJob);
 
-                    if (!result2.Success)
+                    if (!scheduleResult.Success)
                     {
                         WriteToOutput("Unable to schedule test job - tell Pat he's a dumbass.");
                         return;
@@ -219,11 +218,11 @@ namespace Brarito.HAL.MSHALTester
                     Monitor.Exit(this);
                 }
 
-                (new Thread(WaitforRotation)).Start();
+                (new Thread(WaitForRotation)).Start();
             }
         }
 
-        private void WaitforRotation()
+        private void WaitForRotation()
         {
             lock (this)
             {
@@ -243,7 +242,7 @@ namespace Brarito.HAL.MSHALTester
             }
         }
 
-        private void button3_Click(object sender, EventArgs e)
+        private void m_stopRotationButton_Click(object sender, EventArgs e)
         {
             // Read once: the wait thread clears the field when the job ends.
             HardwareJob job = RotationJob;
@@ -271,16 +270,15 @@ namespace Brarito.HAL.MSHALTester
 
         /// <summary>
         /// Each call builds a fresh schedule with the current time and highest priority, the same
-        /// values button2_Click sets inline.
+        /// values m_rotationTestButton_Click sets inline.
         /// </summary>
         private HardwareJobSchedule MakeSchedule()
         {
-            HardwareJobSchedule s = new HardwareJobSchedule
+            return new HardwareJobSchedule
             {
                 Priority = HardwareJobPriority.Highest,
                 StartTime = DateTime.Now
             };
-            return s;
         }
 
         #endregion

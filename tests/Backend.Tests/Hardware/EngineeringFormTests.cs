@@ -44,13 +44,13 @@ namespace Backend.Tests.Hardware
         public void TakeReadAndVendReadsTheDiscAtTheDoorOrSaysWhyNot()
         {
             Arrange("GET 3 6; GIVE");
-            Click("button1");
+            Click("m_takeReadVendButton");
             Assert.StartsWith("Found 1 barcodes (100000000036), time=", (string)Output.Items[0]);
             Arrange("TAKE; PUT 3 6");
-            Click("button1");
+            Click("m_takeReadVendButton");
             Assert.Equal("Disk not placed into picker: No disc was placed at the door.", Output.Items[0]);
             Arrange("GET 3 6");
-            Click("button1");
+            Click("m_takeReadVendButton");
             Assert.Equal("There was a HW error: The picker already holds a disc.", Output.Items[0]);
             Arrange("PUT 3 6");
         }
@@ -67,7 +67,7 @@ namespace Backend.Tests.Hardware
                     ((Button)pad.Controls[key]).PerformClick();
             };
             timer.Start();
-            Click("button2");
+            Click("m_rotationTestButton");
             Assert.Contains("rotation-test", m_service.GetPrograms().CommandMessages);
             var id = ((string)Output.Items[0]).Replace("Scheduling rotation test job ID ", "");
             HardwareJob job;
@@ -75,9 +75,9 @@ namespace Backend.Tests.Hardware
             for (var i = 0; i < 100 && job.Status != HardwareJobStatus.Running; i++)
                 Thread.Sleep(50);
             Assert.Equal(HardwareJobStatus.Running, job.Status);
-            Click("button2");
+            Click("m_rotationTestButton");
             Assert.Equal("A rotation test is already running.", Output.Items[0]);
-            Click("button3");
+            Click("m_stopRotationButton");
             Assert.Equal("Terminating job " + id, Output.Items[0]);
             HardwareJob trashed;
             for (var i = 0; i < 100 && m_service.GetJob(id, out trashed).Success; i++)
