@@ -2,7 +2,6 @@ using Brarito.KioskEngine.ComponentModel;
 using Brarito.UpdateManager.Client;
 using System;
 using System.Collections.Generic;
-using ClientConfigurationItem = Brarito.KioskEngine.ComponentModel.ConfigurationClientItem;
 
 namespace Brarito.UpdateServices.Proxy
 {
@@ -78,13 +77,13 @@ namespace Brarito.UpdateServices.Proxy
     /// flags, so the result carries no executable delegates. An empty client list yields an empty
     /// list.
     /// </summary>
-    public List<ClientConfigurationItem> GetItems()
+    public List<ConfigurationClientItem> GetItems()
     {
       var l_internal = ConfigurationClient.Instance.GetItems();
-      var erl = new List<ClientConfigurationItem>();
+      var l_items = new List<ConfigurationClientItem>();
       foreach( var item in l_internal )
       {
-        erl.Add( new ClientConfigurationItem()
+        l_items.Add( new ConfigurationClientItem()
           {
             Key = item.Key,
             DefaultCategory = item.DefaultCategory,
@@ -94,7 +93,7 @@ namespace Brarito.UpdateServices.Proxy
             HasActivateAction = item.HasActivateAction
           });
       }
-      return erl;
+      return l_items;
     }
     public ErrorList Start()
     {
