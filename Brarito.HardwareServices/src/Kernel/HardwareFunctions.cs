@@ -17,8 +17,7 @@ namespace Brarito.HardwareServices.Kernel {
             if (service == null) return null;
             string id;
             var errors = service.Init(out id, eventHandler, statusChangeHandler);
-            LuaTable table = CreateResultTable(id, errors);
-            return table;
+            return CreateResultTable(id, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwarecheckpicker")]
@@ -27,8 +26,7 @@ namespace Brarito.HardwareServices.Kernel {
             if (service == null) return null;
             string jobId;
             var errors = service.CheckPicker(eventHandler, statusChangeHandler, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.getnonthinsinvmz")]
@@ -37,8 +35,7 @@ namespace Brarito.HardwareServices.Kernel {
             if(service == null) return null;
             string jobId;
             var errors = service.GetNonThinsInVMZ(eventHandler, statusChangeHandler, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.vmzremovedthins")]
@@ -47,8 +44,7 @@ namespace Brarito.HardwareServices.Kernel {
             if(service == null) return null;
             string jobId;
             var errors = service.VMZRemovedThins(eventHandler, statusChangeHandler, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.getbarcodesinbin")]
@@ -57,8 +53,7 @@ namespace Brarito.HardwareServices.Kernel {
             if(service == null) return null;
             string jobId;
             var errors = service.GetBarcodesInBin(eventHandler, statusChangeHandler, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.vmzmerchsummary")]
@@ -67,8 +62,7 @@ namespace Brarito.HardwareServices.Kernel {
             if(service == null) return null;
             string jobId;
             var errors = service.VMZMerchSummary(eventHandler, statusChangeHandler, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.filemarkerdisk")]
@@ -83,8 +77,7 @@ namespace Brarito.HardwareServices.Kernel {
             LogHelper.Instance.Log("KernelFunction filemarkerdisk| deck:{0} slot:{1}", deck, slot);
             string jobId;
             var errors = service.FileMarkerDisk(eventHandler, statusChangeHandler, deck, slot, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.clearmerchstatus")]
@@ -100,8 +93,7 @@ namespace Brarito.HardwareServices.Kernel {
             }
             string jobId;
             var errors = service.ClearMerchStatus(arrBarcodes.ToArray(), eventHandler, statusChangeHandler, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.getbarcodevmzposition")]
@@ -117,8 +109,7 @@ namespace Brarito.HardwareServices.Kernel {
             }
             string jobId;
             var errors = service.GetBarcodeVMZPosition(arrBarcodes.ToArray(), eventHandler, statusChangeHandler, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwarevend")]
@@ -139,8 +130,7 @@ namespace Brarito.HardwareServices.Kernel {
                 var errorList = new ErrorList {
                     Error.NewError("H034", "No barcodes specified to vend.", "The vend command requires barcodes on the stack to vend.")
                 };
-                var errorTable = CreateResultTable(null, errorList);
-                return errorTable;
+                return CreateResultTable(null, errorList);
             }
             arrBarcodes.Sort();
             int? deck = null, slot = null;
@@ -148,8 +138,7 @@ namespace Brarito.HardwareServices.Kernel {
             if(prepositionedSlot != null) slot = Convert.ToInt32(prepositionedSlot);
             string jobId;
             var errors = service.Vend(eventHandler, statusChangeHandler, arrBarcodes.ToArray(), deck, slot, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwarepreposvend")]
@@ -170,14 +159,12 @@ namespace Brarito.HardwareServices.Kernel {
                 var errorList = new ErrorList {
                     Error.NewError("H034", "No barcodes specified to preposvend.", "The preposvend command requires barcodes on the stack to vend.")
                 };
-                var errorTable = CreateResultTable(null, errorList);
-                return errorTable;
+                return CreateResultTable(null, errorList);
             }
             arrBarcodes.Sort();
             string jobId;
             var errors = service.PreposVend(eventHandler, statusChangeHandler, arrBarcodes.ToArray(), out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwarevendlocations")]
@@ -195,13 +182,11 @@ namespace Brarito.HardwareServices.Kernel {
                     Error.NewError("H034", "No locations specified to vendlocation.", 
                         "The vendlocation command requires locations on the stack to vend.")
                 };
-                var errorTable = CreateResultTable(null, errorList);
-                return errorTable;
+                return CreateResultTable(null, errorList);
             }
             string jobId;
             var errors = service.VendLocations(eventHandler, statusChangeHandler, locations, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwareresetlocations")]
@@ -218,13 +203,11 @@ namespace Brarito.HardwareServices.Kernel {
                 var errorList = new ErrorList {
                     Error.NewError("H034", "No locations specified to resetlocation.", "The resetlocation command requires locations on the stack to vend.")
                 };
-                var errorTable = CreateResultTable(null, errorList);
-                return errorTable;
+                return CreateResultTable(null, errorList);
             }
             string jobId;
             var errors = service.ResetLocations(eventHandler, statusChangeHandler, locations, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwarevendunknown")]
@@ -235,13 +218,11 @@ namespace Brarito.HardwareServices.Kernel {
                 var errorList = new ErrorList {
                     Error.NewError("H034", "No locations specified to vendunknown.", "The vendunknown command requires locations on the stack to vend.")
                 };
-                var errorTable = CreateResultTable(null, errorList);
-                return errorTable;
+                return CreateResultTable(null, errorList);
             }
             string jobId;
             var errors = service.VendUnknown(eventHandler, statusChangeHandler, deck, slot, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwarereturn")]
@@ -250,8 +231,7 @@ namespace Brarito.HardwareServices.Kernel {
             if(service == null) return null;
             string jobId;
             var errors = service.Return(eventHandler, statusChangeHandler, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwarereturnunknown")]
@@ -260,8 +240,7 @@ namespace Brarito.HardwareServices.Kernel {
             if(service == null) return null;
             string jobId;
             var errors = service.ReturnUnknown(eventHandler, statusChangeHandler, returnTime, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         #region Hardware is busy
@@ -272,8 +251,7 @@ namespace Brarito.HardwareServices.Kernel {
             if (service == null) return null;
             string jobId;
             var errors = service.GetSchedulerStatus(out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         #endregion
@@ -304,8 +282,7 @@ namespace Brarito.HardwareServices.Kernel {
             var service = ServiceLocator.Instance.GetService<IHardwareService>();
             if (service == null) return null;
             var errors = service.NotifyMaintModeState(goingIntoMM);
-            LuaTable table = CreateResultTable(string.Empty, errors);
-            return table;
+            return CreateResultTable(string.Empty, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwaresoftsync")]
@@ -314,8 +291,7 @@ namespace Brarito.HardwareServices.Kernel {
             if (service == null) return null;
             string jobId;
             var errors = service.SoftSync(eventHandler, statusChangeHandler, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwaregetmachineinfo")]
@@ -324,8 +300,7 @@ namespace Brarito.HardwareServices.Kernel {
             if(service == null) return null;
             string jobId;
             var errors = service.GetMachineInfo(eventHandler, statusChangeHandler, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwaregethardwarestatus")]
@@ -335,8 +310,7 @@ namespace Brarito.HardwareServices.Kernel {
             string jobId;
             var errors = service.GetHardwareStatus(startTime.ToDateTime(), eventHandler, statusChangeHandler, out jobId);
             startTime.Dispose();
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwaresync")]
@@ -348,8 +322,7 @@ namespace Brarito.HardwareServices.Kernel {
             var errors = service.Sync(eventHandler, statusChangeHandler, label, startTime.ToDateTime(),
                 startDeck, startSlot, endDeck, endSlot, out jobId);
             startTime.Dispose();
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwaresynclocations")]
@@ -366,8 +339,7 @@ namespace Brarito.HardwareServices.Kernel {
             var errors = service.SyncLocations(eventHandler, statusChangeHandler, label, startTime.ToDateTime(), locations, out jobId);
             startTime.Dispose();
             locationTable.Dispose();
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwareqlmunload")]
@@ -378,8 +350,7 @@ namespace Brarito.HardwareServices.Kernel {
             string jobId;
             var errors = service.QlmUnload(label, startTime.ToDateTime(), eventHandler, statusChangeHandler, out jobId);
             startTime.Dispose();
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwareqlmthin")]
@@ -398,8 +369,7 @@ namespace Brarito.HardwareServices.Kernel {
             var errors = service.QlmThin(label, startTime.ToDateTime(), barcodes.ToArray(), eventHandler, statusChangeHandler, out jobId);
             startTime.Dispose();
             inventory.Dispose();
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwarevmzthin")]
@@ -427,8 +397,7 @@ namespace Brarito.HardwareServices.Kernel {
             startTime.Dispose();
             barcodesToBin.Dispose();
             barcodesToVmz.Dispose();
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwarevmzthin2")]
@@ -464,8 +433,7 @@ namespace Brarito.HardwareServices.Kernel {
             barcodesToBin.Dispose();
             barcodesToRebalance.Dispose();
             barcodesToVmz.Dispose();
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
 
@@ -485,8 +453,7 @@ namespace Brarito.HardwareServices.Kernel {
             var errors = service.QlmUnloadAndThin(label, startTime.ToDateTime(), barcodes.ToArray(), eventHandler, statusChangeHandler, out jobId);
             startTime.Dispose();
             inventory.Dispose();
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.prepforredeploy")]
@@ -503,8 +470,7 @@ namespace Brarito.HardwareServices.Kernel {
             string jobId;
             var errors = service.PrepForRedeploy(newDeckList.ToArray(), eventHandler, statusChangeHandler, out jobId);
             decksToChange.Dispose();
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
         /// <summary>
         /// Schedules the job.
@@ -528,9 +494,8 @@ namespace Brarito.HardwareServices.Kernel {
             var tmpStack = new List<object>();
             var table = stack as LuaTable;
             if (table != null) {
-                var luaTable = table;
-                for(var i = 1; i <= luaTable.Keys.Count; i++) {
-                    var entry = luaTable[i];
+                for(var i = 1; i <= table.Keys.Count; i++) {
+                    var entry = table[i];
                     if (entry is double) {
                         entry = Convert.ToInt32(entry);
                     }
@@ -540,80 +505,70 @@ namespace Brarito.HardwareServices.Kernel {
             string jobId;
             var errors = service.ScheduleJob(scriptName, label, enableDebugging, priority, startTimeString, tmpStack.AsReadOnly(),
                                     eventHandler, statusChangeHandler, allowMultiple, out jobId);
-            LuaTable resultTable = CreateResultTable(jobId, errors);
-            return resultTable;
+            return CreateResultTable(jobId, errors);
         }
 
         [KernelFunction(Name = "kernel.hardwaresuspendjob")]
         internal static LuaTable HardwareSuspendJob(string jobId) {
             var service = ServiceLocator.Instance.GetService<IHardwareService>();
             if (service == null) return null;
-            LuaTable table = CreateResultTable(jobId, service.Suspend(jobId));
-            return table;
+            return CreateResultTable(jobId, service.Suspend(jobId));
         }
 
         [KernelFunction(Name = "kernel.hardwareresumejob")]
         internal static LuaTable HardwareResumeJob(string jobId) {
             var service = ServiceLocator.Instance.GetService<IHardwareService>();
             if (service == null) return null;
-            LuaTable table = CreateResultTable(jobId, service.Resume(jobId));
-            return table;
+            return CreateResultTable(jobId, service.Resume(jobId));
         }
 
         [KernelFunction(Name = "kernel.hardwaretrashjob")]
         internal static LuaTable HardwareTrashJob(string jobId) {
             var service = ServiceLocator.Instance.GetService<IHardwareService>();
             if (service == null) return null;
-            LuaTable table = CreateResultTable(jobId, service.Trash(jobId));
-            return table;
+            return CreateResultTable(jobId, service.Trash(jobId));
         }
 
         [KernelFunction(Name = "kernel.hardwareterminatejob")]
         internal static LuaTable HardwareTerminateJob(string jobId) {
             var service = ServiceLocator.Instance.GetService<IHardwareService>();
             if (service == null) return null;
-            LuaTable table = CreateResultTable(jobId, service.Terminate(jobId));
-            return table;
+            return CreateResultTable(jobId, service.Terminate(jobId));
         }
 
         [KernelFunction(Name = "kernel.hardwareresumealljobs")]
         internal static LuaTable HardwareResumeAllJobs() {
             var service = ServiceLocator.Instance.GetService<IHardwareService>();
             if (service == null) return null;
-            LuaTable table = CreateResultTable(string.Empty, service.ResumeAll());
-            return table;
+            return CreateResultTable(string.Empty, service.ResumeAll());
         }
 
         [KernelFunction(Name = "kernel.hardwaresuspendalljobs")]
         internal static LuaTable HardwareSuspendAllJobs() {
             var service = ServiceLocator.Instance.GetService<IHardwareService>();
             if (service == null) return null;
-            LuaTable table = CreateResultTable(string.Empty, service.SuspendAll());
-            return table;
+            return CreateResultTable(string.Empty, service.SuspendAll());
         }
 
         [KernelFunction(Name = "kernel.hardwaremaintenancemodesuspendjobs")]
         internal static LuaTable HardwareMaintenanceModeSuspendJobs() {
             var service = ServiceLocator.Instance.GetService<IHardwareService>();
             if (service == null) return null;
-            LuaTable table = CreateResultTable(string.Empty, service.SuspendAllJobsForMaintenance());
-            return table;
+            return CreateResultTable(string.Empty, service.SuspendAllJobsForMaintenance());
         }
 
         [KernelFunction(Name = "kernel.hardwaremaintenancemoderesumejobs")]
         internal static LuaTable HardwareMaintenanceModeResumeJobs() {
             var service = ServiceLocator.Instance.GetService<IHardwareService>();
             if (service == null) return null;
-            LuaTable table = CreateResultTable(string.Empty, service.ResumeAllMaintenanceSuspendedJobs());
-            return table;
+            return CreateResultTable(string.Empty, service.ResumeAllMaintenanceSuspendedJobs());
         }
 
         [KernelFunction(Name = "kernel.hardwareexecuteimmediate")]
         internal static LuaTable HardwareExecuteImmediate(string command, HardwareImmediateExecutionHandler eventHandler, bool clearStack) {
             var service = ServiceLocator.Instance.GetService<IHardwareService>();
             if (service == null) return null;
-            LuaTable table = CreateResultTable(string.Empty, service.ExecuteImmediate(command, eventHandler, clearStack));
-            return table;
+            return CreateResultTable(string.Empty, service.ExecuteImmediate(command, eventHandler, clearStack));
         }
 
         [KernelFunction(Name = "kernel.hardwaregetprogramresults")]
@@ -722,8 +677,7 @@ namespace Brarito.HardwareServices.Kernel {
         internal static LuaTable HardwareExecuteServiceCommand(string command) {
             var service = ServiceLocator.Instance.GetService<IHardwareService>();
             if (service == null) return null;
-            LuaTable table = CreateResultTable(string.Empty, service.ExecuteServiceCommand(command));
-            return table;
+            return CreateResultTable(string.Empty, service.ExecuteServiceCommand(command));
         }
 
         [KernelFunction(Name = "kernel.hardwaregetinitstatus")]
@@ -754,8 +708,7 @@ namespace Brarito.HardwareServices.Kernel {
             if (service == null) return null;
             string jobId;
             var errors = service.ReadFraudDisc(eventHandler, statusChangeHandler, out jobId);
-            LuaTable table = CreateResultTable(jobId, errors);
-            return table;
+            return CreateResultTable(jobId, errors);
         }
 
         static LuaTable CreateResultTable(string jobId, ErrorList errors) {
