@@ -30,7 +30,7 @@ namespace Brarito.Compression
         public override byte[] Decompress(byte[] source)
         {
             using (var s = new MemoryStream())
-            using (var writer = new BinaryWriter((Stream)s))
+            using (var writer = new BinaryWriter(s))
             using (var ms = new MemoryStream(source))
             {
                 var b = new byte[4096];
@@ -56,12 +56,12 @@ namespace Brarito.Compression
         public override void Compress(Stream source, Stream target)
         {
             var reader = new BinaryReader(source);
-            var gzipOs = new BZip2OutputStream(target) { IsStreamOwner = false };
+            var bzip2Os = new BZip2OutputStream(target) { IsStreamOwner = false };
             // The rest of source, from its current position, is read into memory first; it must
             // fit in an int.
             var length = (int)(source.Length - source.Position);
-            gzipOs.Write(reader.ReadBytes(length), 0, length);
-            gzipOs.Close();
+            bzip2Os.Write(reader.ReadBytes(length), 0, length);
+            bzip2Os.Close();
         }
 
         public override void Decompress(Stream source, Stream target)

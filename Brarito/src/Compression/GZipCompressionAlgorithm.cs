@@ -35,7 +35,7 @@ namespace Brarito.Compression
         public override byte[] Decompress(byte[] source)
         {
             using (var s = new MemoryStream())
-            using (var writer = new BinaryWriter((Stream)s))
+            using (var writer = new BinaryWriter(s))
             using (var ms = new MemoryStream(source))
             {
                 var b = new byte[4096];

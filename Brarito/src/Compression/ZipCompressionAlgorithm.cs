@@ -42,7 +42,7 @@ namespace Brarito.Compression
         public override byte[] Decompress(byte[] source)
         {
             using (var s = new MemoryStream())
-            using (var writer = new BinaryWriter((Stream)s))
+            using (var writer = new BinaryWriter(s))
             using (var ms = new MemoryStream(source))
             {
                 var b = new byte[4096];
@@ -69,7 +69,7 @@ namespace Brarito.Compression
         public override void Compress(Stream source, Stream target)
         {
             var reader = new BinaryReader(source);
-            var gzipOs = new ZipOutputStream(target);
+            var zipOs = new ZipOutputStream(target);
             var length = (int)(source.Length - source.Position);
             var entry = new ZipEntry("file")
             {
@@ -77,12 +77,12 @@ namespace Brarito.Compression
                 Size = length,
                 CompressionMethod = CompressionMethod.Deflated
             };
-            gzipOs.PutNextEntry(entry);
+            zipOs.PutNextEntry(entry);
             // The rest of source, from its current position, is read into memory; it must fit in
             // an int.
-            gzipOs.Write(reader.ReadBytes(length), 0, length);
-            gzipOs.Finish();
-            gzipOs.Flush();
+            zipOs.Write(reader.ReadBytes(length), 0, length);
+            zipOs.Finish();
+            zipOs.Flush();
             // Closing the reader also closes source, so callers must not use source afterwards.
             reader.Close();
         }
