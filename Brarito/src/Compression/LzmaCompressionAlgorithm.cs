@@ -68,10 +68,10 @@ namespace Brarito.Compression
             // The length goes after the five property bytes as eight bytes, least significant
             // first; a 300-byte input writes 2C 01 00 00 00 00 00 00. Decompress reads them back
             // in this order.
-            var fs = source.Length - source.Position;
+            var fileSize = source.Length - source.Position;
             for (var i = 0; i < 8; i++)
             {
-                target.WriteByte((Byte)(fs >> (8 * i)));
+                target.WriteByte((Byte)(fileSize >> (8 * i)));
             }
             encoder.Code(source,target,-1,-1,null);
         }
@@ -79,16 +79,15 @@ namespace Brarito.Compression
         public override void Decompress(Stream source, Stream target)
         {
             var properties = new Byte[5];
-            const string Message = "input .lzma is too short";
             // The encoder writes exactly five property bytes first; a shorter input cannot hold
             // them.
             if (source.Read(properties, 0, 5) != 5)
             {
-                throw new Exception(Message);
+                throw new Exception("input .lzma is too short");
             }
             var decoder = new SevenZip.Compression.LZMA.Decoder();
             decoder.SetDecoderProperties(properties);
-            long fs = 0;
+            long outSize = 0;
             for (var i = 0; i < 8; i++)
             {
                 var x = source.ReadByte();
@@ -97,12 +96,12 @@ namespace Brarito.Compression
                     throw new Exception("Can't Read 1");
                 }
                 // Rebuilds the length written by Compress, least significant byte first.
-                fs |= ((long)(Byte)x << (8*i));
+                outSize |= ((long)(Byte)x << (8*i));
             }
             // Everything after the 13-byte header is passed as compressed input, so the source
             // must be seekable.
-            var idx = source.Length - source.Position;
-            decoder.Code(source,target,idx,fs,null);
+            var compressedSize = source.Length - source.Position;
+            decoder.Code(source,target,compressedSize,outSize,null);
         }
     }
 }
