@@ -265,11 +265,11 @@ namespace Brarito.HardwareServices.Kernel {
             var timer = timerService.CreateTimer(jobid, 1500, -1, (param) => {
                 var service = ServiceLocator.Instance.GetService<IHardwareService>();
                 if (service == null) return;
-                string jobId;
-                var errors = service.GetSchedulerStatus(out jobId);
-                if (errors.ContainsError() || jobId == jobid || jobId=="Idle") {
+                string status;
+                var errors = service.GetSchedulerStatus(out status);
+                if (errors.ContainsError() || status == jobid || status=="Idle") {
                     timerService.RemoveTimer(jobid);
-                    idleHandler(jobId);
+                    idleHandler(status);
                 }
             });
             timer.Start();
@@ -579,24 +579,24 @@ namespace Brarito.HardwareServices.Kernel {
             var errors = service.GetProgramResults(jobId, out results);
             LuaTable table = CreateResultTable(jobId, errors);
             var kernel = ServiceLocator.Instance.GetService<IKernelService>();
-            var o = (LuaTable)kernel.NewTable();
-            table["results"] = o;
+            var rows = (LuaTable)kernel.NewTable();
+            table["results"] = rows;
             var count = 1;
             foreach (var r in results) {
-                var i = (LuaTable)kernel.NewTable();
-                i["id"] = r.ID;
-                i["code"] = r.Code;
-                i["deck"] = r.Deck;
-                i["slot"] = r.Slot;
-                i["item_id"] = r.ItemID;
-                i["message"] = r.Message;
-                i["meta_data"] = r.MetaData;
+                var row = (LuaTable)kernel.NewTable();
+                row["id"] = r.ID;
+                row["code"] = r.Code;
+                row["deck"] = r.Deck;
+                row["slot"] = r.Slot;
+                row["item_id"] = r.ItemID;
+                row["message"] = r.Message;
+                row["meta_data"] = r.MetaData;
                 var dt = DateTime.Parse(r.Timestamp);
-                i["time_stamp"] = dt.ToString("yyyyMMddhhmm");
-                i["time_stamp24"] = dt.ToString("yyyyMMddHHmm");
-                i["previous_item"] = r.PreviousItem;
-                i["return_time"] = r.ReturnTime;
-                o[count++] = i;
+                row["time_stamp"] = dt.ToString("yyyyMMddhhmm");
+                row["time_stamp24"] = dt.ToString("yyyyMMddHHmm");
+                row["previous_item"] = r.PreviousItem;
+                row["return_time"] = r.ReturnTime;
+                rows[count++] = row;
             }
             return table;
         }
@@ -609,16 +609,16 @@ namespace Brarito.HardwareServices.Kernel {
             var errors = service.GetJobErrors(jobId, out list);
             LuaTable table = CreateResultTable(jobId, errors);
             var kernel = ServiceLocator.Instance.GetService<IKernelService>();
-            var o = (LuaTable)kernel.NewTable();
-            table["results"] = o;
+            var rows = (LuaTable)kernel.NewTable();
+            table["results"] = rows;
             var count = 1;
             foreach (var e in list) {
-                var i = (LuaTable)kernel.NewTable();
-                i["code"] = e.Code;
-                i["details"] = e.Details;
-                i["is_warning"] = e.IsWarning;
-                i["description"] = e.Description;
-                o[count++] = i;
+                var row = (LuaTable)kernel.NewTable();
+                row["code"] = e.Code;
+                row["details"] = e.Details;
+                row["is_warning"] = e.IsWarning;
+                row["description"] = e.Description;
+                rows[count++] = row;
             }
             return table;
         }
@@ -631,19 +631,19 @@ namespace Brarito.HardwareServices.Kernel {
             var errors = service.GetHardwareJobs(out jobs);
             LuaTable table = CreateResultTable(string.Empty, errors);
             var kernel = ServiceLocator.Instance.GetService<IKernelService>();
-            var o = (LuaTable)kernel.NewTable();
-            table["results"] = o;
+            var rows = (LuaTable)kernel.NewTable();
+            table["results"] = rows;
             var count = 1;
             foreach (var j in jobs) {
-                var i = (LuaTable)kernel.NewTable();
-                i["id"] = j.ID;
-                i["status"] = j.Status;
-                i["label"] = j.Label;
-                i["program"] = j.ProgramName;
-                i["starttime"] = j.StartTime;
-                i["executiontime"] = j.ExecutionTime;
-                i["priority"] = j.Priority;
-                o[count++] = i;
+                var row = (LuaTable)kernel.NewTable();
+                row["id"] = j.ID;
+                row["status"] = j.Status;
+                row["label"] = j.Label;
+                row["program"] = j.ProgramName;
+                row["starttime"] = j.StartTime;
+                row["executiontime"] = j.ExecutionTime;
+                row["priority"] = j.Priority;
+                rows[count++] = row;
             }
             return table;
         }
@@ -656,19 +656,19 @@ namespace Brarito.HardwareServices.Kernel {
             var errors = service.GetSuspendedMaintenanceModeJobs(out jobs);
             LuaTable table = CreateResultTable(string.Empty, errors);
             var kernel = ServiceLocator.Instance.GetService<IKernelService>();
-            var o = (LuaTable)kernel.NewTable();
-            table["results"] = o;
+            var rows = (LuaTable)kernel.NewTable();
+            table["results"] = rows;
             var count = 1;
             foreach (var j in jobs) {
-                var i = (LuaTable)kernel.NewTable();
-                i["id"] = j.ID;
-                i["status"] = j.Status;
-                i["label"] = j.Label;
-                i["program"] = j.ProgramName;
-                i["starttime"] = j.StartTime;
-                i["executiontime"] = j.ExecutionTime;
-                i["priority"] = j.Priority;
-                o[count++] = i;
+                var row = (LuaTable)kernel.NewTable();
+                row["id"] = j.ID;
+                row["status"] = j.Status;
+                row["label"] = j.Label;
+                row["program"] = j.ProgramName;
+                row["starttime"] = j.StartTime;
+                row["executiontime"] = j.ExecutionTime;
+                row["priority"] = j.Priority;
+                rows[count++] = row;
             }
             return table;
         }
