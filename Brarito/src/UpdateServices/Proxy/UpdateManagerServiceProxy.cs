@@ -33,7 +33,7 @@ namespace Brarito.UpdateServices.Proxy
     /// </summary>
     public ErrorList ForceSubscriptionPublish()
     {
-      return UpdateManagerServiceProxy.MakeLocalErrorList(UpdateManagerServiceProxy.m_service.ForceDvdDataPublish().Errors);
+      return MakeLocalErrorList(m_service.ForceDvdDataPublish().Errors);
     }
     private UpdateManagerServiceProxy()
     {
