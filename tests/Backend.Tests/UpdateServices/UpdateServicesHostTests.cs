@@ -19,7 +19,7 @@ namespace Backend.Tests.UpdateServices
 
     public class UpdateServicesHostTests
     {
-        /// <summary>The engine stand-in over a new data folder, with 005's extension loaded and activated.</summary>
+        /// <summary>The engine stand-in over a new data folder, with the update services extension loaded and activated.</summary>
         private static IKernelExtensionHost StartEngine()
         {
             Engine.Start(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), new[] { typeof(UpdateServicesHost).Assembly.Location });
