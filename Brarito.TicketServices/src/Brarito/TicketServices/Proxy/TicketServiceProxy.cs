@@ -216,9 +216,7 @@ namespace Brarito.TicketServices.Proxy
                                     Dictionary<string, object> priceCodes = new Dictionary<string, object>();
                                     foreach (PriceCodeResponse pc in tg.PriceCodes)
                                     {
-                                        Dictionary<string, object> priceCode = new Dictionary<string, object>();
-
-                                        Dictionary<string, object> taxes;
+                                        Dictionary<string, object> taxTable = new Dictionary<string, object>();
 
                                         // A null tax collection yields an empty OrderTaxCollection
                                         // rather than an exception. The simulated path below does
@@ -232,11 +230,10 @@ namespace Brarito.TicketServices.Proxy
                                                     { "TaxTypeId", ti.TaxTypeId.ToString() },
                                                     { "TaxAmt", ti.TaxAmt.ToString() }
                                                 };
-                                                taxes = tax;
                                                 // Taxes are keyed by TaxTypeId inside the price
                                                 // code, so two taxes of the same type in one price
                                                 // code throw on Add.
-                                                priceCode.Add(ti.TaxTypeId.ToString(), taxes);
+                                                taxTable.Add(ti.TaxTypeId.ToString(), tax);
                                             }
                                         }
                                         Dictionary<string, object> priceCodeResponse = new Dictionary<string, object>()
@@ -247,7 +244,7 @@ namespace Brarito.TicketServices.Proxy
                                             { "PricePerTicket", pc.PricePerTicket.ToString() },
                                             { "PricePerTicketTax", pc.PricePerTicketTax.ToString() },
                                             { "Quantity", pc.Quantity.ToString() },
-                                            { "OrderTaxCollection" , priceCode }
+                                            { "OrderTaxCollection" , taxTable }
                                         };
                                         priceCodes.Add(pc.PriceCodeId.ToString(), priceCodeResponse);
                                     }
@@ -257,15 +254,15 @@ namespace Brarito.TicketServices.Proxy
                                 }
                                 // TicketGroups is set only on success. On failure, only "response"
                                 // describes the outcome.
-                                result.Properties["TicketGroups"] = (object)ticketGroups;
+                                result.Properties["TicketGroups"] = ticketGroups;
                             }
                             else
                             {
                                 // The service code is mapped through ResponseCodeAttribute. An
                                 // unmapped code falls back to TicketsResponseCode.Error so that
                                 // "response" is always set on failure.
-                                object obj = ResponseCodeAttribute.GetFieldsForResponseCode(typeof(TicketsResponseCode?), getTicketsResponse.Code);
-                                result.Properties["response"] = (obj != null ? obj.ToString() : TicketsResponseCode.Error.ToString());
+                                object responseCode = ResponseCodeAttribute.GetFieldsForResponseCode(typeof(TicketsResponseCode?), getTicketsResponse.Code);
+                                result.Properties["response"] = (responseCode != null ? responseCode.ToString() : TicketsResponseCode.Error.ToString());
                             }
                         }
                         else
@@ -368,13 +365,12 @@ namespace Brarito.TicketServices.Proxy
                                                 // the simulated call.
                                                 foreach (TaxItem ti in pc.TaxCollection)
                                                 {
-                                                    Dictionary<string, object> taxes = new Dictionary<string, object>()
+                                                    Dictionary<string, object> tax = new Dictionary<string, object>()
                                                     {
                                                         { "TaxTypeId", ti.TaxTypeId.ToString() },
                                                         { "TaxAmt", ti.TaxAmt.ToString() }
                                                     };
-                                                    Dictionary<string, object> taxEntry = taxes;
-                                                    taxTable.Add(ti.TaxTypeId.ToString(), taxEntry);
+                                                    taxTable.Add(ti.TaxTypeId.ToString(), tax);
                                                 }
 
                                                 Dictionary<string, object> priceCodeResponse = new Dictionary<string, object>()
@@ -387,8 +383,7 @@ namespace Brarito.TicketServices.Proxy
                                                     { "Quantity", pc.Quantity.ToString() },
                                                     { "OrderTaxCollection", taxTable }
                                                 };
-                                                Dictionary<string, object> obj = priceCodeResponse;
-                                                priceCodes.Add(pc.PriceCodeId.ToString(), obj);
+                                                priceCodes.Add(pc.PriceCodeId.ToString(), priceCodeResponse);
                                             }
                                             ticketGroup.Add("PriceCodes", priceCodes);
 
@@ -523,21 +518,21 @@ namespace Brarito.TicketServices.Proxy
 
                             int orderItemIndex = 0;
 
-                            foreach (object obj in orderItems)
+                            foreach (object orderItemEntry in orderItems)
                             {
                                 // Each order item must be a Dictionary<string, object> with a
                                 // List<object> under "PriceCodes". Otherwise the null from "as"
                                 // throws and fails the order.
-                                Dictionary<string, object> orderItem = obj as Dictionary<string, object>;
+                                Dictionary<string, object> orderItem = orderItemEntry as Dictionary<string, object>;
 
                                 List<object> priceCodes = orderItem["PriceCodes"] as List<object>;
 
                                 OrderPriceCode[] _priceCodes = new OrderPriceCode[priceCodes.Count];
 
                                 int priceCodeIndex = 0;
-                                foreach (object obj2 in priceCodes)
+                                foreach (object priceCodeEntry in priceCodes)
                                 {
-                                    Dictionary<string, object> priceCode = obj2 as Dictionary<string, object>;
+                                    Dictionary<string, object> priceCode = priceCodeEntry as Dictionary<string, object>;
 
                                     // Each price code must carry an "OrderTaxCollection" list. A
                                     // missing list throws, even if no taxes apply.
@@ -546,9 +541,9 @@ namespace Brarito.TicketServices.Proxy
                                     OrderTaxItem[] _taxCollection = new OrderTaxItem[taxCollection.Count];
 
                                     int taxIndex = 0;
-                                    foreach (object obj3 in taxCollection)
+                                    foreach (object taxItemEntry in taxCollection)
                                     {
-                                        Dictionary<string, object> taxItem = obj3 as Dictionary<string, object>;
+                                        Dictionary<string, object> taxItem = taxItemEntry as Dictionary<string, object>;
 
                                         _taxCollection[taxIndex] = new OrderTaxItem()
                                         {
@@ -604,9 +599,9 @@ namespace Brarito.TicketServices.Proxy
 
                             // Unlike GetTickets, every unlock entry here is required to be a
                             // Dictionary<string, object>, and a null entry throws.
-                            foreach (object obj in unlockTickets)
+                            foreach (object unlockTicketEntry in unlockTickets)
                             {
-                                Dictionary<string, object> unlockTicket = obj as Dictionary<string, object>;
+                                Dictionary<string, object> unlockTicket = unlockTicketEntry as Dictionary<string, object>;
 
                                 _unlockTickets[unlockTicketIndex] = new UnlockTicket()
                                 {
@@ -704,9 +699,9 @@ namespace Brarito.TicketServices.Proxy
                             if (!placeOrderResponse.Success)
                             {
                                 // Interpret the return code according to the response code spec.
-                                object obj = ResponseCodeAttribute.GetFieldsForResponseCode(typeof(TicketsResponseCode?), placeOrderResponse.Code);
+                                object responseCode = ResponseCodeAttribute.GetFieldsForResponseCode(typeof(TicketsResponseCode?), placeOrderResponse.Code);
                                 // As in GetTickets, an unmapped code falls back to Error.
-                                result.Properties["response"] = (obj != null ? obj.ToString() : TicketsResponseCode.Error.ToString());
+                                result.Properties["response"] = (responseCode != null ? responseCode.ToString() : TicketsResponseCode.Error.ToString());
                             }
                         }
                         else
@@ -1064,8 +1059,7 @@ namespace Brarito.TicketServices.Proxy
                             // The hashed card number is removed only from the logged copy.
                             // getEmailByCardRequest still carries it to the service.
                             requestDict.Remove("HashedCreditCardNumber");
-                            string tmpRequestAsJson = requestDict.ToJson();
-                            LogHelper.Instance.Log(tmpRequestAsJson);
+                            LogHelper.Instance.Log(requestDict.ToJson());
 
                             var getEmailByCardResponse = client.GetEmailByCard(getEmailByCardRequest);
                             client.Close();
@@ -1086,8 +1080,7 @@ namespace Brarito.TicketServices.Proxy
                                 // The logged response keeps just the first character of the email.
                                 responseDict["Email"] = ObfuscateMessageData(responseDict["Email"].ToString(), 'x', 1, 0);
                             }
-                            string tmpResponseAsJson = responseDict.ToJson();
-                            LogHelper.Instance.Log(tmpResponseAsJson);
+                            LogHelper.Instance.Log(responseDict.ToJson());
                         }
                         else
                         {
@@ -1097,9 +1090,9 @@ namespace Brarito.TicketServices.Proxy
                             Random random = new Random();
                             // Random.Next(1, 5) yields 1 to 4, so the simulated delay is 1 to 4
                             // whole seconds.
-                            int num = random.Next(1, 5);
+                            int delaySeconds = random.Next(1, 5);
                             AutoResetEvent ev = new AutoResetEvent(false);
-                            ev.WaitOne(num * 1000);
+                            ev.WaitOne(delaySeconds * 1000);
 
                             // If server busy
                             if (ServerBusyGetEmailByCardID == true)
@@ -1263,9 +1256,9 @@ namespace Brarito.TicketServices.Proxy
 
                             // Simulate latency in the comm call
                             Random random = new Random();
-                            int num = random.Next(1, 5);
+                            int delaySeconds = random.Next(1, 5);
                             AutoResetEvent ev = new AutoResetEvent(false);
-                            ev.WaitOne(num * 1000);
+                            ev.WaitOne(delaySeconds * 1000);
 
                             // Check if we are running in a scenario to always return a server busy response, used for testing retries
                             if (ServerBusySendNotification == true)
@@ -1691,7 +1684,7 @@ namespace Brarito.TicketServices.Proxy
 
         private DeliveryMethod[] CreateDeliveryMethods()
         {
-            DeliveryMethod[] deliveryMethods = new List<DeliveryMethod>()
+            return new List<DeliveryMethod>()
                 {
                     new DeliveryMethod()
                         {
@@ -1706,8 +1699,6 @@ namespace Brarito.TicketServices.Proxy
                         DeliveryMethodDescription = "I’d like to get them in an email and print them at home."
                     }
                 }.ToArray();
-
-            return deliveryMethods;
         }
 
         // Generate the default mock TicketGroup data. Uses the MockDeliveryMethods property above.
