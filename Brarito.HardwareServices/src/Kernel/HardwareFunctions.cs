@@ -712,16 +712,16 @@ namespace Brarito.HardwareServices.Kernel {
         }
 
         static LuaTable CreateResultTable(string jobId, ErrorList errors) {
-            var k = ServiceLocator.Instance.GetService<IKernelService>();
-            var t = (LuaTable)k.NewTable();
-            t["success"] = !errors.ContainsError();
-            t["job_id"] = jobId;
-            var errorList = (LuaTable)k.NewTable();
+            var kernel = ServiceLocator.Instance.GetService<IKernelService>();
+            var table = (LuaTable)kernel.NewTable();
+            table["success"] = !errors.ContainsError();
+            table["job_id"] = jobId;
+            var errorList = (LuaTable)kernel.NewTable();
             foreach(var e in errors) {
                 errorList[e.Code] = e.Description;
             }
-            t["errors"] = errorList;
-            return t;
+            table["errors"] = errorList;
+            return table;
         }
 
     }
