@@ -1,0 +1,40 @@
+using System;
+using System.Diagnostics;
+
+namespace Brarito.JSONPrettyPrinter
+{
+    internal static class EnumHelper
+    {
+        /// <summary>
+        /// Returns null instead of throwing for null, empty or unrecognised input. T must be an
+        /// enum, which is checked only in debug builds.
+        /// </summary>
+        public static T? TryParse<T>(string value, bool ignoreCase) where T : struct
+        {
+            Debug.Assert(typeof(T).IsEnum);
+            bool hasValue = !string.IsNullOrEmpty(value);
+            T? empty;
+            T? result;
+            if (!hasValue)
+            {
+                empty = new T?();
+                result = empty;
+            }
+            else
+            {
+                try
+                {
+                    // Enum.Parse also accepts numeric strings and comma-separated names, so "5"
+                    // parses even when no member has that value.
+                    result = new T?((T)Enum.Parse(typeof(T), value, ignoreCase));
+                }
+                catch (ArgumentException)
+                {
+                    empty = new T?();
+                    result = empty;
+                }
+            }
+            return result;
+        }
+    }
+}
