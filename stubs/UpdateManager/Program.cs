@@ -1,4 +1,4 @@
-// Stand-in for the update manager's part that runs 006: builds download-file records from the
+// Stand-in for the update manager's part that runs handlers: builds download-file records from the
 // command line and drives the WuaDownloadFile handler pass after pass until each record ends.
 using System;
 using System.Collections.Generic;
