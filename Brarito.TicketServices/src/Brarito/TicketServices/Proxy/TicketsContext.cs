@@ -71,7 +71,7 @@ namespace Brarito.TicketServices.Proxy
         private void LoadData()
         {
             // Wall-clock start time, used only for the elapsed-time log line below.
-            var sw = DateTime.Now;
+            var start = DateTime.Now;
 
             try
             {
@@ -111,10 +111,10 @@ namespace Brarito.TicketServices.Proxy
                 //Get Events
                 tables["Events"] = DB.GetSqlData("Events", string.Format("select distinct e.* from KioskProductions kp join productions p on kp.production_id = p.production_id join events e on p.event_id = e.event_id where kp.kiosk_id = {0}", kioskId));
                 //Get Events for coming soon
-                var events2 = DB.GetSqlData("Events", string.Format("select distinct e.* from KioskProductions kp join productions p on kp.production_id = p.production_id join events e on p.secondary_event_id = e.event_id where kp.kiosk_id = {0}", kioskId));
+                var comingSoonEvents = DB.GetSqlData("Events", string.Format("select distinct e.* from KioskProductions kp join productions p on kp.production_id = p.production_id join events e on p.secondary_event_id = e.event_id where kp.kiosk_id = {0}", kioskId));
                 // The secondary ("coming soon") event rows are appended to the primary event rows.
                 // Add skips keys already held, so an event found by both queries appears once.
-                tables["Events"].Add(events2);
+                tables["Events"].Add(comingSoonEvents);
                 Events = GetEvents(tables["Events"]);
 
                 //Get the Venues
@@ -142,18 +142,18 @@ namespace Brarito.TicketServices.Proxy
                 tables["ProductionPriceCodes"] = GetProductionPriceCodes();
 
                 //Get the images for the active productions and events
-                tables["ImageInfo"] = DB.GetData("ImageInfo", "owner_type_id", null, "owner_id", (obj1, obj2) =>
+                tables["ImageInfo"] = DB.GetData("ImageInfo", "owner_type_id", null, "owner_id", (ownerTypeValue, ownerIdValue) =>
                 {
                     // The casts assume owner_type_id is stored as int and owner_id as Int64. Other
                     // storage types throw InvalidCastException, which the outer catch logs.
-                    int o1 = (int)obj1;
-                    long o2 = (Int64)obj2;
-                    if (o1 == (int)ImageInfoType.Event)
-                        return eventList.Contains(o2);
-                    if (o1 == (int)ImageInfoType.Production)
-                        return productionsList.Contains(o2);
-                    if (o1 == (int)ImageInfoType.Venue)
-                        return venueList.Contains(o2);
+                    int ownerTypeId = (int)ownerTypeValue;
+                    long ownerId = (Int64)ownerIdValue;
+                    if (ownerTypeId == (int)ImageInfoType.Event)
+                        return eventList.Contains(ownerId);
+                    if (ownerTypeId == (int)ImageInfoType.Production)
+                        return productionsList.Contains(ownerId);
+                    if (ownerTypeId == (int)ImageInfoType.Venue)
+                        return venueList.Contains(ownerId);
                     return false;
                 });
 
@@ -185,7 +185,7 @@ namespace Brarito.TicketServices.Proxy
                 // this throws into the catch below and no views are set.
                 this.EventProductionsView = GetEventProductionsView();
 
-                var elapsed = DateTime.Now - sw;
+                var elapsed = DateTime.Now - start;
                 LogHelper.Instance.Log("TicketsContext.LoadData complete. Milliseconds: {0}", elapsed.TotalMilliseconds);
 
                 // Builds the first views with the default filter and sort.
@@ -332,7 +332,7 @@ namespace Brarito.TicketServices.Proxy
                 var short_note = dict["short_note"];
 
                 var pslocal = dict["production_start_date_time_local"];
-                var peloal = dict["production_end_date_time_local"];
+                var pelocal = dict["production_end_date_time_local"];
                 var psutc = dict["production_start_date_time_utc"];
                 var peutc = dict["production_end_date_time_utc"];
 
@@ -353,7 +353,7 @@ namespace Brarito.TicketServices.Proxy
                     SecondaryEventId = (long?)item[secondary_event_id],
                     ShortNote = (string)item[short_note],
                     ProductionStartDateTimeLocal = (DateTime?)item[pslocal],
-                    ProductionEndDateTimeLocal = (DateTime?)item[peloal],
+                    ProductionEndDateTimeLocal = (DateTime?)item[pelocal],
                     ProductionStartDateTimeUTC = (DateTime?)item[psutc],
                     ProductionEndDateTimeUTC = (DateTime?)item[peutc]
                 }).ToList();
@@ -986,7 +986,7 @@ namespace Brarito.TicketServices.Proxy
             var exclusions = ExcludedProductions.Instance.GetList();
 
             // Productions whose ids are on the excluded list.
-            var remove1 = (from ep in EventProductionsView
+            var excluded = (from ep in EventProductionsView
                            from p in ep.Productions
                            from pid in exclusions
                            where p.ProductionId == pid
@@ -994,14 +994,14 @@ namespace Brarito.TicketServices.Proxy
 
             // Productions that have expired since the view was built. The view is long-lived, so
             // each refresh prunes it again.
-            var remove2 = (from ep in EventProductionsView
+            var expired = (from ep in EventProductionsView
                            from p in ep.Productions
                            where p.IsExpired()
                            select p).ToList();
 
 
             // Union drops productions caught by both lists, so each is removed and logged once.
-            var excludeExpired = remove1.Union(remove2).ToList();
+            var excludeExpired = excluded.Union(expired).ToList();
 
             if (excludeExpired.Count == 0) return;
 
@@ -1021,9 +1021,9 @@ namespace Brarito.TicketServices.Proxy
 
             // Events left with no productions are dropped. This keeps the rule that GetTop80
             // relies on: every entry has at least one production.
-            var remove3 = (from ep in EventProductionsView where ep.Productions.Count == 0 select ep).ToList();
+            var emptyEvents = (from ep in EventProductionsView where ep.Productions.Count == 0 select ep).ToList();
 
-            remove3.ForEach(r =>
+            emptyEvents.ForEach(r =>
                 {
                     if (this.EventProductionsView.Contains(r))
                     {
@@ -1056,10 +1056,8 @@ namespace Brarito.TicketServices.Proxy
             // ones. Within each group the order is soonest end time, then the lower-cased sort
             // name. Only the first 80 are kept, so with 100 events the 20 sorting last are
             // dropped.
-            var top80 =results.OrderByDescending(item => item.is_open_ended).ThenBy(item => item.soonest_productionenddatetime_utc)
+            return results.OrderByDescending(item => item.is_open_ended).ThenBy(item => item.soonest_productionenddatetime_utc)
                 .ThenBy(item => (item.EventProductions.Event.SortName ?? string.Empty).ToLower()).Take(80).ToList();
-
-            return top80;
         }
 
         #region Helpers and Converters
