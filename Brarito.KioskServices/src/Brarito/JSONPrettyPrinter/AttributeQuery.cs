@@ -8,8 +8,7 @@ namespace Brarito.JSONPrettyPrinter
     {
         public static T Get<P>(P provider) where P : ICustomAttributeProvider
         {
-            T attribute = AttributeQuery<T>.Get<P>(provider, false);
-            return attribute;
+            return AttributeQuery<T>.Get<P>(provider, false);
         }
 
         /// <summary>
@@ -21,33 +20,28 @@ namespace Brarito.JSONPrettyPrinter
             T attribute = AttributeQuery<T>.Find<P>(provider, inherit);
             if (attribute == null)
             {
-                throw new ObjectNotFoundException(string.Format("The attribute {0} was not found.", (object)typeof(T).FullName));
+                throw new ObjectNotFoundException(string.Format("The attribute {0} was not found.", typeof(T).FullName));
             }
-            T result = attribute;
-            return result;
+            return attribute;
         }
 
         public static T Find<P>(P provider) where P : ICustomAttributeProvider
         {
-            T attribute = AttributeQuery<T>.Find<P>(provider, false);
-            return attribute;
+            return AttributeQuery<T>.Find<P>(provider, false);
         }
 
         public static T Find<P>(P provider, bool inherit) where P : ICustomAttributeProvider
         {
             T[] attributes = AttributeQuery<T>.FindAll<P>(provider, inherit);
-            T none;
             T found;
             // Returns the first attribute the provider reports, or null when there is none.
             if (attributes.Length <= 0)
             {
-                none = default(T);
-                found = none;
+                found = default(T);
             }
             else
                 found = attributes[0];
-            T result = found;
-            return result;
+            return found;
         }
 
         /// <summary>
@@ -56,16 +50,14 @@ namespace Brarito.JSONPrettyPrinter
         /// </summary>
         public static T FindAll<P>(P provider) where P : ICustomAttributeProvider
         {
-            T attribute = AttributeQuery<T>.Find<P>(provider, false);
-            return attribute;
+            return AttributeQuery<T>.Find<P>(provider, false);
         }
 
         public static T[] FindAll<P>(P provider, bool inherit) where P : ICustomAttributeProvider
         {
             // The cast relies on GetCustomAttributes returning an array typed to T, which the
             // framework's reflection providers do.
-            T[] attributes = (T[])provider.GetCustomAttributes(typeof(T), inherit);
-            return attributes;
+            return (T[])provider.GetCustomAttributes(typeof(T), inherit);
         }
     }
 }

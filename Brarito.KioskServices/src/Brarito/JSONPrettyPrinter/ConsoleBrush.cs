@@ -29,8 +29,7 @@ namespace Brarito.JSONPrettyPrinter
         {
             get
             {
-                ConsoleColor color = this.foreground;
-                return color;
+                return this.foreground;
             }
         }
 
@@ -38,21 +37,18 @@ namespace Brarito.JSONPrettyPrinter
         {
             get
             {
-                ConsoleColor color = this.background;
-                return color;
+                return this.background;
             }
         }
 
         public ConsoleBrush ResetForeground(ConsoleColor value)
         {
-            ConsoleBrush brush = new ConsoleBrush(value, this.Background);
-            return brush;
+            return new ConsoleBrush(value, this.Background);
         }
 
         public ConsoleBrush ResetBackground(ConsoleColor value)
         {
-            ConsoleBrush brush = new ConsoleBrush(this.Foreground, value);
-            return brush;
+            return new ConsoleBrush(this.Foreground, value);
         }
 
         /// <summary>
@@ -69,16 +65,14 @@ namespace Brarito.JSONPrettyPrinter
         {
             get
             {
-                ConsoleBrush brush = new ConsoleBrush(Console.ForegroundColor, Console.BackgroundColor);
-                return brush;
+                return new ConsoleBrush(Console.ForegroundColor, Console.BackgroundColor);
             }
         }
 
         public override string ToString()
         {
             // Produces text such as "Gray on Black".
-            string text = string.Concat((object)this.Foreground, (object)" on ", (object)this.Background);
-            return text;
+            return string.Concat(this.Foreground, " on ", this.Background);
         }
     }
 }

@@ -12,13 +12,10 @@ namespace Brarito.JSONPrettyPrinter
         public static T? TryParse<T>(string value, bool ignoreCase) where T : struct
         {
             Debug.Assert(typeof(T).IsEnum);
-            bool hasValue = !string.IsNullOrEmpty(value);
-            T? empty;
             T? result;
-            if (!hasValue)
+            if (string.IsNullOrEmpty(value))
             {
-                empty = new T?();
-                result = empty;
+                result = new T?();
             }
             else
             {
@@ -30,8 +27,7 @@ namespace Brarito.JSONPrettyPrinter
                 }
                 catch (ArgumentException)
                 {
-                    empty = new T?();
-                    result = empty;
+                    result = new T?();
                 }
             }
             return result;
