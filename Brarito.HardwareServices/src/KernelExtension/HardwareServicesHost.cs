@@ -148,9 +148,7 @@ namespace Brarito.HardwareServices.KernelExtension
         public ErrorList Activate()
         {
             LogHelper.Instance.Log("Hardware Services Kernel Extension Activate:");
-            ErrorList errors = new ErrorList();
-                       
-            return errors;
+            return new ErrorList();
         }
 
         /// <summary>
@@ -160,9 +158,7 @@ namespace Brarito.HardwareServices.KernelExtension
         public ErrorList Deactivate()
         {
             LogHelper.Instance.Log("Hardware Services Kernel Extension Deactivate:");
-            ErrorList errors = new ErrorList();
-            
-            return errors;
+            return new ErrorList();
         }
 
         /// <summary>
