@@ -304,7 +304,7 @@ namespace Brarito.TicketServices.Proxy
 
         public List<string> GetColumns(string tableName)
         {
-            var rows = new List<string>();
+            var columns = new List<string>();
             
             if (_database == null)
             {
@@ -317,7 +317,7 @@ namespace Brarito.TicketServices.Proxy
                 {
                     foreach (IVistaDBColumnAttributes column in schema)
                     {
-                        rows.Add(column.Name);
+                        columns.Add(column.Name);
                     }
                 }
             }
@@ -326,7 +326,7 @@ namespace Brarito.TicketServices.Proxy
                 LogHelper.Instance.Log(string.Format("Exception in TicketsDataService.GetColumns()"), ex);
                 return null;
             }
-            return rows;
+            return columns;
         }
 
         public void Dispose()

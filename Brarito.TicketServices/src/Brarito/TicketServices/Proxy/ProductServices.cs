@@ -147,13 +147,13 @@ namespace Brarito.TicketServices.Proxy.ComponentModel
         /// </summary>
         public bool IsThisWeekend()
         {
-            DateTime dateTimeSaturday = DateTime.Today;
+            DateTime dateTimeFriday = DateTime.Today;
 
             // This lands on a Friday. Wednesday (3) adds 2, Saturday (6) adds -1, and Sunday goes
             // back 2 to the Friday before it.
-            dateTimeSaturday = dateTimeSaturday.AddDays(dateTimeSaturday.DayOfWeek == DayOfWeek.Sunday ? -2 : (5 - (int)dateTimeSaturday.DayOfWeek));
+            dateTimeFriday = dateTimeFriday.AddDays(dateTimeFriday.DayOfWeek == DayOfWeek.Sunday ? -2 : (5 - (int)dateTimeFriday.DayOfWeek));
             // The start of the window is set to the last second of that Friday.
-            DateTime theWeekEndBegin = new DateTime(dateTimeSaturday.Year, dateTimeSaturday.Month, dateTimeSaturday.Day, 23, 59, 59);
+            DateTime theWeekEndBegin = new DateTime(dateTimeFriday.Year, dateTimeFriday.Month, dateTimeFriday.Day, 23, 59, 59);
             // The end of the window is Sunday at 23:59:59.
             DateTime theWeekEndFin = theWeekEndBegin.AddDays(2);
 
@@ -163,9 +163,9 @@ namespace Brarito.TicketServices.Proxy.ComponentModel
             // the last test.
             if
             (
-                (ProductionEndDateTimeLocal >= dateTimeSaturday && ProductionEndDateTimeLocal <= theWeekEndFin)
+                (ProductionEndDateTimeLocal >= dateTimeFriday && ProductionEndDateTimeLocal <= theWeekEndFin)
                 ||
-                ((ProductionStartDateTimeLocal >= dateTimeSaturday && ProductionEndDateTimeLocal <= theWeekEndFin))
+                ((ProductionStartDateTimeLocal >= dateTimeFriday && ProductionEndDateTimeLocal <= theWeekEndFin))
                 ||
                 (ProductionEndDateTimeLocal == null)
             )
@@ -181,21 +181,21 @@ namespace Brarito.TicketServices.Proxy.ComponentModel
         /// </summary>
         public bool IsNextWeek()
         {
-            DateTime dateTimeSunday = DateTime.Today;
+            DateTime dateTimeMonday = DateTime.Today;
 
             // This lands on a Monday. Sunday adds 1, and any other day adds 8 minus its number, so
             // Monday (1) adds 7 and Saturday (6) adds 2.
-            dateTimeSunday = dateTimeSunday.AddDays(dateTimeSunday.DayOfWeek == DayOfWeek.Sunday ? 1 : (7 - ((int)dateTimeSunday.DayOfWeek - 1)));
-            DateTime nextWeekBegin = new DateTime(dateTimeSunday.Year, dateTimeSunday.Month, dateTimeSunday.Day, 23, 59, 59);
+            dateTimeMonday = dateTimeMonday.AddDays(dateTimeMonday.DayOfWeek == DayOfWeek.Sunday ? 1 : (7 - ((int)dateTimeMonday.DayOfWeek - 1)));
+            DateTime nextWeekBegin = new DateTime(dateTimeMonday.Year, dateTimeMonday.Month, dateTimeMonday.Day, 23, 59, 59);
             // The end of the window is the following Sunday at 23:59:59, six days after Monday's
             // last second.
             DateTime nextWeekFin = nextWeekBegin.AddDays(6);
 
             if
             (
-                (ProductionEndDateTimeLocal >= dateTimeSunday && ProductionEndDateTimeLocal <= nextWeekFin)
+                (ProductionEndDateTimeLocal >= dateTimeMonday && ProductionEndDateTimeLocal <= nextWeekFin)
                 ||
-                ((ProductionStartDateTimeLocal >= dateTimeSunday && ProductionEndDateTimeLocal <= nextWeekFin))
+                ((ProductionStartDateTimeLocal >= dateTimeMonday && ProductionEndDateTimeLocal <= nextWeekFin))
                 ||
                 (ProductionEndDateTimeLocal == null)
             )
@@ -260,12 +260,12 @@ namespace Brarito.TicketServices.Proxy.ComponentModel
                     return current;
                 }
             }
-            foreach (ResponseCodeAttribute current2 in attributes)
+            foreach (ResponseCodeAttribute current in attributes)
             {
                 // The "*" wildcard is only honoured when no exact name matched.
-                if (current2.Name == "*")
+                if (current.Name == "*")
                 {
-                    return current2;
+                    return current;
                 }
             }
             return null;
