@@ -108,79 +108,79 @@ namespace Brarito.KioskServices.Proxy
 
     private void PerformLiveCall(string storeNumber, string userName, string password, bool useLdapAuthentication, RemoteServiceCallback completeCallback)
     {
-      ThreadPool.QueueUserWorkItem((WaitCallback) (o =>
+      ThreadPool.QueueUserWorkItem(o =>
       {
         RemoteServiceResult result = new RemoteServiceResult();
-        result.Properties["is_online"] = (object) true;
+        result.Properties["is_online"] = true;
         using (ExecutionTimer executionTimer = new ExecutionTimer())
         {
           try
           {
             Interlocked.Increment(ref this.m_working);
-            LogHelper.Instance.Log("Live call to remote IAuthenticationServices.Authenticate, URL: {0}", (object) KioskServicesProxy.Instance.Url);
+            LogHelper.Instance.Log("Live call to remote IAuthenticationServices.Authenticate, URL: {0}", KioskServicesProxy.Instance.Url);
             if (!StoreServicesProxy.Instance.IsStandAlone)
             {
-              IMacroService service = ServiceLocator.Instance.GetService<IMacroService>();
-              IDictionary<string, object> data = KioskServicesProxy.Instance.ExecuteMessage((object) new
+              IMacroService macroService = ServiceLocator.Instance.GetService<IMacroService>();
+              IDictionary<string, object> data = KioskServicesProxy.Instance.ExecuteMessage(new
               {
                 Action = "Authenticate",
                 CorrelationId = Guid.NewGuid(),
                 StoreNumber = int.Parse(storeNumber),
-                KioskVersion = service["EngineVersion"],
-                ScriptVersion = service["ProductVersion"],
+                KioskVersion = macroService["EngineVersion"],
+                ScriptVersion = macroService["ProductVersion"],
                 UseLdapAuthentication = useLdapAuthentication,
                 Password = AuthenticationServicesProxy.Encrypt(password),
                 UserName = userName
               });
               HealthServicesProxy.Instance.UpdateOnlineStatus(data);
-              result.Properties["response"] = (object) AuthenticationResponse.Valid.ToString();
-              result.Properties["is_online"] = (object) !data.ContainsKey("ExceptionRaised");
+              result.Properties["response"] = AuthenticationResponse.Valid.ToString();
+              result.Properties["is_online"] = !data.ContainsKey("ExceptionRaised");
               result.Success = data.ContainsKey("Success") && (bool) data["Success"];
               if (data.ContainsKey("ServerName"))
                 result.Properties["server_name"] = data["ServerName"];
               if (!result.Success && !data.ContainsKey("ExceptionRaised"))
               {
-                ArrayList arrayList = data.ContainsKey("Errors") ? data["Errors"] as ArrayList : (ArrayList) null;
-                if (arrayList != null && arrayList.Count > 0)
+                ArrayList errors = data.ContainsKey("Errors") ? data["Errors"] as ArrayList : null;
+                if (errors != null && errors.Count > 0)
                 {
-                  Dictionary<string, object> dictionary = arrayList[0] as Dictionary<string, object>;
-                  if (dictionary != null)
+                  Dictionary<string, object> error = errors[0] as Dictionary<string, object>;
+                  if (error != null)
                   {
-                    object fieldsForResponseCode = ResponseCodeAttribute.GetFieldsForResponseCode(typeof (AuthenticationResponse?), (string) dictionary["Code"]);
-                    result.Properties["response"] = (object) (fieldsForResponseCode != null ? fieldsForResponseCode.ToString() : AuthenticationResponse.Error.ToString());
+                    object fieldsForResponseCode = ResponseCodeAttribute.GetFieldsForResponseCode(typeof (AuthenticationResponse?), (string) error["Code"]);
+                    result.Properties["response"] = (fieldsForResponseCode != null ? fieldsForResponseCode.ToString() : AuthenticationResponse.Error.ToString());
                   }
                 }
                 else
-                  result.Properties["response"] = (object) AuthenticationResponse.Error.ToString();
+                  result.Properties["response"] = AuthenticationResponse.Error.ToString();
               }
             }
             else
             {
               LogHelper.Instance.Log("In stand alone mode, skipping call to authenticate.", LogEntryType.Debug);
-              result.Properties["response"] = (object) (!useLdapAuthentication ? AuthenticationResponse.AuthenticationFailed.ToString() : AuthenticationResponse.Valid.ToString());
-              result.Properties["is_online"] = (object) false;
+              result.Properties["response"] = (!useLdapAuthentication ? AuthenticationResponse.AuthenticationFailed.ToString() : AuthenticationResponse.Valid.ToString());
+              result.Properties["is_online"] = false;
             }
           }
           catch (Exception ex)
           {
             LogHelper.Instance.Log("An unhandled exception was raised in AuthenticationServicesProxy.Authenticate.", ex);
-            result.Properties["response"] = (object) AuthenticationResponse.Error.ToString();
-            result.Properties["is_online"] = (object) false;
+            result.Properties["response"] = AuthenticationResponse.Error.ToString();
+            result.Properties["is_online"] = false;
           }
           finally
           {
             try
             {
               result.ExecutionTime = executionTimer.Elapsed;
-              result.Properties["stand_alone"] = (object) StoreServicesProxy.Instance.IsStandAlone;
-              LogHelper.Instance.Log("IRemoteServiceResult: {0}", (object) result);
-              ICallbackService service = ServiceLocator.Instance.GetService<ICallbackService>();
-              if (service != null)
+              result.Properties["stand_alone"] = StoreServicesProxy.Instance.IsStandAlone;
+              LogHelper.Instance.Log("IRemoteServiceResult: {0}", result);
+              ICallbackService callbackService = ServiceLocator.Instance.GetService<ICallbackService>();
+              if (callbackService != null)
               {
-                service.EnqueueCallback((ICallbackEntry) new RemoteServiceCallbackEntry()
+                callbackService.EnqueueCallback(new RemoteServiceCallbackEntry()
                 {
                   Callback = completeCallback,
-                  Result = (IRemoteServiceResult) result,
+                  Result = result,
                   Message = "Invoking completeCallback from AuthenticationServicesProxy.Authenticate."
                 });
               }
@@ -191,12 +191,12 @@ namespace Brarito.KioskServices.Proxy
             }
           }
         }
-      }));
+      });
     }
 
     private void SimulateCall(string storeNumber, string userName, string password, bool useLdapAuthentication, RemoteServiceCallback completeCallback)
     {
-      ThreadPool.QueueUserWorkItem((WaitCallback) (o =>
+      ThreadPool.QueueUserWorkItem(o =>
       {
         LogHelper.Instance.Log("Simulating call to IAuthenticationServices.Authenticate.");
         LogHelper.Instance.LogTo("UserLoginLog", "Authentication Simulated (Live Call is disabled)");
@@ -206,65 +206,65 @@ namespace Brarito.KioskServices.Proxy
           try
           {
             Interlocked.Increment(ref this.m_working);
-            int num = new Random().Next(1, 5);
+            int delaySeconds = new Random().Next(1, 5);
             using AutoResetEvent autoResetEvent = new AutoResetEvent(false);
-            autoResetEvent.WaitOne(num * 1000);
-            remoteServiceResult.Properties["store_number"] = (object) storeNumber;
+            autoResetEvent.WaitOne(delaySeconds * 1000);
+            remoteServiceResult.Properties["store_number"] = storeNumber;
             if (this.SimulateServerBusyError)
             {
               remoteServiceResult.Success = false;
-              remoteServiceResult.InnerInstructions.Add((IRemoteServiceProviderInstruction) new RemoteServiceProviderInstruction()
+              remoteServiceResult.InnerInstructions.Add(new RemoteServiceProviderInstruction()
               {
                 Type = InstructionType.WaitAbsolute,
                 Parameters = {
-                  ["wait_time"] = (object) new TimeSpan(0, 0, 15, 0)
+                  ["wait_time"] = new TimeSpan(0, 0, 15, 0)
                 }
               });
-              remoteServiceResult.Properties["response"] = (object) "Server Busy";
-              remoteServiceResult.Properties["is_online"] = (object) false;
+              remoteServiceResult.Properties["response"] = "Server Busy";
+              remoteServiceResult.Properties["is_online"] = false;
             }
             else if (this.SimulateCommunicationsFailure)
             {
               remoteServiceResult.Success = false;
-              remoteServiceResult.InnerInstructions.Add((IRemoteServiceProviderInstruction) new RemoteServiceProviderInstruction()
+              remoteServiceResult.InnerInstructions.Add(new RemoteServiceProviderInstruction()
               {
                 Type = InstructionType.WaitForSuccessfulPing
               });
-              remoteServiceResult.Properties["response"] = (object) "Communications Failure";
-              remoteServiceResult.Properties["is_online"] = (object) false;
+              remoteServiceResult.Properties["response"] = "Communications Failure";
+              remoteServiceResult.Properties["is_online"] = false;
             }
             else
             {
               AuthenticationResponse response;
               this.GetUserResponse(userName, out response);
               remoteServiceResult.Success = response == AuthenticationResponse.Valid;
-              remoteServiceResult.Properties["response"] = (object) response.ToString();
-              remoteServiceResult.Properties["user_name"] = (object) userName;
-              remoteServiceResult.Properties["password"] = (object) password;
-              remoteServiceResult.Properties["use_ldap"] = (object) useLdapAuthentication;
-              remoteServiceResult.Properties["is_online"] = (object) true;
+              remoteServiceResult.Properties["response"] = response.ToString();
+              remoteServiceResult.Properties["user_name"] = userName;
+              remoteServiceResult.Properties["password"] = password;
+              remoteServiceResult.Properties["use_ldap"] = useLdapAuthentication;
+              remoteServiceResult.Properties["is_online"] = true;
             }
-            remoteServiceResult.Properties["stand_alone"] = (object) StoreServicesProxy.Instance.IsStandAlone;
+            remoteServiceResult.Properties["stand_alone"] = StoreServicesProxy.Instance.IsStandAlone;
           }
           catch (Exception ex)
           {
             LogHelper.Instance.Log("An unhandled exception was raised in AuthenticationServicesProxy.Authenticate.", ex);
-            remoteServiceResult.Properties["response"] = (object) AuthenticationResponse.Error.ToString();
-            remoteServiceResult.Properties["is_online"] = (object) false;
+            remoteServiceResult.Properties["response"] = AuthenticationResponse.Error.ToString();
+            remoteServiceResult.Properties["is_online"] = false;
           }
           finally
           {
             try
             {
               remoteServiceResult.ExecutionTime = executionTimer.Elapsed;
-              LogHelper.Instance.Log("IRemoteServiceResult: {0}", (object) remoteServiceResult);
-              ICallbackService service = ServiceLocator.Instance.GetService<ICallbackService>();
-              if (service != null)
+              LogHelper.Instance.Log("IRemoteServiceResult: {0}", remoteServiceResult);
+              ICallbackService callbackService = ServiceLocator.Instance.GetService<ICallbackService>();
+              if (callbackService != null)
               {
-                service.EnqueueCallback((ICallbackEntry) new RemoteServiceCallbackEntry()
+                callbackService.EnqueueCallback(new RemoteServiceCallbackEntry()
                 {
                   Callback = completeCallback,
-                  Result = (IRemoteServiceResult) remoteServiceResult,
+                  Result = remoteServiceResult,
                   Message = "Invoking completeCallback from AuthenticationServicesProxy.Authenticate."
                 });
               }
@@ -275,7 +275,7 @@ namespace Brarito.KioskServices.Proxy
             }
           }
         }
-      }));
+      });
     }
 
     private void GetUserResponse(string userName, out AuthenticationResponse response)
@@ -283,12 +283,12 @@ namespace Brarito.KioskServices.Proxy
       response = AuthenticationResponse.AuthenticationFailed;
       if (this.Users == null)
         return;
-      foreach (string str in this.Users)
+      foreach (string user in this.Users)
       {
-        int length = str.LastIndexOf('|');
-        if (length > 0 && length < str.Length - 1 && string.Compare(str.Substring(0, length), userName, true) == 0)
+        int separator = user.LastIndexOf('|');
+        if (separator > 0 && separator < user.Length - 1 && string.Compare(user.Substring(0, separator), userName, true) == 0)
         {
-          response = Enum<AuthenticationResponse>.ParseIgnoringCase(str.Substring(length + 1), AuthenticationResponse.Valid);
+          response = Enum<AuthenticationResponse>.ParseIgnoringCase(user.Substring(separator + 1), AuthenticationResponse.Valid);
           break;
         }
       }
@@ -299,11 +299,11 @@ namespace Brarito.KioskServices.Proxy
       byte[] bytes = Encoding.Default.GetBytes(data);
       using (TripleDESCryptoServiceProvider cryptoServiceProvider = new TripleDESCryptoServiceProvider())
       {
-        using (ICryptoTransform cryptoTransform = (ICryptoTransform) cryptoServiceProvider.CreateEncryptor(AuthenticationServicesProxy.m_keyValue, AuthenticationServicesProxy.m_initialVector))
+        using (ICryptoTransform cryptoTransform = cryptoServiceProvider.CreateEncryptor(AuthenticationServicesProxy.m_keyValue, AuthenticationServicesProxy.m_initialVector))
         {
           using (MemoryStream memoryStream = new MemoryStream())
           {
-            CryptoStream cryptoStream = new CryptoStream((Stream) memoryStream, cryptoTransform, CryptoStreamMode.Write);
+            CryptoStream cryptoStream = new CryptoStream(memoryStream, cryptoTransform, CryptoStreamMode.Write);
             cryptoStream.Write(bytes, 0, bytes.Length);
             cryptoStream.FlushFinalBlock();
             return Convert.ToBase64String(memoryStream.ToArray());
