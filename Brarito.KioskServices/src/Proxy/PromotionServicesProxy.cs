@@ -66,8 +66,8 @@ namespace Brarito.KioskServices.Proxy
                 // Assumed online until the health check below says otherwise; the offline branch
                 // flips this to false.
                 remoteServiceResult.Properties["is_online"] = true;
-                remoteServiceResult.Properties["store"] = (object)storeNumber;
-                remoteServiceResult.Properties["code"] = (object)promotionCode;
+                remoteServiceResult.Properties["store"] = storeNumber;
+                remoteServiceResult.Properties["code"] = promotionCode;
                 using (Brarito.Core.ExecutionTimer executionTimer = new Brarito.Core.ExecutionTimer())
                 {
                     try
@@ -81,73 +81,73 @@ namespace Brarito.KioskServices.Proxy
                             // with is_online false instead.
                             if (HealthServicesProxy.Instance.IsOnline && !StoreServicesProxy.Instance.IsStandAlone)
                             {
-                                Brarito.Core.LogHelper.Instance.Log("Live call to remote IPromotionServices.ValidatePromotionCode, URL: {0}", (object)KioskServicesProxy.Instance.Url);
-                                int outValue;
+                                Brarito.Core.LogHelper.Instance.Log("Live call to remote IPromotionServices.ValidatePromotionCode, URL: {0}", KioskServicesProxy.Instance.Url);
+                                int parsedStoreNumber;
                                 // The remote message carries the store number as an integer; a
                                 // non-numeric value such as "A12" is logged and answered with
                                 // Error without any network call.
-                                if (!int.TryParse(storeNumber, out outValue))
+                                if (!int.TryParse(storeNumber, out parsedStoreNumber))
                                 {
-                                    Brarito.Core.LogHelper.Instance.Log(string.Format("The passed storeNumber '{0}' cannot be converted into an Int32.", (object)storeNumber), Brarito.Core.LogEntryType.Error);
+                                    Brarito.Core.LogHelper.Instance.Log(string.Format("The passed storeNumber '{0}' cannot be converted into an Int32.", storeNumber), Brarito.Core.LogEntryType.Error);
                                     remoteServiceResult.Success = false;
-                                    remoteServiceResult.Properties["response"] = (object)PromotionValidationResponse.Error.ToString();
+                                    remoteServiceResult.Properties["response"] = PromotionValidationResponse.Error.ToString();
                                 }
                                 else
                                 {
-                                    IMacroService service = Brarito.Core.ServiceLocator.Instance.GetService<IMacroService>();
-                                    IDictionary<string, object> dictionary = KioskServicesProxy.Instance.ExecuteMessage((object)new
+                                    IMacroService macroService = Brarito.Core.ServiceLocator.Instance.GetService<IMacroService>();
+                                    IDictionary<string, object> response = KioskServicesProxy.Instance.ExecuteMessage(new
                                     {
-                                        StoreNumber = outValue,
+                                        StoreNumber = parsedStoreNumber,
                                         DiscountCode = promotionCode,
                                         MessageId = Guid.NewGuid(),
                                         MessageType = "DiscountCodeValidation",
-                                        EngineVersion = service["EngineVersion"],
-                                        ProductVersion = service["ProductVersion"]
+                                        EngineVersion = macroService["EngineVersion"],
+                                        ProductVersion = macroService["ProductVersion"]
                                     });
                                     // Feeds the reply back into the health proxy so later calls
                                     // see the updated online state.
-                                    HealthServicesProxy.Instance.UpdateOnlineStatus(dictionary);
-                                    remoteServiceResult.Success = dictionary.ContainsKey("Success") && (bool)dictionary["Success"];
+                                    HealthServicesProxy.Instance.UpdateOnlineStatus(response);
+                                    remoteServiceResult.Success = response.ContainsKey("Success") && (bool)response["Success"];
                                     // Response starts as Valid and is replaced below only when
                                     // Success is false, so a failed call never keeps Valid.
-                                    remoteServiceResult.Properties["response"] = (object)PromotionValidationResponse.Valid.ToString();
+                                    remoteServiceResult.Properties["response"] = PromotionValidationResponse.Valid.ToString();
                                     // Missing Amount defaults to 1 and missing intent to
                                     // FixedValue.
-                                    remoteServiceResult.Properties["amount"] = dictionary.ContainsKey("Amount") ? dictionary["Amount"] : (object)1;
-                                    remoteServiceResult.Properties["promotion_intent"] = dictionary.ContainsKey("PromotionIntentCode") ? dictionary["PromotionIntentCode"] : (object)PromotionIntentCode.FixedValue.ToString();
-                                    if (dictionary.ContainsKey("ServerName"))
-                                        remoteServiceResult.Properties["server_name"] = dictionary["ServerName"];
+                                    remoteServiceResult.Properties["amount"] = response.ContainsKey("Amount") ? response["Amount"] : 1;
+                                    remoteServiceResult.Properties["promotion_intent"] = response.ContainsKey("PromotionIntentCode") ? response["PromotionIntentCode"] : PromotionIntentCode.FixedValue.ToString();
+                                    if (response.ContainsKey("ServerName"))
+                                        remoteServiceResult.Properties["server_name"] = response["ServerName"];
                                     if (!remoteServiceResult.Success)
                                     {
                                         // Only the first error entry decides the response code; an
                                         // error code with no matching field maps to Error.
-                                        ArrayList arrayList = dictionary.ContainsKey("Errors") ? dictionary["Errors"] as ArrayList : (ArrayList)null;
-                                        if (arrayList != null && arrayList.Count > 0)
+                                        ArrayList errors = response.ContainsKey("Errors") ? response["Errors"] as ArrayList : null;
+                                        if (errors != null && errors.Count > 0)
                                         {
                                             // If the first entry is not a dictionary, the response
                                             // stays Valid even though Success is false.
-                                            if (arrayList[0] is Dictionary<string, object> dictionary1)
+                                            if (errors[0] is Dictionary<string, object> error)
                                             {
-                                                object responseCodeForFields = ResponseCodeAttribute.GetFieldsForResponseCode(typeof(PromotionValidationResponse?), (string)dictionary1["Code"]);
-                                                remoteServiceResult.Properties["response"] = responseCodeForFields == null ? (object)PromotionValidationResponse.Error.ToString() : (object)responseCodeForFields.ToString();
+                                                object responseCodeForFields = ResponseCodeAttribute.GetFieldsForResponseCode(typeof(PromotionValidationResponse?), (string)error["Code"]);
+                                                remoteServiceResult.Properties["response"] = responseCodeForFields == null ? PromotionValidationResponse.Error.ToString() : responseCodeForFields.ToString();
                                             }
                                         }
                                         else
-                                            remoteServiceResult.Properties["response"] = (object)PromotionValidationResponse.Error.ToString();
+                                            remoteServiceResult.Properties["response"] = PromotionValidationResponse.Error.ToString();
                                     }
                                 }
                             }
                             else
                             {
                                 Brarito.Core.LogHelper.Instance.Log("IsOnline is false or in stand alone mode, not issuing realtime call to ValidatePromotionCode.", Brarito.Core.LogEntryType.Information);
-                                remoteServiceResult.Properties["response"] = (object)PromotionValidationResponse.Error.ToString();
+                                remoteServiceResult.Properties["response"] = PromotionValidationResponse.Error.ToString();
                                 remoteServiceResult.Properties["is_online"] = false;
                             }
                         }
                         catch (Exception ex)
                         {
                             Brarito.Core.LogHelper.Instance.Log("An unhandled exception was raised in PromotionServicesProxy.ValidatePromotionCode.", ex);
-                            remoteServiceResult.Properties["response"] = (object)PromotionValidationResponse.Error.ToString();
+                            remoteServiceResult.Properties["response"] = PromotionValidationResponse.Error.ToString();
                         }
                     }
                     finally
@@ -159,17 +159,16 @@ namespace Brarito.KioskServices.Proxy
                             remoteServiceResult.ExecutionTime = executionTimer.Elapsed;
                             // Stand-alone state is read again here, after the work, and may differ
                             // from the value checked before the call.
-                            remoteServiceResult.Properties["stand_alone"] = (object)StoreServicesProxy.Instance.IsStandAlone;
-                            Brarito.Core.LogHelper.Instance.Log("IRemoteServiceResult: {0}", (object)remoteServiceResult);
-                            ICallbackService service = Brarito.Core.ServiceLocator.Instance.GetService<ICallbackService>();
-                            if (service != null)
+                            remoteServiceResult.Properties["stand_alone"] = StoreServicesProxy.Instance.IsStandAlone;
+                            Brarito.Core.LogHelper.Instance.Log("IRemoteServiceResult: {0}", remoteServiceResult);
+                            ICallbackService callbackService = Brarito.Core.ServiceLocator.Instance.GetService<ICallbackService>();
+                            if (callbackService != null)
                             {
-                                RemoteServiceCallbackEntry remoteServiceCallbackEntry1 = new RemoteServiceCallbackEntry();
-                                remoteServiceCallbackEntry1.Callback = completeCallback;
-                                remoteServiceCallbackEntry1.Result = remoteServiceResult;
-                                remoteServiceCallbackEntry1.Message = "Invoking completeCallback from PromotionServicesProxy.ValidatePromotionCode.";
-                                RemoteServiceCallbackEntry remoteServiceCallbackEntry2 = remoteServiceCallbackEntry1;
-                                service.EnqueueCallback((ICallbackEntry)remoteServiceCallbackEntry2);
+                                RemoteServiceCallbackEntry callbackEntry = new RemoteServiceCallbackEntry();
+                                callbackEntry.Callback = completeCallback;
+                                callbackEntry.Result = remoteServiceResult;
+                                callbackEntry.Message = "Invoking completeCallback from PromotionServicesProxy.ValidatePromotionCode.";
+                                callbackService.EnqueueCallback(callbackEntry);
                             }
                         }
                         finally
@@ -200,35 +199,33 @@ namespace Brarito.KioskServices.Proxy
                         try
                         {
                             Interlocked.Increment(ref m_working);
-                            remoteServiceResult.Properties["store"] = (object)storeNumber;
-                            remoteServiceResult.Properties["code"] = (object)promotionCode;
+                            remoteServiceResult.Properties["store"] = storeNumber;
+                            remoteServiceResult.Properties["code"] = promotionCode;
                             // Next(1, 5) excludes 5, so the delay is 1 to 4 seconds.
-                            int num = new Random().Next(1, 5);
+                            int delaySeconds = new Random().Next(1, 5);
                             // Blocks this pool thread for the delay; the event is never set, so
                             // WaitOne just times out.
                             using AutoResetEvent autoResetEvent = new AutoResetEvent(false);
-                            autoResetEvent.WaitOne(num * 1000);
+                            autoResetEvent.WaitOne(delaySeconds * 1000);
                             // Busy takes priority over communications failure when both settings
                             // are on.
                             if (SimulateServerBusyError)
                             {
                                 remoteServiceResult.Success = false;
-                                RemoteServiceProviderInstruction serviceProviderInstruction1 = new RemoteServiceProviderInstruction();
-                                serviceProviderInstruction1.Type = InstructionType.WaitAbsolute;
-                                RemoteServiceProviderInstruction serviceProviderInstruction2 = serviceProviderInstruction1;
+                                RemoteServiceProviderInstruction instruction = new RemoteServiceProviderInstruction();
+                                instruction.Type = InstructionType.WaitAbsolute;
                                 // Tells the caller to wait an absolute 15 minutes before retrying.
-                                serviceProviderInstruction2.Parameters["wait_time"] = (object)new TimeSpan(0, 0, 15, 0);
-                                remoteServiceResult.InnerInstructions.Add((IRemoteServiceProviderInstruction)serviceProviderInstruction2);
-                                remoteServiceResult.Properties["response"] = (object)"Server Busy";
+                                instruction.Parameters["wait_time"] = new TimeSpan(0, 0, 15, 0);
+                                remoteServiceResult.InnerInstructions.Add(instruction);
+                                remoteServiceResult.Properties["response"] = "Server Busy";
                             }
                             else if (SimulateCommunicationsFailure)
                             {
                                 remoteServiceResult.Success = false;
-                                RemoteServiceProviderInstruction serviceProviderInstruction1 = new RemoteServiceProviderInstruction();
-                                serviceProviderInstruction1.Type = InstructionType.WaitForSuccessfulPing;
-                                RemoteServiceProviderInstruction serviceProviderInstruction2 = serviceProviderInstruction1;
-                                remoteServiceResult.InnerInstructions.Add((IRemoteServiceProviderInstruction)serviceProviderInstruction2);
-                                remoteServiceResult.Properties["response"] = (object)"Communications Failure";
+                                RemoteServiceProviderInstruction instruction = new RemoteServiceProviderInstruction();
+                                instruction.Type = InstructionType.WaitForSuccessfulPing;
+                                remoteServiceResult.InnerInstructions.Add(instruction);
+                                remoteServiceResult.Properties["response"] = "Communications Failure";
                             }
                             else
                             {
@@ -240,23 +237,23 @@ namespace Brarito.KioskServices.Proxy
                                     // A matching code can still fail if its configured response is
                                     // not Valid.
                                     remoteServiceResult.Success = response == PromotionValidationResponse.Valid;
-                                    remoteServiceResult.Properties["amount"] = (object)amount;
-                                    remoteServiceResult.Properties["promotion_intent"] = (object)intent.ToString();
-                                    remoteServiceResult.Properties["response"] = (object)response.ToString();
+                                    remoteServiceResult.Properties["amount"] = amount;
+                                    remoteServiceResult.Properties["promotion_intent"] = intent.ToString();
+                                    remoteServiceResult.Properties["response"] = response.ToString();
                                 }
                                 else
                                 {
                                     remoteServiceResult.Success = false;
-                                    remoteServiceResult.Properties["amount"] = (object)0;
-                                    remoteServiceResult.Properties["promotion_intent"] = (object)PromotionIntentCode.FixedValue.ToString();
-                                    remoteServiceResult.Properties["response"] = (object)PromotionValidationResponse.CodeNotValid.ToString();
+                                    remoteServiceResult.Properties["amount"] = 0;
+                                    remoteServiceResult.Properties["promotion_intent"] = PromotionIntentCode.FixedValue.ToString();
+                                    remoteServiceResult.Properties["response"] = PromotionValidationResponse.CodeNotValid.ToString();
                                 }
                             }
                         }
                         catch (Exception ex)
                         {
                             Brarito.Core.LogHelper.Instance.Log("An unhandled exception was raised in PromotionServicesProxy.ValidatePromotionCode.", ex);
-                            remoteServiceResult.Properties["response"] = (object)PromotionValidationResponse.Error.ToString();
+                            remoteServiceResult.Properties["response"] = PromotionValidationResponse.Error.ToString();
                         }
                     }
                     finally
@@ -264,16 +261,15 @@ namespace Brarito.KioskServices.Proxy
                         try
                         {
                             remoteServiceResult.ExecutionTime = executionTimer.Elapsed;
-                            Brarito.Core.LogHelper.Instance.Log("IRemoteServiceResult: {0}", (object)remoteServiceResult);
-                            ICallbackService service = Brarito.Core.ServiceLocator.Instance.GetService<ICallbackService>();
-                            if (service != null)
+                            Brarito.Core.LogHelper.Instance.Log("IRemoteServiceResult: {0}", remoteServiceResult);
+                            ICallbackService callbackService = Brarito.Core.ServiceLocator.Instance.GetService<ICallbackService>();
+                            if (callbackService != null)
                             {
-                                RemoteServiceCallbackEntry remoteServiceCallbackEntry1 = new RemoteServiceCallbackEntry();
-                                remoteServiceCallbackEntry1.Callback = completeCallback;
-                                remoteServiceCallbackEntry1.Result = remoteServiceResult;
-                                remoteServiceCallbackEntry1.Message = "Invoking completeCallback from PromotionServicesProxy.ValidatePromotionCode.";
-                                RemoteServiceCallbackEntry remoteServiceCallbackEntry2 = remoteServiceCallbackEntry1;
-                                service.EnqueueCallback((ICallbackEntry)remoteServiceCallbackEntry2);
+                                RemoteServiceCallbackEntry callbackEntry = new RemoteServiceCallbackEntry();
+                                callbackEntry.Callback = completeCallback;
+                                callbackEntry.Result = remoteServiceResult;
+                                callbackEntry.Message = "Invoking completeCallback from PromotionServicesProxy.ValidatePromotionCode.";
+                                callbackService.EnqueueCallback(callbackEntry);
                             }
                         }
                         finally
@@ -302,23 +298,23 @@ namespace Brarito.KioskServices.Proxy
             string[] promoCodes = this.PromoCodes;
             if (promoCodes != null)
             {
-                foreach (string str in promoCodes)
+                foreach (string entry in promoCodes)
                 {
                     // Empty fields are removed, so "X||FixedValue|Valid" has only three parts and
                     // is skipped.
-                    string[] strArray = str.Split(new char[1]
+                    string[] parts = entry.Split(new char[1]
                     {
                         '|'
                     }, StringSplitOptions.RemoveEmptyEntries);
                     // The last three parts never hold '|', so any parts before them form a code
                     // that holds '|'.
-                    if (strArray.Length >= 4 && string.Compare(string.Join("|", strArray, 0, strArray.Length - 3), promotionCode, true) == 0)
+                    if (parts.Length >= 4 && string.Compare(string.Join("|", parts, 0, parts.Length - 3), promotionCode, true) == 0)
                     {
                         // An unparsable amount leaves amount at 0; bad intent or response text
                         // falls back to FixedValue or Valid.
-                        Decimal.TryParse(strArray[strArray.Length - 3], out amount);
-                        intent = Brarito.Core.Enum<PromotionIntentCode>.ParseIgnoringCase(strArray[strArray.Length - 2], PromotionIntentCode.FixedValue);
-                        response = Brarito.Core.Enum<PromotionValidationResponse>.ParseIgnoringCase(strArray[strArray.Length - 1], PromotionValidationResponse.Valid);
+                        Decimal.TryParse(parts[parts.Length - 3], out amount);
+                        intent = Brarito.Core.Enum<PromotionIntentCode>.ParseIgnoringCase(parts[parts.Length - 2], PromotionIntentCode.FixedValue);
+                        response = Brarito.Core.Enum<PromotionValidationResponse>.ParseIgnoringCase(parts[parts.Length - 1], PromotionValidationResponse.Valid);
                         return true;
                     }
                 }
@@ -393,29 +389,29 @@ namespace Brarito.KioskServices.Proxy
         {
             ThreadPool.QueueUserWorkItem(o =>
             {
-                ErrorList errorList = (ErrorList)null;
+                ErrorList errorList = null;
                 try
                 {
                     try
                     {
                         Interlocked.Increment(ref m_working);
-                        Brarito.Core.LogHelper.Instance.Log("Enqueue call to Remote IPromotionServices.KioskOptIn, URL: {0} ", (object)KioskServicesProxy.Instance.Url);
-                        IMacroService service1 = Brarito.Core.ServiceLocator.Instance.GetService<IMacroService>();
-                        IQueueService service2 = Brarito.Core.ServiceLocator.Instance.GetService<IQueueService>();
+                        Brarito.Core.LogHelper.Instance.Log("Enqueue call to Remote IPromotionServices.KioskOptIn, URL: {0} ", KioskServicesProxy.Instance.Url);
+                        IMacroService macroService = Brarito.Core.ServiceLocator.Instance.GetService<IMacroService>();
+                        IQueueService queueService = Brarito.Core.ServiceLocator.Instance.GetService<IQueueService>();
                         string hashId = string.Empty;
-                        ITrackDataService service3 = Brarito.Core.ServiceLocator.Instance.GetService<ITrackDataService>();
+                        ITrackDataService trackDataService = Brarito.Core.ServiceLocator.Instance.GetService<ITrackDataService>();
                         // A card hash is generated even when sendCardHash is false, but it is sent
                         // only when requested and not null; otherwise HashId is empty.
-                        string str = service3.GenerateCardHashId();
-                        if (sendCardHash && str != null)
-                            hashId = str;
-                        errorList = service2.Enqueue((byte)200, nameof(KioskOptIn), new
+                        string cardHashId = trackDataService.GenerateCardHashId();
+                        if (sendCardHash && cardHashId != null)
+                            hashId = cardHashId;
+                        errorList = queueService.Enqueue(200, nameof(KioskOptIn), new
                         {
                             MessageType = nameof(KioskOptIn),
                             MessageId = Guid.NewGuid(),
                             StoreNumber = int.Parse(storeNumber),
-                            EngineVersion = service1["EngineVersion"],
-                            ProductVersion = service1["ProductVersion"],
+                            EngineVersion = macroService["EngineVersion"],
+                            ProductVersion = macroService["ProductVersion"],
                             Timestamp = DateTime.Now,
                             HashId = hashId,
                             Items = optInItems
@@ -431,29 +427,23 @@ namespace Brarito.KioskServices.Proxy
                 {
                     try
                     {
-                        ICallbackService service = Brarito.Core.ServiceLocator.Instance.GetService<ICallbackService>();
-                        if (callback != null && service != null)
+                        ICallbackService callbackService = Brarito.Core.ServiceLocator.Instance.GetService<ICallbackService>();
+                        if (callback != null && callbackService != null)
                         {
                             RemoteServiceResult remoteServiceResult = new RemoteServiceResult();
                             remoteServiceResult.Success = true;
-                            RemoteServiceResult result1 = remoteServiceResult;
                             // Success becomes false if the opt-in threw or the queue returned
                             // errors that ContainsError treats as real errors.
                             if (errorList != null)
                             {
-                                result1.Errors.AddRange((IEnumerable<Brarito.KioskEngine.ComponentModel.Error>)errorList);
-                                RemoteServiceResult result2 = result1;
-                                bool flag = result1.Errors.ContainsError();
-                                int num = !flag ? 1 : 0;
-                                result2.Success = num != 0;
+                                remoteServiceResult.Errors.AddRange(errorList);
+                                remoteServiceResult.Success = !remoteServiceResult.Errors.ContainsError();
                             }
-                            ICallbackService callbackService = service;
-                            RemoteServiceCallbackEntry remoteServiceCallbackEntry1 = new RemoteServiceCallbackEntry();
-                            remoteServiceCallbackEntry1.Callback = callback;
-                            remoteServiceCallbackEntry1.Result = result1;
-                            remoteServiceCallbackEntry1.Message = "Invoking callback from PromotionServices.KioskOptIn.";
-                            RemoteServiceCallbackEntry remoteServiceCallbackEntry2 = remoteServiceCallbackEntry1;
-                            callbackService.EnqueueCallback((ICallbackEntry)remoteServiceCallbackEntry2);
+                            RemoteServiceCallbackEntry callbackEntry = new RemoteServiceCallbackEntry();
+                            callbackEntry.Callback = callback;
+                            callbackEntry.Result = remoteServiceResult;
+                            callbackEntry.Message = "Invoking callback from PromotionServices.KioskOptIn.";
+                            callbackService.EnqueueCallback(callbackEntry);
                         }
                     }
                     finally
@@ -466,7 +456,7 @@ namespace Brarito.KioskServices.Proxy
 
         public IOptInItem NewOptInItem()
         {
-            return (IOptInItem)new OptInItem();
+            return new OptInItem();
         }
     }
 }
