@@ -15,29 +15,29 @@ namespace Brarito.KioskServices.Kernel
       IStoreServices service = ServiceLocator.Instance.GetService<IStoreServices>();
       if (service == null)
         return;
-      service.GetPendingStates((RemoteServiceCallback) (r =>
+      service.GetPendingStates(r =>
       {
         IKernelService kernelService = ServiceLocator.Instance.GetService<IKernelService>();
         LuaTable table = r.AsTable();
-        int num = 1;
-        LuaTable luaTable = (LuaTable) kernelService.NewTable();
+        int index = 1;
+        LuaTable list = (LuaTable) kernelService.NewTable();
         foreach (IState state in (List<IState>) r.Properties["states"])
         {
-          LuaTable luaTable1 = (LuaTable) kernelService.NewTable();
-          luaTable1["id"] = (object) state.Id;
-          luaTable1["name"] = (object) state.Name;
-          luaTable[(object) num++] = (object) luaTable1;
+          LuaTable entry = (LuaTable) kernelService.NewTable();
+          entry["id"] = state.Id;
+          entry["name"] = state.Name;
+          list[index++] = entry;
         }
-        ((LuaTable) table["properties"])["states"] = (object) luaTable;
-        ICallbackService service1 = ServiceLocator.Instance.GetService<ICallbackService>();
-        if (service1 == null)
+        ((LuaTable) table["properties"])["states"] = list;
+        ICallbackService callbackService = ServiceLocator.Instance.GetService<ICallbackService>();
+        if (callbackService == null)
           return;
-        service1.EnqueueCallback((ICallbackEntry) new ResultCallbackEntry()
+        callbackService.EnqueueCallback(new ResultCallbackEntry()
         {
           Function = completeCallback,
           Parameters = new LuaTable[1]{ table }
         });
-      }));
+      });
     }
 
     [KernelFunction(Name = "kernel.storesvcs_getpendingbanners")]
@@ -46,29 +46,29 @@ namespace Brarito.KioskServices.Kernel
       IStoreServices service = ServiceLocator.Instance.GetService<IStoreServices>();
       if (service == null)
         return;
-      service.GetPendingBanners(stateId, (RemoteServiceCallback) (r =>
+      service.GetPendingBanners(stateId, r =>
       {
         IKernelService kernelService = ServiceLocator.Instance.GetService<IKernelService>();
         LuaTable table = r.AsTable();
-        int num = 1;
-        LuaTable luaTable = (LuaTable) kernelService.NewTable();
+        int index = 1;
+        LuaTable list = (LuaTable) kernelService.NewTable();
         foreach (IBanner banner in (List<IBanner>) r.Properties["banners"])
         {
-          LuaTable luaTable1 = (LuaTable) kernelService.NewTable();
-          luaTable1["id"] = (object) banner.Id;
-          luaTable1["name"] = (object) banner.Name;
-          luaTable[(object) num++] = (object) luaTable1;
+          LuaTable entry = (LuaTable) kernelService.NewTable();
+          entry["id"] = banner.Id;
+          entry["name"] = banner.Name;
+          list[index++] = entry;
         }
-        ((LuaTable) table["properties"])["banners"] = (object) luaTable;
-        ICallbackService service1 = ServiceLocator.Instance.GetService<ICallbackService>();
-        if (service1 == null)
+        ((LuaTable) table["properties"])["banners"] = list;
+        ICallbackService callbackService = ServiceLocator.Instance.GetService<ICallbackService>();
+        if (callbackService == null)
           return;
-        service1.EnqueueCallback((ICallbackEntry) new ResultCallbackEntry()
+        callbackService.EnqueueCallback(new ResultCallbackEntry()
         {
           Function = completeCallback,
           Parameters = new LuaTable[1]{ table }
         });
-      }));
+      });
     }
 
     [KernelFunction(Name = "kernel.storesvcs_getpendingstores")]
@@ -77,35 +77,35 @@ namespace Brarito.KioskServices.Kernel
       IStoreServices service = ServiceLocator.Instance.GetService<IStoreServices>();
       if (service == null)
         return;
-      service.GetPendingStores(bannerId, stateId, (RemoteServiceCallback) (r =>
+      service.GetPendingStores(bannerId, stateId, r =>
       {
         IKernelService kernelService = ServiceLocator.Instance.GetService<IKernelService>();
         LuaTable table = r.AsTable();
-        int num = 1;
-        LuaTable luaTable = (LuaTable) kernelService.NewTable();
+        int index = 1;
+        LuaTable list = (LuaTable) kernelService.NewTable();
         foreach (IStore store in (List<IStore>) r.Properties["stores"])
         {
-          LuaTable luaTable1 = (LuaTable) kernelService.NewTable();
-          luaTable1["id"] = (object) store.Id;
-          luaTable1["address"] = (object) store.Address;
-          luaTable1["city"] = (object) store.City;
-          luaTable1["postal_code"] = (object) store.ZipCode;
-          luaTable1["market_name"] = (object) store.MarketName;
-          luaTable1["kaseya_market_name"] = (object) store.KaseyaMarketName;
-          luaTable1["state"] = (object) store.State;
-          luaTable1["due_time"] = (object) store.DueTime;
-          luaTable[(object) num++] = (object) luaTable1;
+          LuaTable entry = (LuaTable) kernelService.NewTable();
+          entry["id"] = store.Id;
+          entry["address"] = store.Address;
+          entry["city"] = store.City;
+          entry["postal_code"] = store.ZipCode;
+          entry["market_name"] = store.MarketName;
+          entry["kaseya_market_name"] = store.KaseyaMarketName;
+          entry["state"] = store.State;
+          entry["due_time"] = store.DueTime;
+          list[index++] = entry;
         }
-        ((LuaTable) table["properties"])["stores"] = (object) luaTable;
-        ICallbackService service1 = ServiceLocator.Instance.GetService<ICallbackService>();
-        if (service1 == null)
+        ((LuaTable) table["properties"])["stores"] = list;
+        ICallbackService callbackService = ServiceLocator.Instance.GetService<ICallbackService>();
+        if (callbackService == null)
           return;
-        service1.EnqueueCallback((ICallbackEntry) new ResultCallbackEntry()
+        callbackService.EnqueueCallback(new ResultCallbackEntry()
         {
           Function = completeCallback,
           Parameters = new LuaTable[1]{ table }
         });
-      }));
+      });
     }
 
     [KernelFunction(Name = "kernel.storesvcs_shouldreboot")]
@@ -118,11 +118,9 @@ namespace Brarito.KioskServices.Kernel
       if (!rebootTime.HasValue)
         return false;
       System.DateTime now = System.DateTime.Now;
-      System.DateTime dateTime1 = rebootTime.Value;
-      System.DateTime dateTime2 = dateTime1.AddMinutes(-1.0);
-      dateTime1 = rebootTime.Value;
-      System.DateTime dateTime3 = dateTime1.AddMinutes(1.0);
-      return now >= dateTime2 && now <= dateTime3;
+      System.DateTime earliest = rebootTime.Value.AddMinutes(-1.0);
+      System.DateTime latest = rebootTime.Value.AddMinutes(1.0);
+      return now >= earliest && now <= latest;
     }
 
     [KernelFunction(Name = "kernel.storesvcs_shouldruninitialsync")]
@@ -147,7 +145,7 @@ namespace Brarito.KioskServices.Kernel
       IStoreServices service = ServiceLocator.Instance.GetService<IStoreServices>();
       if (service != null)
         return service.GetInitialSyncType();
-      return (string) null;
+      return null;
     }
 
     [KernelFunction(Name = "kernel.storesvcs_registerinitialsyncconfigcallback")]
@@ -156,18 +154,17 @@ namespace Brarito.KioskServices.Kernel
       IEnvironmentNotificationService service = ServiceLocator.Instance.GetService<IEnvironmentNotificationService>();
       if (service == null)
         return;
-      service.RegisterConfigurationCallback("iniital-sync-config-callback", (ConfigurationCallback) ((store, action, path, key, newValue) =>
+      service.RegisterConfigurationCallback("iniital-sync-config-callback", (store, action, path, key, newValue) =>
       {
         if (callback == null)
           return;
         IStoreServices storeServices = ServiceLocator.Instance.GetService<IStoreServices>();
-        if (storeServices == null || !(store == "machine") || !(action == "set") || !(path == "Store"))
+        if (storeServices == null || store != "machine" || action != "set" || path != "Store")
           return;
-        string str = key;
-        if (!(str == "RunInitialSync") && !(str == "InitialSyncType"))
+        if (key != "RunInitialSync" && key != "InitialSyncType")
           return;
-        callback.Call((object) storeServices.ShouldRunInitialSync(), (object) storeServices.GetInitialSyncType());
-      }));
+        callback.Call(storeServices.ShouldRunInitialSync(), storeServices.GetInitialSyncType());
+      });
     }
 
     [KernelFunction(Name = "kernel.storesvcs_clearinitialsyncconfigcallback")]
