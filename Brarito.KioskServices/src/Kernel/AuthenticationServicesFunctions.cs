@@ -20,15 +20,15 @@ namespace Brarito.KioskServices.Kernel
           bool useLdapAuthentication,
           LuaFunction authenticationCallback)
         {
-            IAuthenticationServices service1 = ServiceLocator.Instance.GetService<IAuthenticationServices>();
-            if (service1 == null)
+            IAuthenticationServices authenticationServices = ServiceLocator.Instance.GetService<IAuthenticationServices>();
+            if (authenticationServices == null)
                 return;
-            ICallbackService service2 = ServiceLocator.Instance.GetService<ICallbackService>();
-            if (service2 == null)
+            ICallbackService callbackService = ServiceLocator.Instance.GetService<ICallbackService>();
+            if (callbackService == null)
                 return;
             // The callback is queued rather than invoked, so the script runs later on whatever
             // thread drains the callback queue, receiving the result as a single table.
-            service1.Authenticate(storeNumber, userName, password, useLdapAuthentication, r => service2.EnqueueCallback((ICallbackEntry)new ResultCallbackEntry()
+            authenticationServices.Authenticate(storeNumber, userName, password, useLdapAuthentication, r => callbackService.EnqueueCallback(new ResultCallbackEntry()
             {
                 Function = authenticationCallback,
                 Parameters = new LuaTable[1]

@@ -111,25 +111,25 @@ namespace Brarito.KioskServices.Kernel {
       // The kernel service is not null-checked, unlike the others, so a missing kernel throws
       // here.
       var table = ( LuaTable ) kernel.NewTable();
-      var service1 = ServiceLocator.Instance.GetService<IMacroService>();
-      if ( service1 != null )
+      var macroService = ServiceLocator.Instance.GetService<IMacroService>();
+      if ( macroService != null )
       {
-        table["Kiosk Engine"] = service1["EngineVersion"];
+        table["Kiosk Engine"] = macroService["EngineVersion"];
         // The engine version is stored as found, while the HAL entries fall back to "Not Found"
         // when the macro is null.
-        table["Hal Service"] = service1["HALServiceVersion"] ?? "Not Found";
-        table["Hal Client"] = service1["HALVersion"] ?? "Not Found";
+        table["Hal Service"] = macroService["HALServiceVersion"] ?? "Not Found";
+        table["Hal Client"] = macroService["HALVersion"] ?? "Not Found";
       }
-      var service2 = ServiceLocator.Instance.GetService<IKernelExtensionService>();
-      if ( service2 != null )
+      var extensionService = ServiceLocator.Instance.GetService<IKernelExtensionService>();
+      if ( extensionService != null )
       {
-        foreach ( var kernelExtension in service2.Extensions )
+        foreach ( var kernelExtension in extensionService.Extensions )
           table["[Extension] " + kernelExtension.Name] = kernelExtension.Version;
       }
-      var service3 = ServiceLocator.Instance.GetService<IResourceBundleService>();
-      if ( service3 != null )
+      var bundleService = ServiceLocator.Instance.GetService<IResourceBundleService>();
+      if ( bundleService != null )
       {
-        foreach ( var bundleSpecifier in service3.Bundles )
+        foreach ( var bundleSpecifier in bundleService.Bundles )
         {
           // For example, a bundle of type Media named Home yields the key "[Media bundle] Home".
           var key = "[" + bundleSpecifier.Type.ToString() + " bundle] " + bundleSpecifier.Name;

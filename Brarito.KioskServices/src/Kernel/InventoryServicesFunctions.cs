@@ -200,17 +200,17 @@ namespace Brarito.KioskServices.Kernel {
             result.AsTable()
           }
         } );
-      DateTime result1;
+      DateTime parsedReturnTime;
       // A missing or unparsable time falls back to the current local time, so the return is still
       // reported rather than lost.
-      if ( !DateTime.TryParse( returnTime, null, DateTimeStyles.AssumeLocal, out result1 ) )
+      if ( !DateTime.TryParse( returnTime, null, DateTimeStyles.AssumeLocal, out parsedReturnTime ) )
       {
         LogHelper.Instance.Log( "Invalid date time passed to InnerReturn : {0}.", returnTime );
-        result1 = DateTime.Now;
+        parsedReturnTime = DateTime.Now;
       }
       // An unknown return type becomes KioskReturn. The time is re-serialised with the current
       // culture's default format.
-      service.Return( storeNumber, Enum<ReturnType>.ParseIgnoringCase( returnType, ReturnType.KioskReturn ), barcode, deck, slot, result1.ToString(), remoteServiceCallback );
+      service.Return( storeNumber, Enum<ReturnType>.ParseIgnoringCase( returnType, ReturnType.KioskReturn ), barcode, deck, slot, parsedReturnTime.ToString(), remoteServiceCallback );
     }
 
     /// <summary>

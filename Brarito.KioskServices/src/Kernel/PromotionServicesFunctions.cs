@@ -13,17 +13,17 @@ namespace Brarito.KioskServices.Kernel
             IPromotionServices instance = ServiceLocator.Instance.GetService<IPromotionServices>();
             if (instance == null)
                 return;
-            ICallbackService service = ServiceLocator.Instance.GetService<ICallbackService>();
-            if (service == null)
+            ICallbackService callbackService = ServiceLocator.Instance.GetService<ICallbackService>();
+            if (callbackService == null)
                 return;
-            RemoteServiceCallback serviceCallback = (RemoteServiceCallback)(r => service.EnqueueCallback((ICallbackEntry)new ResultCallbackEntry()
+            RemoteServiceCallback serviceCallback = r => callbackService.EnqueueCallback(new ResultCallbackEntry()
             {
                 Function = validationCallback,
                 Parameters = new LuaTable[1]
                 {
           r.AsTable()
                 }
-            }));
+            });
             instance.ValidatePromotionCode(storeNumber, promotionCode, serviceCallback);
         }
 
@@ -71,20 +71,20 @@ namespace Brarito.KioskServices.Kernel
             }
             // The items are already built here. A missing callback service still drops the whole
             // request.
-            ICallbackService service = ServiceLocator.Instance.GetService<ICallbackService>();
-            if (service == null)
+            ICallbackService callbackService = ServiceLocator.Instance.GetService<ICallbackService>();
+            if (callbackService == null)
                 return;
-            RemoteServiceCallback callback1 = (RemoteServiceCallback)null;
+            RemoteServiceCallback remoteServiceCallback = null;
             if (callback != null)
-                callback1 = (RemoteServiceCallback)(r => service.EnqueueCallback((ICallbackEntry)new ResultCallbackEntry()
+                remoteServiceCallback = r => callbackService.EnqueueCallback(new ResultCallbackEntry()
                 {
                     Function = callback,
                     Parameters = new LuaTable[1]
                     {
             r.AsTable()
                     }
-                }));
-            instance.KioskOptIn(storeNumber, (System.Collections.Generic.IList<IOptInItem>)list, sendCardHash, callback1);
+                });
+            instance.KioskOptIn(storeNumber, list, sendCardHash, remoteServiceCallback);
             // The table is disposed only after the request is issued. The early returns above skip
             // this step.
             optInItems.Dispose();
