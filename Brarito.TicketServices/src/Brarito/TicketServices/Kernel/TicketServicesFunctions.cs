@@ -86,8 +86,7 @@ namespace Brarito.TicketServices.Kernel
             List<int> promotionsList = new List<int>();
             foreach (object key in promotions.Keys)
             {
-                int promo = Int32.Parse(promotions[key].ToString());
-                promotionsList.Add(promo);
+                promotionsList.Add(Int32.Parse(promotions[key].ToString()));
             }
 
             ticketService.PlaceOrder(storeNumber, sessionId, customerDictionary, orderDictionary, orderItemsList, unlockTicketsList, promotionsList.ToArray(), cbWrapper);
