@@ -25,53 +25,53 @@ namespace Brarito.KioskServices.KernelExtension
     public bool CanSwitch(out ErrorList errors)
     {
       errors = new ErrorList();
-      bool flag1 = InventoryServicesProxy.Instance.CanSwitch();
-      LogHelper.Instance.Log("KioskService -> InventoryService CanSwitch: {0}", (object) flag1);
-      if (!flag1)
+      bool inventoryCanSwitch = InventoryServicesProxy.Instance.CanSwitch();
+      LogHelper.Instance.Log("KioskService -> InventoryService CanSwitch: {0}", inventoryCanSwitch);
+      if (!inventoryCanSwitch)
       {
         // The inventory and store checks both report code KSH666, so the code alone cannot tell
         // which of the two blocked the switch.
         errors.Add(Error.NewError("KSH666", "Bundle Switch Error", "Can not switch while inventory service is performing work."));
         return false;
       }
-      bool flag2 = MerchantServicesProxy.Instance.CanSwitch();
-      LogHelper.Instance.Log("KioskService -> MerchantService CanSwitch: {0}", (object) flag2);
-      if (!flag2)
+      bool merchantCanSwitch = MerchantServicesProxy.Instance.CanSwitch();
+      LogHelper.Instance.Log("KioskService -> MerchantService CanSwitch: {0}", merchantCanSwitch);
+      if (!merchantCanSwitch)
       {
         errors.Add(Error.NewError("KSH667", "Bundle Switch Error", "Can not switch while merchant service is performing work."));
         return false;
       }
-      bool flag3 = StoreServicesProxy.Instance.CanSwitch();
-      LogHelper.Instance.Log("KioskService -> StoreService CanSwitch: {0}", (object) flag3);
-      if (!flag3)
+      bool storeCanSwitch = StoreServicesProxy.Instance.CanSwitch();
+      LogHelper.Instance.Log("KioskService -> StoreService CanSwitch: {0}", storeCanSwitch);
+      if (!storeCanSwitch)
       {
         errors.Add(Error.NewError("KSH666", "Bundle Switch Error", "Can not switch while store service is performing work."));
         return false;
       }
-      bool flag4 = PromotionServicesProxy.Instance.CanSwitch();
-      LogHelper.Instance.Log("KioskService -> PromotionService CanSwitch: {0}", (object) flag4);
-      if (!flag4)
+      bool promotionCanSwitch = PromotionServicesProxy.Instance.CanSwitch();
+      LogHelper.Instance.Log("KioskService -> PromotionService CanSwitch: {0}", promotionCanSwitch);
+      if (!promotionCanSwitch)
       {
         errors.Add(Error.NewError("KSH665", "Bundle Switch Error", "Can not switch while promotion service is performing work."));
         return false;
       }
-      bool flag5 = HealthServicesProxy.Instance.CanSwitch();
-      LogHelper.Instance.Log("KioskService -> HealthService CanSwitch: {0}", (object) flag5);
-      if (!flag5)
+      bool healthCanSwitch = HealthServicesProxy.Instance.CanSwitch();
+      LogHelper.Instance.Log("KioskService -> HealthService CanSwitch: {0}", healthCanSwitch);
+      if (!healthCanSwitch)
       {
         errors.Add(Error.NewError("KSH664", "Bundle Switch Error", "Can not switch while health service is performing work."));
         return false;
       }
-      bool flag6 = AuthenticationServicesProxy.Instance.CanSwitch();
-      LogHelper.Instance.Log("KioskService -> AuthenticationService CanSwitch: {0}", (object) flag6);
-      if (!flag6)
+      bool authenticationCanSwitch = AuthenticationServicesProxy.Instance.CanSwitch();
+      LogHelper.Instance.Log("KioskService -> AuthenticationService CanSwitch: {0}", authenticationCanSwitch);
+      if (!authenticationCanSwitch)
       {
         errors.Add(Error.NewError("KSH663", "Bundle Switch Error", "Can not switch while authentication service is performing work."));
         return false;
       }
-      bool flag7 = DigitalServicesProxy.Instance.CanSwitch();
-      LogHelper.Instance.Log("KioskService -> DigitalService CanSwitch: {0}", (object) flag7);
-      if (!flag7)
+      bool digitalCanSwitch = DigitalServicesProxy.Instance.CanSwitch();
+      LogHelper.Instance.Log("KioskService -> DigitalService CanSwitch: {0}", digitalCanSwitch);
+      if (!digitalCanSwitch)
       {
         errors.Add(Error.NewError("KSH662", "Bundle Switch Error", "Can not switch while digital service is performing work."));
         return false;
@@ -89,36 +89,36 @@ namespace Brarito.KioskServices.KernelExtension
     {
       ErrorList errorList = new ErrorList();
       LogHelper.Instance.Log("Kiosk Services Kernel Extension Load.");
-      IObjectCacheService service1 = ServiceLocator.Instance.GetService<IObjectCacheService>();
+      IObjectCacheService objectCache = ServiceLocator.Instance.GetService<IObjectCacheService>();
       // The proxy is cached under the name "Kiosk Services Proxy"; anything reading it back must
       // use this exact key.
-      if (service1 != null)
-        service1.SetObject<ServiceProxy>("Kiosk Services Proxy", new ServiceProxy());
-      ServiceLocator.Instance.AddService(typeof (IStoreServices), (object) StoreServicesProxy.Instance);
-      ServiceLocator.Instance.AddService(typeof (IHealthServices), (object) HealthServicesProxy.Instance);
-      ServiceLocator.Instance.AddService(typeof (IMerchantServices), (object) MerchantServicesProxy.Instance);
-      ServiceLocator.Instance.AddService(typeof (IInventoryServices), (object) InventoryServicesProxy.Instance);
-      ServiceLocator.Instance.AddService(typeof (IPromotionServices), (object) PromotionServicesProxy.Instance);
-      ServiceLocator.Instance.AddService(typeof (IAuthenticationServices), (object) AuthenticationServicesProxy.Instance);
-      ServiceLocator.Instance.AddService(typeof (IDigitalServices), (object) DigitalServicesProxy.Instance);
-      ServiceLocator.Instance.AddService(typeof (IMarketingOptinServices), (object) MarketingOptinServicesProxy.Instance);
+      if (objectCache != null)
+        objectCache.SetObject<ServiceProxy>("Kiosk Services Proxy", new ServiceProxy());
+      ServiceLocator.Instance.AddService(typeof (IStoreServices), StoreServicesProxy.Instance);
+      ServiceLocator.Instance.AddService(typeof (IHealthServices), HealthServicesProxy.Instance);
+      ServiceLocator.Instance.AddService(typeof (IMerchantServices), MerchantServicesProxy.Instance);
+      ServiceLocator.Instance.AddService(typeof (IInventoryServices), InventoryServicesProxy.Instance);
+      ServiceLocator.Instance.AddService(typeof (IPromotionServices), PromotionServicesProxy.Instance);
+      ServiceLocator.Instance.AddService(typeof (IAuthenticationServices), AuthenticationServicesProxy.Instance);
+      ServiceLocator.Instance.AddService(typeof (IDigitalServices), DigitalServicesProxy.Instance);
+      ServiceLocator.Instance.AddService(typeof (IMarketingOptinServices), MarketingOptinServicesProxy.Instance);
       // With no preference service, Load still registers the services but adds no settings pages,
       // and no error is returned.
-      IPreferenceService service2 = ServiceLocator.Instance.GetService<IPreferenceService>();
-      if (service2 != null)
+      IPreferenceService preferenceService = ServiceLocator.Instance.GetService<IPreferenceService>();
+      if (preferenceService != null)
       {
-        service2.AddPreferencePage("KioskServices_General", "Store", "Kiosk Services/General", PreferencePageTarget.Client, new GeneralPreferencePage());
-        service2.AddPreferencePage("KioskServices_AuthenticationServices", "Remote Services\\Authentication Services", "Kiosk Services/Authentication Services", PreferencePageTarget.Client, new AuthSvcsPreferencePage());
-        service2.AddPreferencePage("KioskServices_HealthServices", "Remote Services\\Health Services", "Kiosk Services/Health Services", PreferencePageTarget.Client, new HealthServicesPreferencePage());
-        service2.AddPreferencePage("KioskServices_InventoryServices", "Remote Services\\Inventory Services", "Kiosk Services/Inventory Services", PreferencePageTarget.Client, new InventoryServicesPreferencePage());
-        service2.AddPreferencePage("KioskServices_MerchantServices", "Remote Services\\Merchant Services", "Kiosk Services/Merchant Services", PreferencePageTarget.Client, new MerchantServicesPreferencePage());
-        service2.AddPreferencePage("KioskServices_PromotionServices", "Remote Services\\Promotion Services", "Kiosk Services/Promotion Services", PreferencePageTarget.Client, new PromotionServicesPreferencePage());
-        service2.AddPreferencePage("KoiskServices_DigitalServices", "Remote Services\\Digital Services", "Kiosk Services/Digital Services", PreferencePageTarget.Client, new DigitalServicesPreferencePage());
-        service2.AddPreferencePage("KoiskServices_MarketingOptinServices", "Remote Services\\Marketing Optin Services", "Kiosk Services/Marketing Optin Services", PreferencePageTarget.Client, new MarketingOptinPreferencesPage());
-        service2.AddPreferencePage("KoiskServices_ReservationAuthServices", "Remote Services\\Reservation Auth Services", "Kiosk Services/Reservation Auth Services", PreferencePageTarget.Client, new ReservationAuthPreferencePage());
+        preferenceService.AddPreferencePage("KioskServices_General", "Store", "Kiosk Services/General", PreferencePageTarget.Client, new GeneralPreferencePage());
+        preferenceService.AddPreferencePage("KioskServices_AuthenticationServices", "Remote Services\\Authentication Services", "Kiosk Services/Authentication Services", PreferencePageTarget.Client, new AuthSvcsPreferencePage());
+        preferenceService.AddPreferencePage("KioskServices_HealthServices", "Remote Services\\Health Services", "Kiosk Services/Health Services", PreferencePageTarget.Client, new HealthServicesPreferencePage());
+        preferenceService.AddPreferencePage("KioskServices_InventoryServices", "Remote Services\\Inventory Services", "Kiosk Services/Inventory Services", PreferencePageTarget.Client, new InventoryServicesPreferencePage());
+        preferenceService.AddPreferencePage("KioskServices_MerchantServices", "Remote Services\\Merchant Services", "Kiosk Services/Merchant Services", PreferencePageTarget.Client, new MerchantServicesPreferencePage());
+        preferenceService.AddPreferencePage("KioskServices_PromotionServices", "Remote Services\\Promotion Services", "Kiosk Services/Promotion Services", PreferencePageTarget.Client, new PromotionServicesPreferencePage());
+        preferenceService.AddPreferencePage("KoiskServices_DigitalServices", "Remote Services\\Digital Services", "Kiosk Services/Digital Services", PreferencePageTarget.Client, new DigitalServicesPreferencePage());
+        preferenceService.AddPreferencePage("KoiskServices_MarketingOptinServices", "Remote Services\\Marketing Optin Services", "Kiosk Services/Marketing Optin Services", PreferencePageTarget.Client, new MarketingOptinPreferencesPage());
+        preferenceService.AddPreferencePage("KoiskServices_ReservationAuthServices", "Remote Services\\Reservation Auth Services", "Kiosk Services/Reservation Auth Services", PreferencePageTarget.Client, new ReservationAuthPreferencePage());
         // This page shares the "Remote Services\Merchant Services" path with the merchant page but
         // has its own key.
-        service2.AddPreferencePage("KioskServices_GiftCardAuth", "Remote Services\\Merchant Services", "Kiosk Services/Gift Card Auth", PreferencePageTarget.Client, new GiftCardAuthPreferencePage());
+        preferenceService.AddPreferencePage("KioskServices_GiftCardAuth", "Remote Services\\Merchant Services", "Kiosk Services/Gift Card Auth", PreferencePageTarget.Client, new GiftCardAuthPreferencePage());
       }
       return errorList;
     }
