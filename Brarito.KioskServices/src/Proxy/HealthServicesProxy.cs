@@ -77,9 +77,9 @@ namespace Brarito.KioskServices.Proxy
                         // number.
                         if (string.Compare(storeNumber, "unconfigured", true) == 0)
                         {
-                            var callBackForNullId = ServiceLocator.Instance.GetService<IObjectCacheService>();
-                            if (callBackForNullId != null)
-                                storeNumber = callBackForNullId.GetObject<string>("NullKioskId") ?? "1";
+                            var objectCache = ServiceLocator.Instance.GetService<IObjectCacheService>();
+                            if (objectCache != null)
+                                storeNumber = objectCache.GetObject<string>("NullKioskId") ?? "1";
                         }
                     }
 
@@ -247,7 +247,7 @@ namespace Brarito.KioskServices.Proxy
 						LogHelper.Instance.Log("Enqueue call to remote IHealthServices.SendAuditEvent, URL: {0}", KioskServicesProxy.Instance.Url);
 						var macroService = ServiceLocator.Instance.GetService<IMacroService>();
                         var queue = ServiceLocator.Instance.GetService<IQueueService>();
-                        errors = queue.Enqueue((byte)0xFE, "AuditEvent", new
+                        errors = queue.Enqueue(0xFE, "AuditEvent", new
                         {
                             DateTime = "AuditEvent",
                             TransactionId = Guid.NewGuid(),
