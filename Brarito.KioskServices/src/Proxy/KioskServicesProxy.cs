@@ -336,8 +336,7 @@ namespace Brarito.KioskServices.Proxy
                     using (var reader = new StreamReader(response.GetResponseStream()))
                     {
                         var result = reader.ReadToEnd();
-                        var json = HttpUtility.UrlDecode(result);
-                        return json;
+                        return HttpUtility.UrlDecode(result);
                     }
                 }
             }

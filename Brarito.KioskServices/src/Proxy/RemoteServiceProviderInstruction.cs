@@ -9,7 +9,7 @@ namespace Brarito.KioskServices.Proxy
     /// </summary>
     internal class RemoteServiceProviderInstruction : IRemoteServiceProviderInstruction
     {
-        private readonly IDictionary<string, object> m_parameters = (IDictionary<string, object>)new Dictionary<string, object>();
+        private readonly IDictionary<string, object> m_parameters = new Dictionary<string, object>();
 
         public InstructionType Type
         {

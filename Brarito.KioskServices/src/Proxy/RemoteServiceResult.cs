@@ -15,15 +15,15 @@ namespace Brarito.KioskServices.Proxy
     internal class RemoteServiceResult : IRemoteServiceResult
     {
         private readonly Brarito.KioskEngine.ComponentModel.ErrorList m_errors = new Brarito.KioskEngine.ComponentModel.ErrorList();
-        private readonly IDictionary<string, object> m_properties = (IDictionary<string, object>)new Dictionary<string, object>();
+        private readonly IDictionary<string, object> m_properties = new Dictionary<string, object>();
         private readonly List<IRemoteServiceProviderInstruction> m_instructions = new List<IRemoteServiceProviderInstruction>();
 
         public override string ToString()
         {
             StringBuilder stringBuilder = new StringBuilder();
             // Logged as JSON via ToString, so every public property appears in the log output.
-            stringBuilder.Append((this).ToJson());
-            return ((object)stringBuilder).ToString();
+            stringBuilder.Append(this.ToJson());
+            return stringBuilder.ToString();
         }
 
         public bool Success
