@@ -167,13 +167,13 @@ namespace Brarito.KioskServices.Proxy
                                         // Each entry must be a dictionary with an int "Id".
                                         // "Description" is optional and becomes an empty name when
                                         // absent.
-                                        ArrayList pendingFiles = (ArrayList)responseMessage["States"];
-                                        foreach (IDictionary<string, object> pendingFile in pendingFiles)
+                                        ArrayList pendingStates = (ArrayList)responseMessage["States"];
+                                        foreach (IDictionary<string, object> pendingState in pendingStates)
                                         {
                                             states.Add(new State
                                             {
-                                                Id = (int)pendingFile["Id"],
-                                                Name = pendingFile.ContainsKey("Description") ? (string)pendingFile["Description"] : String.Empty
+                                                Id = (int)pendingState["Id"],
+                                                Name = pendingState.ContainsKey("Description") ? (string)pendingState["Description"] : String.Empty
                                             });
                                         }
                                     }
@@ -278,15 +278,15 @@ namespace Brarito.KioskServices.Proxy
                                     List<IBanner> banners = new List<IBanner>();
                                     if (responseMessage.ContainsKey("Banners"))
                                     {
-                                        ArrayList pendingFiles = (ArrayList)responseMessage["Banners"];
+                                        ArrayList pendingBanners = (ArrayList)responseMessage["Banners"];
                                         // Unlike states, both "Id" and "Name" are required. A
                                         // missing key throws, and the result keeps the empty list.
-                                        foreach (IDictionary<string, object> pendingFile in pendingFiles)
+                                        foreach (IDictionary<string, object> pendingBanner in pendingBanners)
                                         {
                                             banners.Add(new Banner
                                             {
-                                                Id = (int)pendingFile["Id"],
-                                                Name = (string)pendingFile["Name"]
+                                                Id = (int)pendingBanner["Id"],
+                                                Name = (string)pendingBanner["Name"]
                                             });
                                         }
                                     }
@@ -382,22 +382,22 @@ namespace Brarito.KioskServices.Proxy
                                     List<IStore> stores = new List<IStore>();
                                     if (responseMessage.ContainsKey("PendingKiosks"))
                                     {
-                                        ArrayList pendingFiles = (ArrayList)responseMessage["PendingKiosks"];
+                                        ArrayList pendingKiosks = (ArrayList)responseMessage["PendingKiosks"];
                                         // Every listed key must be present and hold an int or a
                                         // string, or the whole list is discarded. A null value
                                         // casts to a null string.
-                                        foreach (IDictionary<string, object> pendingFile in pendingFiles)
+                                        foreach (IDictionary<string, object> pendingKiosk in pendingKiosks)
                                         {
                                             stores.Add(new Store
                                             {
-                                                Id = (int)pendingFile["Id"],
-                                                City = (string)pendingFile["City"],
-                                                State = (string)pendingFile["State"],
-                                                ZipCode = (string)pendingFile["ZipCode"],
-                                                DueTime = (string)pendingFile["DueTime"],
-                                                Address = (string)pendingFile["Address"],
-                                                MarketName = (string)pendingFile["MarketName"],
-                                                KaseyaMarketName = (string)pendingFile["KaseyaMarketName"]
+                                                Id = (int)pendingKiosk["Id"],
+                                                City = (string)pendingKiosk["City"],
+                                                State = (string)pendingKiosk["State"],
+                                                ZipCode = (string)pendingKiosk["ZipCode"],
+                                                DueTime = (string)pendingKiosk["DueTime"],
+                                                Address = (string)pendingKiosk["Address"],
+                                                MarketName = (string)pendingKiosk["MarketName"],
+                                                KaseyaMarketName = (string)pendingKiosk["KaseyaMarketName"]
                                             });
                                         }
                                     }
