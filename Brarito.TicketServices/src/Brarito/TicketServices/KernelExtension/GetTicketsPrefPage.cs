@@ -280,10 +280,10 @@ namespace Brarito.TicketServices.KernelExtension
         {
             if (!m_isLoaded || string.IsNullOrEmpty(m_SuggestionTypeIdTextBox.Text)) return;
 
-            int sugesstionTypeIdResult;
-            if (int.TryParse(m_SuggestionTypeIdTextBox.Text, out sugesstionTypeIdResult))
+            int suggestionTypeIdResult;
+            if (int.TryParse(m_SuggestionTypeIdTextBox.Text, out suggestionTypeIdResult))
             {
-                m_currentTicketGroup.SuggestionTypeId = sugesstionTypeIdResult;
+                m_currentTicketGroup.SuggestionTypeId = suggestionTypeIdResult;
                 SaveCurrentTicketGroup();
             }
             else

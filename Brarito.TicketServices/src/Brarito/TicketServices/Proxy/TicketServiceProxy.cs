@@ -160,10 +160,10 @@ namespace Brarito.TicketServices.Proxy
 
                             if (getTicketsResponse.Success == true)
                             {
-                                Dictionary<string, object> supplierDisclairmers = new Dictionary<string, object>();
+                                Dictionary<string, object> supplierDisclaimers = new Dictionary<string, object>();
                                 foreach (SupplierDisclaimer disclaimer in getTicketsResponse.SupplierDisclaimers)
                                 {
-                                    Dictionary<string, object> supplierDistclaimer = new Dictionary<string, object>()
+                                    Dictionary<string, object> supplierDisclaimer = new Dictionary<string, object>()
                                     {
                                         { "SupplierNoteLogId", disclaimer.SupplierNoteLogId.ToString() },
                                         { "SupplierNote", disclaimer.SupplierNote.ToString() }
@@ -172,10 +172,10 @@ namespace Brarito.TicketServices.Proxy
                                     // Disclaimers are keyed by SupplierNoteLogId. A duplicate id
                                     // from the service makes Add throw, and the whole GetTickets
                                     // result becomes a failure.
-                                    supplierDisclairmers.Add(disclaimer.SupplierNoteLogId.ToString(), supplierDistclaimer);
+                                    supplierDisclaimers.Add(disclaimer.SupplierNoteLogId.ToString(), supplierDisclaimer);
                                 }
 
-                                result.Properties["SupplierDisclaimers"] = supplierDisclairmers;
+                                result.Properties["SupplierDisclaimers"] = supplierDisclaimers;
 
 
                                 Dictionary<string, object> ticketGroups = new Dictionary<string, object>();
