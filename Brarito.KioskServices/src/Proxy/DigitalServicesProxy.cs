@@ -518,7 +518,7 @@ namespace Brarito.KioskServices.Proxy
                 try
                 {
                     LogHelper.Instance.Log("Enqeue call to remote IDigitalServices.GetCustomerCredits");
-                    ITrackDataService service2 = ServiceLocator.Instance.GetService<ITrackDataService>();
+                    ITrackDataService trackDataService = ServiceLocator.Instance.GetService<ITrackDataService>();
                     var message = new
                     {
                         Function = "GetCustomerCredits",
@@ -535,10 +535,10 @@ namespace Brarito.KioskServices.Proxy
                             { "FirstName", session.ShoppingCart.FirstName },
                             { "LastName", session.ShoppingCart.LastName },
                             { "Track2", ExtractFromSecure(session.ShoppingCart.TrackData) },
-                            { "KeyId", service2.GetKeyId() },
-                            { "Number", service2.GetNumber() },
-                            { "CardType", service2.GetCardType() },
-                            { "CardId", service2.GenerateCardHashId() }, 
+                            { "KeyId", trackDataService.GetKeyId() },
+                            { "Number", trackDataService.GetNumber() },
+                            { "CardType", trackDataService.GetCardType() },
+                            { "CardId", trackDataService.GenerateCardHashId() }, 
                             { "PostalCode", session.ShoppingCart.PostalCode },
                             { "ExpirationYear", session.ShoppingCart.ExpiryYear },
                             { "ExpirationMonth", session.ShoppingCart.ExpiryMonth }, 
@@ -578,35 +578,35 @@ namespace Brarito.KioskServices.Proxy
                                 // Underscores are removed from price keys, so a key written as a_b
                                 // is sent as ab. Keys that differ only by underscores collapse
                                 // into one entry, and the last one wins.
-                                string text = price.Key.Replace("_", string.Empty);
-                                groupItem.Prices[text] = price.Value;
+                                string key = price.Key.Replace("_", string.Empty);
+                                groupItem.Prices[key] = price.Value;
                             }
                             groupContents.Items.Add(groupItem);
                         }
                         message.Contents[group.Key] = groupContents;
                     }
-                    IDictionary<string, object> dictionary = KioskServicesProxy.Instance.ExecuteMessage(message);
+                    IDictionary<string, object> reply = KioskServicesProxy.Instance.ExecuteMessage(message);
                     // The response defaults to Valid and is only replaced on a server-reported
                     // failure without ExceptionRaised. An exception-raised reply therefore keeps
                     // Valid while is_online is false.
                     result.Properties["response"] = DigitalServicesResponse.Valid.ToString();
-                    result.Properties["is_online"] = (!dictionary.ContainsKey("ExceptionRaised"));
-                    result.Success = (dictionary.ContainsKey("Success") && (bool)dictionary["Success"]);
-                    if (dictionary.ContainsKey("ServerName"))
+                    result.Properties["is_online"] = (!reply.ContainsKey("ExceptionRaised"));
+                    result.Success = (reply.ContainsKey("Success") && (bool)reply["Success"]);
+                    if (reply.ContainsKey("ServerName"))
                     {
-                        result.Properties["server_name"] = dictionary["ServerName"];
+                        result.Properties["server_name"] = reply["ServerName"];
                     }
-                    if (!result.Success && !dictionary.ContainsKey("ExceptionRaised"))
+                    if (!result.Success && !reply.ContainsKey("ExceptionRaised"))
                     {
-                        ArrayList arrayList = (dictionary.ContainsKey("Errors") ? (dictionary["Errors"] as ArrayList) : null);
-                        if (arrayList != null && arrayList.Count > 0)
+                        ArrayList errors = (reply.ContainsKey("Errors") ? (reply["Errors"] as ArrayList) : null);
+                        if (errors != null && errors.Count > 0)
                         {
-                            Dictionary<string, object> dictionary2 = arrayList[0] as Dictionary<string, object>;
-                            if (dictionary2 != null)
+                            Dictionary<string, object> error = errors[0] as Dictionary<string, object>;
+                            if (error != null)
                             {
                                 // Only the first error is used. An error code with no matching
                                 // response value maps to Error.
-                                object fieldsForResponseCode = ResponseCodeAttribute.GetFieldsForResponseCode(typeof(DigitalServicesResponse?), (string)dictionary2["Code"]);
+                                object fieldsForResponseCode = ResponseCodeAttribute.GetFieldsForResponseCode(typeof(DigitalServicesResponse?), (string)error["Code"]);
                                 result.Properties["response"] = ((fieldsForResponseCode != null) ? fieldsForResponseCode.ToString() : DigitalServicesResponse.Error.ToString());
                             }
                         }
@@ -615,43 +615,43 @@ namespace Brarito.KioskServices.Proxy
                             result.Properties["response"] = DigitalServicesResponse.Error.ToString();
                         }
                     }
-                    Dictionary<string, object> dictionary3 = (dictionary.ContainsKey("CustomerProfile") ? (dictionary["CustomerProfile"] as Dictionary<string, object>) : null);
-                    if (dictionary3 != null)
+                    Dictionary<string, object> profile = (reply.ContainsKey("CustomerProfile") ? (reply["CustomerProfile"] as Dictionary<string, object>) : null);
+                    if (profile != null)
                     {
-                        result.Properties["has_profile"] = (bool)dictionary3["Valid"];
-                        result.Properties["first_name"] = dictionary3["FirstName"];
+                        result.Properties["has_profile"] = (bool)profile["Valid"];
+                        result.Properties["first_name"] = profile["FirstName"];
                     }
-                    Dictionary<string, object> dictionary4 = (dictionary.ContainsKey("CreditSummary") ? (dictionary["CreditSummary"] as Dictionary<string, object>) : null);
-                    if (dictionary4 != null)
+                    Dictionary<string, object> creditSummary = (reply.ContainsKey("CreditSummary") ? (reply["CreditSummary"] as Dictionary<string, object>) : null);
+                    if (creditSummary != null)
                     {
-                        result.Properties["total_credits_applied"] = dictionary4["TotalCreditsApplied"];
-                        result.Properties["total_credits_available"] = dictionary4["TotalCreditsAvailable"];
+                        result.Properties["total_credits_applied"] = creditSummary["TotalCreditsApplied"];
+                        result.Properties["total_credits_available"] = creditSummary["TotalCreditsAvailable"];
                     }
                     IKernelService kernelService = ServiceLocator.Instance.GetService<IKernelService>();
-                    LuaTable luaTable = (LuaTable)kernelService.NewTable();
+                    LuaTable allocations = (LuaTable)kernelService.NewTable();
                     // The Lua table is filled with keys starting at 0 rather than Lua's usual 1.
                     // Scripts that read it must expect this. Missing allocation fields default to
                     // an empty barcode, 0 amount and 0 applied.
-                    int num = 0;
-                    if (dictionary.ContainsKey("CreditAllocations"))
+                    int index = 0;
+                    if (reply.ContainsKey("CreditAllocations"))
                     {
-                        foreach (IDictionary<string, object> creditAllocation in (ArrayList)dictionary["CreditAllocations"])
+                        foreach (IDictionary<string, object> creditAllocation in (ArrayList)reply["CreditAllocations"])
                         {
-                            LuaTable luaTable2 = (LuaTable)kernelService.NewTable();
-                            luaTable2["barcode"] = (creditAllocation.ContainsKey("Barcode") ? ((string)creditAllocation["Barcode"]) : string.Empty);
-                            luaTable2["amount"] = (creditAllocation.ContainsKey("Amount") ? ((decimal)creditAllocation["Amount"]) : 0m);
-                            luaTable2["number_applied"] = (creditAllocation.ContainsKey("NumberApplied") ? ((int)creditAllocation["NumberApplied"]) : 0);
-                            luaTable[num++] = luaTable2;
+                            LuaTable allocation = (LuaTable)kernelService.NewTable();
+                            allocation["barcode"] = (creditAllocation.ContainsKey("Barcode") ? ((string)creditAllocation["Barcode"]) : string.Empty);
+                            allocation["amount"] = (creditAllocation.ContainsKey("Amount") ? ((decimal)creditAllocation["Amount"]) : 0m);
+                            allocation["number_applied"] = (creditAllocation.ContainsKey("NumberApplied") ? ((int)creditAllocation["NumberApplied"]) : 0);
+                            allocations[index++] = allocation;
                         }
                     }
                     // credit_allocations is always set, possibly as an empty table, even when the
                     // reply has no CreditAllocations.
-                    result.Properties["credit_allocations"] = luaTable;
-                    Dictionary<string, object> dictionary5 = (dictionary.ContainsKey("GiftCardSummary") ? (dictionary["GiftCardSummary"] as Dictionary<string, object>) : null);
-                    if (dictionary5 != null)
+                    result.Properties["credit_allocations"] = allocations;
+                    Dictionary<string, object> giftCardSummary = (reply.ContainsKey("GiftCardSummary") ? (reply["GiftCardSummary"] as Dictionary<string, object>) : null);
+                    if (giftCardSummary != null)
                     {
-                        result.Properties["gift_card_max_discs"] = dictionary5["MaxDiscs"];
-                        result.Properties["gift_card_max_games"] = dictionary5["MaxGames"];
+                        result.Properties["gift_card_max_discs"] = giftCardSummary["MaxDiscs"];
+                        result.Properties["gift_card_max_games"] = giftCardSummary["MaxGames"];
                     }
                 }
                 catch (Exception ex)
@@ -665,10 +665,10 @@ namespace Brarito.KioskServices.Proxy
                 {
                     try
                     {
-                        ICallbackService service2 = ServiceLocator.Instance.GetService<ICallbackService>();
-                        if (service2 != null)
+                        ICallbackService callbackService = ServiceLocator.Instance.GetService<ICallbackService>();
+                        if (callbackService != null)
                         {
-                            service2.EnqueueCallback(new RemoteServiceCallbackEntry
+                            callbackService.EnqueueCallback(new RemoteServiceCallbackEntry
                             {
                                 Callback = callback,
                                 Result = result,
@@ -704,27 +704,25 @@ namespace Brarito.KioskServices.Proxy
                     {
                         Random random = new Random();
                         // Waits 1 to 4 seconds, since the upper bound of Next is exclusive.
-                        int num = random.Next(1, 5);
+                        int delaySeconds = random.Next(1, 5);
                         using AutoResetEvent autoResetEvent = new AutoResetEvent(initialState: false);
-                        autoResetEvent.WaitOne(num * 1000);
+                        autoResetEvent.WaitOne(delaySeconds * 1000);
                         if (SimulateServerBusyError)
                         {
                             result.Success = false;
-                            RemoteServiceProviderInstruction remoteServiceProviderInstruction = new RemoteServiceProviderInstruction();
-                            remoteServiceProviderInstruction.Type = InstructionType.WaitAbsolute;
-                            RemoteServiceProviderInstruction remoteServiceProviderInstruction2 = remoteServiceProviderInstruction;
-                            remoteServiceProviderInstruction2.Parameters["wait_time"] = new TimeSpan(0, 0, 15, 0);
-                            result.InnerInstructions.Add(remoteServiceProviderInstruction2);
+                            RemoteServiceProviderInstruction instruction = new RemoteServiceProviderInstruction();
+                            instruction.Type = InstructionType.WaitAbsolute;
+                            instruction.Parameters["wait_time"] = new TimeSpan(0, 0, 15, 0);
+                            result.InnerInstructions.Add(instruction);
                             result.Properties["response"] = "Server Busy";
                             result.Properties["is_online"] = false;
                         }
                         else if (SimulateCommunicationsFailure)
                         {
                             result.Success = false;
-                            RemoteServiceProviderInstruction remoteServiceProviderInstruction = new RemoteServiceProviderInstruction();
-                            remoteServiceProviderInstruction.Type = InstructionType.WaitForSuccessfulPing;
-                            RemoteServiceProviderInstruction item = remoteServiceProviderInstruction;
-                            result.InnerInstructions.Add(item);
+                            RemoteServiceProviderInstruction instruction = new RemoteServiceProviderInstruction();
+                            instruction.Type = InstructionType.WaitForSuccessfulPing;
+                            result.InnerInstructions.Add(instruction);
                             result.Properties["response"] = "Communications Failure";
                             result.Properties["is_online"] = false;
                         }
@@ -739,9 +737,9 @@ namespace Brarito.KioskServices.Proxy
                             {
                                 result.Properties["has_profile"] = HasProfile;
                                 result.Properties["first_name"] = session.ShoppingCart.FirstName;
-                                IKernelService service2 = ServiceLocator.Instance.GetService<IKernelService>();
-                                LuaTable luaTable = (LuaTable)service2.NewTable();
-                                int num2 = 0;
+                                IKernelService kernelService = ServiceLocator.Instance.GetService<IKernelService>();
+                                LuaTable allocations = (LuaTable)kernelService.NewTable();
+                                int index = 0;
                                 foreach (KeyValuePair<string, IShoppingCartLineItemGroup> group in session.ShoppingCart.Groups)
                                 {
                                     foreach (IShoppingCartLineItem item in group.Value.Items)
@@ -750,19 +748,19 @@ namespace Brarito.KioskServices.Proxy
                                         // TotalCreditsAvailable is reached. For example, with 3
                                         // available and 5 items, the first 3 get a credit and
                                         // total_credits_applied is 3.
-                                        if (num2 < TotalCreditsAvailable)
+                                        if (index < TotalCreditsAvailable)
                                         {
-                                            LuaTable luaTable2 = (LuaTable)service2.NewTable();
-                                            luaTable2["barcode"] = item.Barcode;
-                                            luaTable2["amount"] = item.Price;
-                                            luaTable2["number_applied"] = 1;
-                                            luaTable[num2++] = luaTable2;
+                                            LuaTable allocation = (LuaTable)kernelService.NewTable();
+                                            allocation["barcode"] = item.Barcode;
+                                            allocation["amount"] = item.Price;
+                                            allocation["number_applied"] = 1;
+                                            allocations[index++] = allocation;
                                         }
                                     }
                                 }
-                                result.Properties["total_credits_applied"] = num2;
+                                result.Properties["total_credits_applied"] = index;
                                 result.Properties["total_credits_available"] = TotalCreditsAvailable;
-                                result.Properties["credit_allocations"] = luaTable;
+                                result.Properties["credit_allocations"] = allocations;
                             }
                         }
                     }
@@ -782,10 +780,10 @@ namespace Brarito.KioskServices.Proxy
                             // callback. The callback is skipped if no callback service is
                             // registered.
                             LogHelper.Instance.Log("IRemoteServiceResult: {0}", result);
-                            ICallbackService service2 = ServiceLocator.Instance.GetService<ICallbackService>();
-                            if (service2 != null)
+                            ICallbackService callbackService = ServiceLocator.Instance.GetService<ICallbackService>();
+                            if (callbackService != null)
                             {
-                                service2.EnqueueCallback(new RemoteServiceCallbackEntry
+                                callbackService.EnqueueCallback(new RemoteServiceCallbackEntry
                                 {
                                     Callback = callback,
                                     Result = result,
