@@ -36,7 +36,7 @@ namespace Brarito.TicketServices.KernelExtension
             this.m_ResponseCodeComboBox = new System.Windows.Forms.ComboBox();
             this.m_TicketGroupsCheckedListBox = new System.Windows.Forms.CheckedListBox();
             this.m_TicketGroupsLabel = new System.Windows.Forms.Label();
-            this.m_ticketTroupIdLabel = new System.Windows.Forms.Label();
+            this.m_ticketGroupIdLabel = new System.Windows.Forms.Label();
             this.m_TicketGroupIdTextBox = new System.Windows.Forms.TextBox();
             this.m_LockGuidTextBox = new System.Windows.Forms.TextBox();
             this.m_LockGuidLabel = new System.Windows.Forms.Label();
@@ -54,7 +54,7 @@ namespace Brarito.TicketServices.KernelExtension
             this.m_quantityTextBox = new System.Windows.Forms.TextBox();
             this.m_quantityLabel = new System.Windows.Forms.Label();
             this.m_priceCodeIdTextBox = new System.Windows.Forms.TextBox();
-            this.m_PriceCodeId = new System.Windows.Forms.Label();
+            this.m_priceCodeIdLabel = new System.Windows.Forms.Label();
             this.m_feePerTicketTextBox = new System.Windows.Forms.TextBox();
             this.m_feePerTicketLabel = new System.Windows.Forms.Label();
             this.m_taxPerTicketTextBox = new System.Windows.Forms.TextBox();
@@ -158,14 +158,14 @@ namespace Brarito.TicketServices.KernelExtension
             this.m_TicketGroupsLabel.TabIndex = 6;
             this.m_TicketGroupsLabel.Text = "Ticket Groups:";
             // 
-            // m_ticketTroupIdLabel
+            // m_ticketGroupIdLabel
             // 
-            this.m_ticketTroupIdLabel.AutoSize = true;
-            this.m_ticketTroupIdLabel.Location = new System.Drawing.Point(30, 256);
-            this.m_ticketTroupIdLabel.Name = "m_ticketTroupIdLabel";
-            this.m_ticketTroupIdLabel.Size = new System.Drawing.Size(84, 13);
-            this.m_ticketTroupIdLabel.TabIndex = 11;
-            this.m_ticketTroupIdLabel.Text = "Ticket Group Id:";
+            this.m_ticketGroupIdLabel.AutoSize = true;
+            this.m_ticketGroupIdLabel.Location = new System.Drawing.Point(30, 256);
+            this.m_ticketGroupIdLabel.Name = "m_ticketGroupIdLabel";
+            this.m_ticketGroupIdLabel.Size = new System.Drawing.Size(84, 13);
+            this.m_ticketGroupIdLabel.TabIndex = 11;
+            this.m_ticketGroupIdLabel.Text = "Ticket Group Id:";
             // 
             // m_TicketGroupIdTextBox
             // 
@@ -313,14 +313,14 @@ namespace Brarito.TicketServices.KernelExtension
             this.m_priceCodeIdTextBox.Size = new System.Drawing.Size(100, 20);
             this.m_priceCodeIdTextBox.TabIndex = 26;
             // 
-            // m_PriceCodeId
+            // m_priceCodeIdLabel
             // 
-            this.m_PriceCodeId.AutoSize = true;
-            this.m_PriceCodeId.Location = new System.Drawing.Point(30, 385);
-            this.m_PriceCodeId.Name = "m_PriceCodeId";
-            this.m_PriceCodeId.Size = new System.Drawing.Size(74, 13);
-            this.m_PriceCodeId.TabIndex = 25;
-            this.m_PriceCodeId.Text = "Price Code Id:";
+            this.m_priceCodeIdLabel.AutoSize = true;
+            this.m_priceCodeIdLabel.Location = new System.Drawing.Point(30, 385);
+            this.m_priceCodeIdLabel.Name = "m_priceCodeIdLabel";
+            this.m_priceCodeIdLabel.Size = new System.Drawing.Size(74, 13);
+            this.m_priceCodeIdLabel.TabIndex = 25;
+            this.m_priceCodeIdLabel.Text = "Price Code Id:";
             // 
             // m_feePerTicketTextBox
             // 
@@ -498,7 +498,7 @@ namespace Brarito.TicketServices.KernelExtension
             this.Controls.Add(this.m_quantityTextBox);
             this.Controls.Add(this.m_quantityLabel);
             this.Controls.Add(this.m_priceCodeIdTextBox);
-            this.Controls.Add(this.m_PriceCodeId);
+            this.Controls.Add(this.m_priceCodeIdLabel);
             this.Controls.Add(this.m_priceCodesComboBox);
             this.Controls.Add(this.m_PriceCodesLabel);
             this.Controls.Add(this.m_rowTextBox);
@@ -511,7 +511,7 @@ namespace Brarito.TicketServices.KernelExtension
             this.Controls.Add(this.m_LockGuidTextBox);
             this.Controls.Add(this.m_LockGuidLabel);
             this.Controls.Add(this.m_TicketGroupIdTextBox);
-            this.Controls.Add(this.m_ticketTroupIdLabel);
+            this.Controls.Add(this.m_ticketGroupIdLabel);
             this.Controls.Add(this.m_TicketGroupsLabel);
             this.Controls.Add(this.m_TicketGroupsCheckedListBox);
             this.Controls.Add(this.m_ResponseCodeComboBox);
@@ -537,7 +537,7 @@ namespace Brarito.TicketServices.KernelExtension
         private System.Windows.Forms.ComboBox m_ResponseCodeComboBox;
         private System.Windows.Forms.CheckedListBox m_TicketGroupsCheckedListBox;
         private System.Windows.Forms.Label m_TicketGroupsLabel;
-        private System.Windows.Forms.Label m_ticketTroupIdLabel;
+        private System.Windows.Forms.Label m_ticketGroupIdLabel;
         private System.Windows.Forms.TextBox m_TicketGroupIdTextBox;
         private System.Windows.Forms.TextBox m_LockGuidTextBox;
         private System.Windows.Forms.Label m_LockGuidLabel;
@@ -555,7 +555,7 @@ namespace Brarito.TicketServices.KernelExtension
         private System.Windows.Forms.TextBox m_quantityTextBox;
         private System.Windows.Forms.Label m_quantityLabel;
         private System.Windows.Forms.TextBox m_priceCodeIdTextBox;
-        private System.Windows.Forms.Label m_PriceCodeId;
+        private System.Windows.Forms.Label m_priceCodeIdLabel;
         private System.Windows.Forms.TextBox m_feePerTicketTextBox;
         private System.Windows.Forms.Label m_feePerTicketLabel;
         private System.Windows.Forms.TextBox m_taxPerTicketTextBox;
